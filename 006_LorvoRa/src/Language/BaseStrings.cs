@@ -1,0 +1,21 @@
+namespace LorvoRa.Language
+{
+	/// <summary>
+	/// Static front for one shared language instance; LoadLanguage changes the text every caller of
+	/// STR gets.
+	/// </summary>
+	public class BaseStrings
+	{
+		private static CALDAVIOBaseLanguage Language = new CALDAVIOBaseLanguage(false, null);
+
+		static public string STR(string str)
+		{
+			return Language.STR(str);
+		}
+
+		static public void LoadLanguage(string language)
+		{
+			Language.LoadLanguage(language);
+		}
+	}
+}
