@@ -9,12 +9,15 @@
 // Port names: the forms accept only "COM<n>" (written "COM3", "COM3:" or "//./COM3"). COM<n> opens
 // the device named by the environment variable WXCOMM_COM<n> when it is set (for example
 // WXCOMM_COM1=/dev/pts/5, one end of a socat pseudo-terminal pair), else /dev/ttyS<n-1> (COM<n>
-// itself on Windows). Any other name is opened as given.
+// itself on Windows). Any other name is opened as given. Mono 6.8 cannot open a pseudo-terminal
+// with SerialPort on newer kernels (its DTR ioctl fails there), so a /dev/pts/<n> device that
+// SerialPort refuses is read and written as a plain file descriptor (make it with "pty,raw,echo=0").
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using Ports = System.IO.Ports;
 
@@ -74,6 +77,7 @@ namespace WxCommunication
 		private int _numBytesRecvd;
 		private Ports.SerialPort _serial;
 		private TcpClient _tcp;
+		private int _tty = -1;				// descriptor of a pseudo-terminal, -1 = none
 		// Bytes read from the device and not yet handed out by Receive.
 		private readonly Queue<byte> _rxQueue = new Queue<byte>();
 		private readonly StringBuilder _modemLine = new StringBuilder();
@@ -295,6 +299,12 @@ namespace WxCommunication
 					{
 						_serial.DiscardInBuffer();
 					}
+					else if (_tty >= 0)
+					{
+						while (TtyReady(0) && (int)read(_tty, new byte[256], (IntPtr)256) > 0)
+						{
+						}
+					}
 					else if (_tcp != null)
 					{
 						while (_tcp.Client.Available > 0)
@@ -319,7 +329,7 @@ namespace WxCommunication
 			lock (_lock)
 			{
 				_lastError = WxError.NO_ERROR;
-				if (_serial == null && _tcp == null)
+				if (!DeviceOpen)
 				{
 					_lastError = ClosedError();
 					return 0;
@@ -327,14 +337,7 @@ namespace WxCommunication
 
 				try
 				{
-					if (_serial != null)
-					{
-						_serial.Write(buffer, 0, length);
-					}
-					else
-					{
-						_tcp.Client.Send(buffer, 0, length, SocketFlags.None);
-					}
+					Write(buffer, length);
 					return length;
 				}
 				catch (Exception e)
@@ -365,7 +368,7 @@ namespace WxCommunication
 				}
 				buffer = new byte[count];
 
-				if (_serial == null && _tcp == null)
+				if (!DeviceOpen)
 				{
 					_lastError = ClosedError();
 					return 0;
@@ -427,7 +430,7 @@ namespace WxCommunication
 			lock (_lock)
 			{
 				_lastError = WxError.NO_ERROR;
-				if (_serial == null)
+				if (_serial == null && _tty < 0)
 				{
 					_lastError = WxError.MODEMPORT_CLOSED;
 					return false;
@@ -478,7 +481,7 @@ namespace WxCommunication
 			lock (_lock)
 			{
 				_lastError = WxError.NO_ERROR;
-				if (_serial == null)
+				if (_serial == null && _tty < 0)
 				{
 					_lastError = WxError.MODEMPORT_CLOSED;
 					return false;
@@ -521,10 +524,11 @@ namespace WxCommunication
 
 		private bool OpenSerial()
 		{
+			string device = DeviceName(_settings._portName);
 			Ports.SerialPort port = null;
 			try
 			{
-				port = new Ports.SerialPort(DeviceName(_settings._portName));
+				port = new Ports.SerialPort(device);
 				port.BaudRate = BitRate(_settings._portBaud);
 				port.DataBits = (_settings._portByteSize == 0) ? 8 : (int)_settings._portByteSize;
 				// The enums differ in order from System.IO.Ports, so they are mapped by name.
@@ -543,6 +547,14 @@ namespace WxCommunication
 				if (port != null)
 				{
 					port.Dispose();
+				}
+				if (device.StartsWith("/dev/pts/"))
+				{
+					_tty = open(device, O_RDWR | O_NOCTTY);
+					if (_tty >= 0)
+					{
+						return true;
+					}
 				}
 				_lastError = WxError.SERIALPORT_UNAVAILABLE;
 				return false;
@@ -615,6 +627,11 @@ namespace WxCommunication
 				_tcp.Close();
 				_tcp = null;
 			}
+			if (_tty >= 0)
+			{
+				close(_tty);
+				_tty = -1;
+			}
 			_rxQueue.Clear();
 			_modemLine.Length = 0;
 			_dialOnNextPoll = false;
@@ -638,6 +655,18 @@ namespace WxCommunication
 					}
 					_serial.ReadTimeout = Math.Max(waitMs, 1);
 					got = _serial.Read(chunk, 0, chunk.Length);
+				}
+				else if (_tty >= 0)
+				{
+					if (!TtyReady(waitMs))
+					{
+						return false;
+					}
+					got = (int)read(_tty, chunk, (IntPtr)chunk.Length);
+					if (got <= 0)
+					{
+						throw new IOException();
+					}
 				}
 				else
 				{
@@ -720,11 +749,44 @@ namespace WxCommunication
 			}
 		}
 
+		private bool DeviceOpen
+		{
+			get { return _serial != null || _tty >= 0 || _tcp != null; }
+		}
+
+		private void Write(byte[] buffer, int length)
+		{
+			if (_serial != null)
+			{
+				_serial.Write(buffer, 0, length);
+			}
+			else if (_tty >= 0)
+			{
+				if ((long)write(_tty, buffer, (IntPtr)length) < length)
+				{
+					throw new IOException();
+				}
+			}
+			else
+			{
+				_tcp.Client.Send(buffer, 0, length, SocketFlags.None);
+			}
+		}
+
+		private bool TtyReady(int waitMs)
+		{
+			PollFd poller = new PollFd();
+			poller.Fd = _tty;
+			poller.Events = POLLIN;
+			return poll(ref poller, 1, Math.Max(waitMs, 0)) > 0;
+		}
+
 		private bool WriteModem(string command)
 		{
 			try
 			{
-				_serial.Write(command + "\r");
+				byte[] bytes = Encoding.ASCII.GetBytes(command + "\r");
+				Write(bytes, bytes.Length);
 				return true;
 			}
 			catch (Exception e)
@@ -759,18 +821,28 @@ namespace WxCommunication
 				string line = _modemLine.ToString().Trim();
 				_modemLine.Length = 0;
 
+				string result = "";
 				int code;
 				if (int.TryParse(line, out code) && code >= 0)
 				{
 					// Codes above the table are CONNECT at a given speed.
-					return (code < NumericResults.Length) ? NumericResults[code] : "CONNECT";
+					result = (code < NumericResults.Length) ? NumericResults[code] : "CONNECT";
 				}
-				foreach (string result in VerboseResults)
+				foreach (string verbose in VerboseResults)
 				{
-					if (line.StartsWith(result))
+					if (line.StartsWith(verbose))
 					{
-						return result;
+						result = verbose;
 					}
+				}
+				if (result != "")
+				{
+					// The line feed after the result is not data.
+					if (_rxQueue.Count > 0 && _rxQueue.Peek() == '\n')
+					{
+						_rxQueue.Dequeue();
+					}
+					return result;
 				}
 			}
 		}
@@ -833,5 +905,28 @@ namespace WxCommunication
 			}
 			return name;
 		}
+
+		private const int O_RDWR = 2;
+		private const int O_NOCTTY = 0x100;
+		private const short POLLIN = 1;
+
+		[StructLayout(LayoutKind.Sequential)]
+		private struct PollFd
+		{
+			public int Fd;
+			public short Events;
+			public short Revents;
+		}
+
+		[DllImport("libc")]
+		private static extern int open(string path, int flags);
+		[DllImport("libc")]
+		private static extern int close(int fd);
+		[DllImport("libc")]
+		private static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
+		[DllImport("libc")]
+		private static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
+		[DllImport("libc")]
+		private static extern int poll(ref PollFd fds, uint count, int timeout);
 	}
 }
