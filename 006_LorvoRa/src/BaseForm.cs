@@ -820,7 +820,7 @@ namespace LorvoRa
 			this.Size = new Size(240, 320);
 			MaximizeBox = false;
 			MinimizeBox = false;
-			this.BackColor = CALDAVIOColors._FormBackground;
+			this.BackColor = SSMColors._FormBackground;
 			Text = "Loading...";
 			ShowSIP(false);
 

@@ -20,7 +20,7 @@ namespace LorvoRa
 		/// <summary>
 		/// Labels that contain the labels for the graph rectangles.
 		/// </summary>			
-		SSMBaseLabel[] _labels;
+		CALDAVIOBaseLabel[] _labels;
 		
 		public BaseGroupForm(ref Form parent, Point pos, bool startIcon,
 			bool taskbar, bool sip): base (ref parent, pos, startIcon, taskbar, sip)											 
@@ -72,13 +72,13 @@ namespace LorvoRa
 				_headingsArr = value;
 				// Each set adds a new set of labels through AddLabel; earlier labels are not
 				// removed here.
-				_labels = new SSMBaseLabel[value.Length];
+				_labels = new CALDAVIOBaseLabel[value.Length];
 				for (int i=0; i<_headingsArr.Length; i++)
 				{
-					_labels[i] = new SSMBaseLabel();
+					_labels[i] = new CALDAVIOBaseLabel();
 					_labels[i].Text = _headingsArr[i];
 					_labels[i].TextColor = Color.Black;
-					_labels[i].TextAlign = SSMBaseLabel.Alignment.CenterCenter;
+					_labels[i].TextAlign = CALDAVIOBaseLabel.Alignment.CenterCenter;
 					_labels[i].ShowRect = true;
 					AddLabel(_labels[i]);
 				}

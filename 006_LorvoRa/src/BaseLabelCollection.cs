@@ -7,19 +7,19 @@ using System.Drawing;
 namespace LorvoRa
 {
   /// <summary>
-  /// Invisible overlay control that pops up the full text of a tapped SSMBaseLabel. It starts with
+  /// Invisible overlay control that pops up the full text of a tapped CALDAVIOBaseLabel. It starts with
   /// empty bounds and only takes space while a popup is shown.
   /// </summary>
   public class BaseLabelCollection : System.Windows.Forms.Control
   {
     private Bitmap _bitmap;
-    private ArrayList _labels;		// SSMBaseLabel
+    private ArrayList _labels;		// CALDAVIOBaseLabel
     private System.Threading.Timer _timer;
     private System.Threading.Timer _popupTimer;
     private bool _show;
     private Rectangle _rect;
     private Control _owner;
-    private SSMBaseLabel _clickedLabel;
+    private CALDAVIOBaseLabel _clickedLabel;
 
     public BaseLabelCollection.UpdateDelegate _updateDelegate=null;
     public BaseLabelCollection.UpdateDelegate _showLabelDelegate=null;
@@ -64,7 +64,7 @@ namespace LorvoRa
       base.Dispose (disposing);
     }
 
-    public int Add(SSMBaseLabel label)
+    public int Add(CALDAVIOBaseLabel label)
     {
       return _labels.Add(label);
     }
@@ -80,7 +80,7 @@ namespace LorvoRa
       // and if so, popup the bullethole info
       for (int i=0; i<_labels.Count; i++)
       {
-        SSMBaseLabel label = (SSMBaseLabel) _labels[i];
+        CALDAVIOBaseLabel label = (CALDAVIOBaseLabel) _labels[i];
         if (label.UID == uID)
         {
           // Only a press inside the label's adjusted text rectangle counts; several labels may
@@ -120,7 +120,7 @@ namespace LorvoRa
 
     public void ShowLabel()
     {
-      SSMBaseLabel label= _clickedLabel;
+      CALDAVIOBaseLabel label= _clickedLabel;
       // The clicked label is consumed here, so a second call without a new press does nothing.
       _clickedLabel=null;
       if (label != null)

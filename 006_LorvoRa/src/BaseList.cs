@@ -7,6 +7,8 @@ using System.Windows.Forms;
 
 namespace LorvoRa
 {
+	public delegate void DrawItemEventHandler(object sender, DrawItemEventArgs e);
+
   //<summary>
 	// DrawItemEventArgs
 	// This class is used to store the list item data that was passed to the application in the DrawItem EventHandler.

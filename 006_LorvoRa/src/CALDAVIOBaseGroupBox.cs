@@ -12,7 +12,7 @@ namespace LorvoRa
 		/// This object is not a control; the owner must call OnDraw from its own paint code.
 		/// </summary>
 		private Color _insideColor = Color.White;
-        private Color _outsideColor = CALDAVIOColors._DefaultGroupBox;
+        private Color _outsideColor = SSMColors._DefaultGroupBox;
 
         private Rectangle   _rect;
         private string      _text;

@@ -453,9 +453,9 @@ namespace LorvoRa
       Graphics g = Graphics.FromImage(_bitmap);
       PaintEventArgs np = new PaintEventArgs(g,e.ClipRectangle);
       if(Enabled)
-        this.BackColor=CALDAVIOColors._ControlBackColor;
+        this.BackColor=SSMColors._ControlBackColor;
       else
-        this.BackColor = CALDAVIOColors._ControlDisabledBackColor;
+        this.BackColor = SSMColors._ControlDisabledBackColor;
       g.Clear(this.BackColor);
       DrawColumns(g);
       Pen p = new Pen(Color.Black);
@@ -786,10 +786,10 @@ namespace LorvoRa
           Point [] leftscroll = new Point[3];
           Point [] rightscroll = new Point[3];
           Brush myarrowbrush = new SolidBrush(Color.Black);
-          Color bcolor = CALDAVIOColors._ControlBackColor;
-          Color fcolor = CALDAVIOColors._ControlForeColor;
+          Color bcolor = SSMColors._ControlBackColor;
+          Color fcolor = SSMColors._ControlForeColor;
           if(Enabled==false)
-            fcolor=CALDAVIOColors._ControlDisabledForeColor;
+            fcolor=SSMColors._ControlDisabledForeColor;
           if(_columns[i]._hasHeader)
           {
             title = _columns[i]._title;
@@ -831,7 +831,7 @@ namespace LorvoRa
                                           new Point(titleend+pad2,hls)
                                         };
             }
-            g.FillRectangle(new SolidBrush(CALDAVIOColors._ControlHeader), new Rectangle(lastx,0,width, _headerHeight));
+            g.FillRectangle(new SolidBrush(SSMColors._ControlHeader), new Rectangle(lastx,0,width, _headerHeight));
             extraline += _headerHeight; // for border lines and to adjust under column string
             g.DrawRectangle(new Pen(fcolor),new Rectangle(lastx,0,width, _headerHeight));
             Pen myarrowlinepen = new Pen(fcolor);
@@ -926,8 +926,8 @@ namespace LorvoRa
           Graphics cg = Graphics.FromImage(cbmp);
           if(this.Enabled==false)
           {
-            fcolor = CALDAVIOColors._ControlDisabledForeColor;
-            bcolor = CALDAVIOColors._ControlDisabledBackColor;
+            fcolor = SSMColors._ControlDisabledForeColor;
+            bcolor = SSMColors._ControlDisabledBackColor;
           }
           int letterOffset = (int)line7;
           // Rows start slightly above the top of the bitmap, and the highlight is shifted back

@@ -9,7 +9,7 @@ namespace LorvoRa {
 
     public class FileViewerForm : LorvoRa.BaseForm
     {
-        private CALDAVIOBaseButton   _closeBtn;
+        private SSMBaseButton   _closeBtn;
         private Point           _referencePt;
         private ListView        _fileText;
         private ArrayList       _fileLines;
@@ -59,9 +59,9 @@ namespace LorvoRa {
             // origin.
             _referencePt = SSMCEClientToPt(_referencePt);
 
-            _closeBtn = new CALDAVIOBaseButton();
+            _closeBtn = new SSMBaseButton();
             _closeBtn.MaxWidth = BaseGlobals.MultiAdjust(130, true, true);
-            _closeBtn.GrowDirection = CALDAVIOBaseButton.Grow.right;
+            _closeBtn.GrowDirection = SSMBaseButton.Grow.right;
             _closeBtn.Text = LorvoRa.Language.BaseStrings.STR("Close");
             _closeBtn.Font = font; 
             _closeBtn.Bounds = new Rectangle(_referencePt.X + 3, _referencePt.Y+276, 54, 17);

@@ -23,8 +23,8 @@ namespace LorvoRa
 		private int _style;
 		private string[] _text;
 		private  CALDAVIOBaseLabel _label;
-		private CALDAVIOBaseButton _yesBtn;
-		private CALDAVIOBaseButton _noBtn;
+		private SSMBaseButton _yesBtn;
+		private SSMBaseButton _noBtn;
 		private bool _result;
 		private Font _font;
 		private bool _wrap;
@@ -41,12 +41,12 @@ namespace LorvoRa
 			Height = 104;
 			_font = BaseGlobals.MultiAdjust("Tahoma",8,FontStyle.Bold,true,true);
 
-			_yesBtn = new CALDAVIOBaseButton();
+			_yesBtn = new SSMBaseButton();
 			_yesBtn.Click += new System.EventHandler(this.YesNoBtnClick);
 			_yesBtn.Font = _font;
 			_yesBtn.BackColor = SystemColors.Control;
 
-			_noBtn = new CALDAVIOBaseButton();
+			_noBtn = new SSMBaseButton();
 			_noBtn.Click += new System.EventHandler(this.YesNoBtnClick);
 			_noBtn.Font = _font;
 			_noBtn.BackColor = SystemColors.Control;
@@ -360,17 +360,17 @@ namespace LorvoRa
 					_noBtn.Width = BaseGlobals.MultiAdjust(55,true,true);
 					_yesBtn.Width = BaseGlobals.MultiAdjust(55,true,true);
 					_yesBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
-					_yesBtn.GrowDirection = CALDAVIOBaseButton.Grow.left;
+					_yesBtn.GrowDirection = SSMBaseButton.Grow.left;
 					_noBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
-					_noBtn.GrowDirection = CALDAVIOBaseButton.Grow.right;
+					_noBtn.GrowDirection = SSMBaseButton.Grow.right;
 					break;
 
 				case 1:
 					_yesBtn.Text = LorvoRa.Language.BaseStrings.STR("OK");
 					_yesBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
-					_yesBtn.GrowDirection = CALDAVIOBaseButton.Grow.left;
+					_yesBtn.GrowDirection = SSMBaseButton.Grow.left;
 					_noBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
-					_noBtn.GrowDirection = CALDAVIOBaseButton.Grow.right;
+					_noBtn.GrowDirection = SSMBaseButton.Grow.right;
 					break;
 
 				// Styles 2 and 6 show no buttons, so the box can only be closed through the base
@@ -386,9 +386,9 @@ namespace LorvoRa
 					_yesBtn.Visible = true;
 					_noBtn.Visible = true;
 					_yesBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
-					_yesBtn.GrowDirection = CALDAVIOBaseButton.Grow.left;
+					_yesBtn.GrowDirection = SSMBaseButton.Grow.left;
 					_noBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
-					_noBtn.GrowDirection = CALDAVIOBaseButton.Grow.right;
+					_noBtn.GrowDirection = SSMBaseButton.Grow.right;
 					break;
 
 				// Style 4 uses the No button as OK, so pressing it reports false.
@@ -397,7 +397,7 @@ namespace LorvoRa
 					_yesBtn.Visible = false;
 					_noBtn.Visible = true;
 					_noBtn.MaxWidth = BaseGlobals.MultiAdjust(Width-10,true,true);
-					_noBtn.GrowDirection = CALDAVIOBaseButton.Grow.right;
+					_noBtn.GrowDirection = SSMBaseButton.Grow.right;
 					break;
 				case 5:
 					_yesBtn.Text = LorvoRa.Language.BaseStrings.STR("Retry");
@@ -408,9 +408,9 @@ namespace LorvoRa
 					_yesBtn.Visible = true;
 					_noBtn.Visible = true;
 					_yesBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
-					_yesBtn.GrowDirection = CALDAVIOBaseButton.Grow.left;
+					_yesBtn.GrowDirection = SSMBaseButton.Grow.left;
 					_noBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
-					_noBtn.GrowDirection = CALDAVIOBaseButton.Grow.right;
+					_noBtn.GrowDirection = SSMBaseButton.Grow.right;
 					break;
 				case 6:
 					_yesBtn.Visible = false;
@@ -423,7 +423,7 @@ namespace LorvoRa
 					_noBtn.Width = BaseGlobals.MultiAdjust(55,true,true);
 					_yesBtn.Visible = false;
 					_noBtn.MaxWidth = BaseGlobals.MultiAdjust(Width-10,true,true);
-					_noBtn.GrowDirection = CALDAVIOBaseButton.Grow.right;
+					_noBtn.GrowDirection = SSMBaseButton.Grow.right;
 					break;
 
 			}

@@ -63,6 +63,7 @@ namespace LorvoRa
 
     ArrayList _cellStateArr;
     ArrayList _updateCellStateArr;
+    private enum CellState { numeric, decimalPt, fixedchar, positive, negative }
 
     bool[] _isCellSelectedArr;
     bool[] _updateIsCellSelectedArr;

@@ -57,15 +57,15 @@ namespace LorvoRa
 		/// Caption outline copies and the white caption, all drawn into the backbuffer in OnPaint.
 		/// They are not child controls and receive no input themselves.
 		/// </summary>
-		private SSMBaseLabel _textLbl1;
-		private SSMBaseLabel _textLbl2;
-		private SSMBaseLabel _textLbl3;
-		private SSMBaseLabel _textLbl4;
-		private SSMBaseLabel _textLbl5;
-		private SSMBaseLabel _textLbl6;
-		private SSMBaseLabel _textLbl7;
-		private SSMBaseLabel _textLbl8;
-		private SSMBaseLabel _textLblWhite;
+		private CALDAVIOBaseLabel _textLbl1;
+		private CALDAVIOBaseLabel _textLbl2;
+		private CALDAVIOBaseLabel _textLbl3;
+		private CALDAVIOBaseLabel _textLbl4;
+		private CALDAVIOBaseLabel _textLbl5;
+		private CALDAVIOBaseLabel _textLbl6;
+		private CALDAVIOBaseLabel _textLbl7;
+		private CALDAVIOBaseLabel _textLbl8;
+		private CALDAVIOBaseLabel _textLblWhite;
 		
 		/// <summary>
 		/// The uID is stored on the white caption and passed back with LabelMouseDown and
@@ -95,33 +95,33 @@ namespace LorvoRa
             // (17,4), each one pixel off in x, y or both: (18,5), (16,3), (18,3), (16,5), (18,4),
             // (17,5), (17,3) and (16,4). Drawn first, they form a one-pixel dark outline around
             // the white caption.
-            _textLbl1 = new SSMBaseLabel(new System.Drawing.Rectangle(18, 5, 28, 13), false);
+            _textLbl1 = new CALDAVIOBaseLabel(new System.Drawing.Rectangle(18, 5, 28, 13), false);
 			_textLbl1.TextFont = font;
 			_textLbl1.TextColor = Color.Black;
-			_textLbl2 = new SSMBaseLabel(new System.Drawing.Rectangle(16, 3, 28, 13), false);
+			_textLbl2 = new CALDAVIOBaseLabel(new System.Drawing.Rectangle(16, 3, 28, 13), false);
 			_textLbl2.TextFont = font;
 			_textLbl2.TextColor = Color.Black;
-			_textLbl3 = new SSMBaseLabel(new System.Drawing.Rectangle(18, 3, 28, 13), false);
+			_textLbl3 = new CALDAVIOBaseLabel(new System.Drawing.Rectangle(18, 3, 28, 13), false);
 			_textLbl3.TextFont = font;
 			_textLbl3.TextColor = Color.Black;
-			_textLbl4 = new SSMBaseLabel(new System.Drawing.Rectangle(16, 5, 28, 13), false);
+			_textLbl4 = new CALDAVIOBaseLabel(new System.Drawing.Rectangle(16, 5, 28, 13), false);
 			_textLbl4.TextFont = font;
 			_textLbl4.TextColor = Color.Black;
-			_textLbl5 = new SSMBaseLabel(new System.Drawing.Rectangle(18, 4, 28, 13), false);
+			_textLbl5 = new CALDAVIOBaseLabel(new System.Drawing.Rectangle(18, 4, 28, 13), false);
 			_textLbl5.TextFont = font;
 			_textLbl5.TextColor = Color.Black;
-			_textLbl6 = new SSMBaseLabel(new System.Drawing.Rectangle(17, 5, 28, 13), false);
+			_textLbl6 = new CALDAVIOBaseLabel(new System.Drawing.Rectangle(17, 5, 28, 13), false);
 			_textLbl6.TextFont = font;
 			_textLbl6.TextColor = Color.Black;
-			_textLbl7 = new SSMBaseLabel(new System.Drawing.Rectangle(17, 3, 28, 13), false);
+			_textLbl7 = new CALDAVIOBaseLabel(new System.Drawing.Rectangle(17, 3, 28, 13), false);
 			_textLbl7.TextFont = font;
 			_textLbl7.TextColor = Color.Black;
-			_textLbl8 = new SSMBaseLabel(new System.Drawing.Rectangle(16, 4, 28, 13), false);
+			_textLbl8 = new CALDAVIOBaseLabel(new System.Drawing.Rectangle(16, 4, 28, 13), false);
 			_textLbl8.TextFont = font;
 			_textLbl8.TextColor = Color.Black;
 			// The white caption is drawn last, on top of the eight outline copies. Only this label
 			// gets the UID, the XAdjust/YAdjust offsets and the full TextRect.
-			_textLblWhite = new SSMBaseLabel(new System.Drawing.Rectangle(17, 4, 28, 13), false);
+			_textLblWhite = new CALDAVIOBaseLabel(new System.Drawing.Rectangle(17, 4, 28, 13), false);
 			_textLblWhite.TextFont = font;
 			_textLblWhite.TextColor = Color.White;
 			// This id is what LabelMouseDown and LabelMouseUp report to subscribers.
@@ -173,7 +173,7 @@ namespace LorvoRa
 		/// <summary>
 		/// Get white label.
 		/// </summary>
-		public SSMBaseLabel Label { get { return _textLblWhite; } }
+		public CALDAVIOBaseLabel Label { get { return _textLblWhite; } }
 
 		/// <summary>
 		/// Sets the bounds of the text label, relative to the switch

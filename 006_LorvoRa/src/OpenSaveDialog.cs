@@ -24,8 +24,8 @@ namespace LorvoRa
 
         private bool _result; // dialog result
 
-        private CALDAVIOBaseButton _okBtn;
-        private CALDAVIOBaseButton _cancelBtn;
+        private SSMBaseButton _okBtn;
+        private SSMBaseButton _cancelBtn;
 
         private ListCtrl _fileView; // for viewing files
 
@@ -131,9 +131,9 @@ namespace LorvoRa
 
             this.Controls.Add(_fileView);
 
-            _okBtn = new CALDAVIOBaseButton();
+            _okBtn = new SSMBaseButton();
             _okBtn.MaxWidth = BaseGlobals.MultiAdjust(100);
-            _okBtn.GrowDirection = CALDAVIOBaseButton.Grow.left;
+            _okBtn.GrowDirection = SSMBaseButton.Grow.left;
             _okBtn.Text = BaseStrings.STR("OK");
             _okBtn.Font = tempFont;
             _okBtn.Bounds = BaseGlobals.MultiAdjust(
@@ -141,9 +141,9 @@ namespace LorvoRa
             _okBtn.BackColor = SystemColors.Control;
             _okBtn.Click += new System.EventHandler(OkBtnClick);
 
-            _cancelBtn = new CALDAVIOBaseButton();
+            _cancelBtn = new SSMBaseButton();
             _cancelBtn.MaxWidth = BaseGlobals.MultiAdjust(100);
-            _cancelBtn.GrowDirection = CALDAVIOBaseButton.Grow.right;
+            _cancelBtn.GrowDirection = SSMBaseButton.Grow.right;
             _cancelBtn.Text = BaseStrings.STR("Cancel");
             _cancelBtn.Font = tempFont;
             _cancelBtn.Bounds = 

@@ -3,6 +3,8 @@ using System.Reflection;
 using System.Windows.Forms;
 
 namespace LorvoRa {
+	public enum Highlight { none, green, blue, yellow, red }
+
 	/// <summary>
 	/// A three-segment play/pause/stop strip. Exactly one segment is lit at a time (play green,
 	/// pause yellow, stop red), and it starts on play. Blue marks a segment that is pressed but not

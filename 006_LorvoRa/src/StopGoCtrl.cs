@@ -4,6 +4,8 @@ using System.Reflection;
 
 namespace LorvoRa
 {
+	public enum StopGo { none, stop, go }
+
 	public class StopGoCtrl : Control
 	{
 		public delegate void StopGoEvent(int result);

@@ -6,7 +6,7 @@ namespace LorvoRa.Language
 	/// </summary>
 	public class BaseStrings
 	{
-		private static CALDAVIOBaseLanguage Language = new CALDAVIOBaseLanguage(false, null);
+		private static SSMBaseLanguage Language = new SSMBaseLanguage(false, null);
 
 		static public string STR(string str)
 		{
