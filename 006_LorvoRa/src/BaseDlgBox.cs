@@ -601,7 +601,7 @@ namespace LorvoRa
 
 		#region Labels
 
-		protected void AddLabel(SSMBaseLabel label)
+		protected void AddLabel(CALDAVIOBaseLabel label)
 		{
 			_labels.Add(label);
 		}
@@ -632,14 +632,34 @@ namespace LorvoRa
 			xClick,
 			yesClick,
 			noClick,
-			close
+			close,
+			ok,
+			cancel,
+			OK = ok,
+			Cancel = cancel,
+			Close = close,
+			CLOSED = close
 		}
 
 		public enum DragState
 		{
 			enabled,
 			disabled,
-			overridden
+			overridden,
+			none = disabled,
+			Off = disabled,
+			Standard = enabled
+		}
+
+		/// <summary>
+		/// MessageDlg styles by name; callers pass them cast to int.
+		/// </summary>
+		public enum DlgBoxType
+		{
+			OK = 4,
+			YesNo = 3,
+			Wait = 6,
+			Progress = 6
 		}
 		#endregion
 	}

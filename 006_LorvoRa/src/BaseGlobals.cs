@@ -899,7 +899,7 @@ namespace LorvoRa
 		/// <param name="x">X coordinate where to put icon.</param>
 		/// <param name="y">Y coordinate where to put icon.</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void DrawIcon(Graphics g, Icon icon, int ix, int iy, Boolean useRefPt)
+		public static void DrawIcon(Graphics g, Icon icon, int ix, int iy, Boolean useRefPt = true)
 		{
 			int x = ix, y = iy;			
 			int imgWidth = icon.Width, imgHeight = icon.Height;
@@ -980,7 +980,7 @@ namespace LorvoRa
 		/// <param name="rw">Width of Rectangle.</param>
 		/// <param name="rh">Height of Rectangle.</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void DrawRectangle(Graphics g, Color color, int rx, int ry, int rw, int rh, Boolean useRefPt)
+		public static void DrawRectangle(Graphics g, Color color, int rx, int ry, int rw, int rh, Boolean useRefPt = true)
 		{
 			int x = rx, y = ry, w = rw, h = rh;
 			// Edges are inclusive, so the far side is at x + w - 1. A 10-wide rectangle at x=0 has
@@ -1001,7 +1001,7 @@ namespace LorvoRa
 		/// <param name="color">Color of rectangle.</param>
 		/// <param name="rect">Rectangle to draw.</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void DrawRectangle(Graphics g, Color color, Rectangle rect, Boolean useRefPt)
+		public static void DrawRectangle(Graphics g, Color color, Rectangle rect, Boolean useRefPt = true)
 		{
 			int x = rect.X;
 			int y = rect.Y;
@@ -1108,7 +1108,7 @@ namespace LorvoRa
 		/// <param name="rw">Width of Rectangle.</param>
 		/// <param name="rh">Height of Rectangle.</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void FillRectangle(Graphics g, Color color, int rx, int ry, int rw, int rh, Boolean useRefPt)
+		public static void FillRectangle(Graphics g, Color color, int rx, int ry, int rw, int rh, Boolean useRefPt = true)
 		{
 			int x = rx, y = ry, w = rw, h = rh;
 			if (useRefPt)
@@ -1132,7 +1132,7 @@ namespace LorvoRa
 		/// <param name="color">Color of rectangle.</param>
 		/// <param name="rect">Rectangle to draw.</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void FillRectangle(Graphics g, Color color, Rectangle rect, Boolean useRefPt)
+		public static void FillRectangle(Graphics g, Color color, Rectangle rect, Boolean useRefPt = true)
 		{
 			int x = rect.X;
 			int y = rect.Y;
@@ -1181,7 +1181,7 @@ namespace LorvoRa
 		/// <param name="color">Color of ellipse.</param>
 		/// <param name="points">Vertices of the polygon</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void FillPolygon(Graphics g, Color color, Point[] points, Boolean useRefPt)
+		public static void FillPolygon(Graphics g, Color color, Point[] points, Boolean useRefPt = true)
 		{
 			Point[] newP = new Point[points.Length];
 			for (int i = 0; i < newP.Length; i++)
@@ -1280,7 +1280,7 @@ namespace LorvoRa
 		/// <param name="x">X coordinate of where to start drawing.</param>
 		/// <param name="y">Y coordinate of where to start drawing.</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void DrawString(Graphics g, string str, Font font, Color color, int sx, int sy, Boolean useRefPt)
+		public static void DrawString(Graphics g, string str, Font font, Color color, int sx, int sy, Boolean useRefPt = true)
 		{
 			int x = sx, y = sy;
 			if (useRefPt)
@@ -1364,7 +1364,7 @@ namespace LorvoRa
 		/// <param name="x2">Ending X coordinate.</param>
 		/// <param name="y2">Ending Y coordinate.</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void DrawLine(Graphics g, Color color, int lx1, int ly1, int lx2, int ly2, Boolean useRefPt)
+		public static void DrawLine(Graphics g, Color color, int lx1, int ly1, int lx2, int ly2, Boolean useRefPt = true)
 		{
 			int x1 = lx1, x2 = lx2, y1 = ly1, y2 = ly2;
 			if (useRefPt)
@@ -1464,7 +1464,7 @@ namespace LorvoRa
 		/// <param name="zoom">If to adjust for the zoom factor.</param>
 		/// <param name="dpi">If to ajdust the line for 96 Dpi.</param>
 		/// <returns>Font which has been adjusted according to the zoom factor.</returns>
-		public static Font MultiAdjust(Font f, bool zoom, bool dpi)
+		public static Font MultiAdjust(Font f, bool zoom = true, bool dpi = true)
 		{
 			// Always a fresh Font copy, so callers own the result and must dispose it separately
 			// from the input.
@@ -1487,7 +1487,7 @@ namespace LorvoRa
 		/// <param name="zoom">If to adjust for the zoom factor.</param>
 		/// <param name="dpi">If to ajdust the line for 96 Dpi.</param>
 		/// <returns>Integer which has been adjusted according to the zoom factor.</returns>
-		public static int MultiAdjust(int val, bool zoom, bool dpi)
+		public static int MultiAdjust(int val, bool zoom = true, bool dpi = true)
 		{
 			// DPI is applied before zoom, and each step rounds, to match the drawing helpers.
 			if (dpi)
@@ -1556,7 +1556,7 @@ namespace LorvoRa
 		/// <param name="dpi">If to ajdust the line for 96 Dpi.</param>
 		/// <param name="refpt">If to adjust for the reference point.</param>
 		/// <returns>Point which has been adjusted according to the zoom factor.</returns>
-		public static Point MultiAdjust(Point pt, bool zoom, bool dpi, bool refpt)
+		public static Point MultiAdjust(Point pt, bool zoom = true, bool dpi = true, bool refpt = true)
 		{
 			if (refpt)
 			{
@@ -1642,7 +1642,7 @@ namespace LorvoRa
 		/// <param name="dpi">If to ajdust the line for 96 Dpi.</param>
 		/// <param name="refpt">If to adjust for the reference point.</param>
 		/// <returns>Rectangle which has been adjusted according to the zoom factor.</returns>
-		public static Rectangle MultiAdjust(Rectangle rect, bool zoom, bool dpi, bool refpt)
+		public static Rectangle MultiAdjust(Rectangle rect, bool zoom = true, bool dpi = true, bool refpt = true)
 		{
 			// The reference offset is added before scaling, so it is also multiplied by DpiFactor
 			// and ZoomFactor. For example, ReferencePt.X=3 at 1.5 × 2.0 moves x by 9.
@@ -1659,6 +1659,15 @@ namespace LorvoRa
 				rect = Zoom(rect);
 			}
 			return rect;
+		}
+
+		/// <summary>
+		/// Scales a rectangle that is already relative to its control: no reference point. The flags
+		/// left out of the other forms are true.
+		/// </summary>
+		public static Rectangle MultiAdjust(Rectangle rect, bool zoom, bool dpi)
+		{
+			return MultiAdjust(rect, zoom, dpi, false);
 		}
 
 		/// <summary>

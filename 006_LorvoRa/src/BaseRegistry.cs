@@ -23,6 +23,10 @@ namespace LorvoRa
         public const uint HKEY_LOCAL_MACHINE     = 0x80000002;
         public const uint HKEY_PERFORMANCE_DATA  = 0x80000004;
         public const uint HKEY_USERS             = 0x80000003;
+        public static class mainKey
+        {
+            public const uint HKEY_CURRENT_USER = BaseRegistry.HKEY_CURRENT_USER;
+        }
         /// <summary>
         /// Access masks and value types follow the Win32 registry API definitions.
         /// </summary>

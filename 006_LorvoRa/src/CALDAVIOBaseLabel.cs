@@ -741,7 +741,14 @@ namespace LorvoRa
             /// <summary>
             /// The text is for the CALDAVIOBaseComboBox object.
             /// </summary>
-            ComboBox
+            ComboBox,
+
+            combobox = ComboBox,
+            TypeObject = ComboBox,
+            textbox = TextBox,
+            edit = TextBox,
+            FieldZero = TextBox,
+            Field1 = TextBox
         } ;
 
         /// <summary>
@@ -766,7 +773,12 @@ namespace LorvoRa
             /// <summary> Bottom center alignment. </summary>
             BottomCenter, 
             /// <summary> Bottom right alignment. </summary>
-            BottomRight
+            BottomRight,
+            MiddleLeft = CenterLeft,
+            MiddleCenter = CenterCenter,
+            MiddleRight = CenterRight,
+            Center = CenterCenter,
+            Right = CenterRight
         };
     }
 }

@@ -12,7 +12,7 @@ namespace LorvoRa
 	// /////////////////////////////
 	public class MessageDlg : Form 
 	{
-		private Button _noBtn;
+		private System.Windows.Forms.Button _noBtn;
 		private MessageCtrl _control;
 		private Timer _timer;
 	
@@ -55,7 +55,7 @@ namespace LorvoRa
 
 			_control= new MessageCtrl(text, style, wrap);
 
-			_noBtn= new Button();
+			_noBtn= new System.Windows.Forms.Button();
 			_noBtn.Visible= false;
 
 			_control.Location= new Point(0, 0);
@@ -107,7 +107,7 @@ namespace LorvoRa
 
 			_control= new MessageCtrl(text, style, wrap);
 
-			_noBtn= new Button();
+			_noBtn= new System.Windows.Forms.Button();
 			_noBtn.Visible= false;
 			Controls.Add(_noBtn);
 
@@ -173,7 +173,7 @@ namespace LorvoRa
 			_control= new MessageCtrl(text, style, wrap);
 			_control.UseCloseBtn= false;
 
-			_noBtn= new Button();
+			_noBtn= new System.Windows.Forms.Button();
 			_noBtn.Visible= false;
 			Controls.Add(_noBtn);
 
@@ -218,6 +218,16 @@ namespace LorvoRa
 			// notify dlg when it gets activated
 			Activated += new System.EventHandler(MessageDlgActivated);
 		}
+
+		/// <summary>
+		/// The same dialogs with the style given by one of the names below.
+		/// </summary>
+		public MessageDlg(string text, Enum style, bool wrap)
+			: this(text, Convert.ToInt32(style), wrap) {}
+		public MessageDlg(string text, Enum style, bool wrap, Rectangle pRect)
+			: this(text, Convert.ToInt32(style), wrap, pRect) {}
+		public MessageDlg(string text, Enum style, bool wrap, Rectangle pRect, int timeToLive, int width, int height)
+			: this(text, Convert.ToInt32(style), wrap, pRect, timeToLive, width, height) {}
 
 		#region "Properties"
 
@@ -345,5 +355,18 @@ namespace LorvoRa
 		}
 
 		#endregion // Events
+
+		#region "Style names"
+		// Style codes (MessageCtrl): 0 OK/Cancel, 1 OK, 2 no buttons, 3 Yes/No, 4 single OK,
+		// 5 Retry/Cancel, 6 no buttons at a fixed size, 7 Cancel only.
+		public enum MessageType { Confirm = 0, Warning = 0, Query = 3, Error = 4 }
+		public enum MessageDlgType { RESULT_OK = 4, YES_NO = 3, RESULT_RETRY_CANCEL = 5, CHECKING_OPTION = 6 }
+		public enum Mode { OK = 4 }
+		public enum Button { OK = 4, Close = 4, YesNo = 3, Retry = 5 }
+		public enum Buttons { YesNo = 3 }
+		public enum DlgType { OKCANCEL = 0, okay = 4 }
+		#endregion
 	}
+
+	public enum MessageDlgButtons { YesNo = 3, mdbOk = 4 }
 }

@@ -21,7 +21,14 @@ namespace LorvoRa
       undoNo,
       cancel,
       cancelYes,
-      cancelNo
+      cancelNo,
+      // Results of the owner's own handlers; the buttons never raise them.
+      close,
+      Layout,
+      UpdateUpgradeOS,
+      OK = ok,
+      Undo = undo,
+      Cancel = cancel
     }
 
     private SSMBaseButton _okButton;

@@ -147,7 +147,11 @@ namespace LorvoRa
 			none,
 			left,
 			right,
-			center
+			center,
+			Left = left,
+			Right = right,
+			Both = center,
+			Up = center
 		}
 
 		#endregion
