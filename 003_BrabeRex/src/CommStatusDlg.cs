@@ -98,11 +98,11 @@ namespace BrabeRex
         // Smaller font, nudged two pixels down, so the speed sits beside the serial label.
         BaseGlobals.DrawString(g, "(" + _speedStr + ")", new Font("Tahoma",7,FontStyle.Regular), color, 105, 55, false);
       }
-      else if (QUATEVODriver.SettingsStruct._portType == CommType.EnetTCPIP)
+      else if (QUATEVODriver.SettingsStruct._portType == CommType.Network)
       {
         BaseGlobals.DrawString(g, QUATEVOStrings.STR("tcp/ip"), _font, color, 70, 53, false);
       }
-      else if (QUATEVODriver.SettingsStruct._portType == CommType.EnetVirtual)
+      else if (QUATEVODriver.SettingsStruct._portType == CommType.Virtual)
       {
         BaseGlobals.DrawString(g, QUATEVOStrings.STR("virtual"), _font, color, 70, 53, false);
       }

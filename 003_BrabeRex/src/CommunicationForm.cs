@@ -317,7 +317,7 @@ namespace BrabeRex
 			_prevCommStatus = CommStatus.Unknown;
 			_monitorState = CommStatus.Unknown;
 			_monitorUpdate = false;
-			_settings = new WxCommPort.WxCommSettingsStruct(CommType.COM);
+			_settings = new WxCommPort.WxCommSettingsStruct(CommType.Serial);
 
 			// Ports are listed before settings are read so the saved port name can be matched
 			// against the list.
@@ -501,12 +501,12 @@ namespace BrabeRex
 		/// <param name="e">event parameters</param>
 		private void AdvancedBtnClick(object sender, EventArgs e)
 		{
-			CommType type = CommType.COM;
+			CommType type = CommType.Serial;
 
 			if(_type == QUATEVOStrings.STR("Serial")) 
-				type = CommType.COM;
+				type = CommType.Serial;
 			if(_type == QUATEVOStrings.STR("Internet"))
-				type = CommType.NET;
+				type = CommType.Network;
 			if(_type == QUATEVOStrings.STR("Modem"))
 				type = CommType.Modem;
 
@@ -1034,7 +1034,7 @@ namespace BrabeRex
 				QUATEVODriver._chDiscoveryRanges[2] = 0;
 
 				// Only serial-style ports need a COM name. Internet and Simulator skip this check.
-				if (_settings._portType == CommType.COM || _settings._portType == CommType.Modem)
+				if (_settings._portType == CommType.Serial || _settings._portType == CommType.Modem)
 				{
 					if (ValidateCommPort() == false)
 					{
@@ -1182,7 +1182,7 @@ namespace BrabeRex
 				// SaveSettingsToRegistry and the COM/Modem check in ConnectBtnClick read _portType
 				// before GetCommFormSettings sets it again, so they depend on the form having been
 				// repainted since the last tab change.
-				_settings._portType = CommType.COM;
+				_settings._portType = CommType.Serial;
 			}
 			else
 			{
@@ -1202,7 +1202,7 @@ namespace BrabeRex
 
 				BaseGlobals.DrawString(g, QUATEVOStrings.STR("Internet"), font, text, 63+extraOffset, 36, true);
 				BaseGlobals.DrawIcon(g, tmpIcon2, 76, 10, true);
-				_settings._portType = CommType.NET;
+				_settings._portType = CommType.Network;
 			}
 			else
 			{
@@ -1222,7 +1222,7 @@ namespace BrabeRex
 
 				BaseGlobals.DrawString(g, QUATEVOStrings.STR("Virtual"), font, text, 125+extraOffset, 36, true);
 				BaseGlobals.DrawIcon(g, tmpIcon3, 130, 11, true);
-				_settings._portType = CommType.VIRTUAL;
+				_settings._portType = CommType.Virtual;
 
 			}
 			else
@@ -1645,11 +1645,11 @@ namespace BrabeRex
 			// communication engine
 			if (_type == QUATEVOStrings.STR("Serial"))
 			{
-				_settings._portType = CommType.COM;
+				_settings._portType = CommType.Serial;
 			}
 			else if (_type == QUATEVOStrings.STR("Internet"))
 			{
-				_settings._portType = CommType.NET;
+				_settings._portType = CommType.Network;
 			}
 			else if (_type == QUATEVOStrings.STR("Modem"))
 			{
@@ -1657,12 +1657,12 @@ namespace BrabeRex
 			}
 			else if (_type == QUATEVOStrings.STR("Simulator"))
 			{
-				_settings._portType = CommType.VIRTUAL;
+				_settings._portType = CommType.Virtual;
 
 			}
 			else
 			{
-				_settings._portType = CommType.COM; // error condition
+				_settings._portType = CommType.Serial; // error condition
 			}
 
 			// Every connection starts with ChannelA as its target. Only Multi-drop replaces it,
@@ -1752,7 +1752,7 @@ namespace BrabeRex
 			_settings._portNum.Port = _ipPortBox.FieldValues[0];
 			_settings._phoneNum.Number = _phoneText.Text;
  
-			if (CommType.VIRTUAL == _settings._portType)
+			if (CommType.Virtual == _settings._portType)
 			{
 				if (_browseSimulation.FilePath == "")
 				{
@@ -2210,7 +2210,7 @@ namespace BrabeRex
 			_settings._rxBufSize = 0;
 			switch (_settings._portType)
 			{
-				case CommType.COM:
+				case CommType.Serial:
 					sTmp = baseReg.GetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "AddedDelay");
 					rxBuf = baseReg.GetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "BufferSize");
 					break;
@@ -2220,7 +2220,7 @@ namespace BrabeRex
 					if(baseReg.GetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Modem", "DialMode") == "Manual")
 						_settings._dialMethod = ModemComm.Dial.Manual;
 					break;
-				case CommType.NET:
+				case CommType.Network:
 					sTmp = baseReg.GetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Network", "AddedDelay");
 					rxBuf = baseReg.GetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Network", "BufferSize");
 					break;
@@ -2252,7 +2252,7 @@ namespace BrabeRex
 			{
 				if (strTmp == "Hardware")
 				{
-					_settings._portFlow = SerialComm.Handshake.Hardware;
+					_settings._portFlow = SerialComm.Handshake.RequestToSend;
 				}
 			}
 																  
@@ -2542,11 +2542,11 @@ namespace BrabeRex
 			// their stored values.
 			switch (_settings._portType)
 			{
-				case CommType.COM:
+				case CommType.Serial:
 					baseReg.SetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "Port", _portCombo.Text);
 					baseReg.SetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "Baud", _baudCombo.Text);
 					break;
-				case CommType.NET:
+				case CommType.Network:
 					baseReg.SetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Network", "IPAddress", _ipAddrBox.Text);
 					baseReg.SetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Network", "PortNumber", _ipPortBox.Text);
 					break;
@@ -2555,7 +2555,7 @@ namespace BrabeRex
 					baseReg.SetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Modem", "Port", _phonePortCombo.Text);
 					baseReg.SetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Modem", "Baud", _phoneBaudCombo.Text);
 					break;
-				case CommType.VIRTUAL:
+				case CommType.Virtual:
 					baseReg.SetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\Simulator", "RecentSimulation", _browseSimulation.FilePath);
 					break;
 			}

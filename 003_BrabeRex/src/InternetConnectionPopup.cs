@@ -93,7 +93,7 @@ namespace BrabeRex
 
             // The settings are copied field by field into a new Internet-type struct, so the
             // caller's struct is not written to here.
-            _settings = new WxCommPort.WxCommSettingsStruct(CommType.Internet);
+            _settings = new WxCommPort.WxCommSettingsStruct(CommType.Network);
             _settings._portByteSize = settings._portByteSize;
             _settings._portFlow = settings._portFlow;
             _settings._portName = settings._portName;

@@ -5,9 +5,9 @@ using System.Drawing;
 using System.Threading;
 using System.Reflection;
 using WxCommunication;
-using WxCommunication.SerialComm;
-using WxCommunication.WxCommPort;
-using WxCommunication.ModemComm;
+using static WxCommunication.SerialComm;
+using static WxCommunication.WxCommPort;
+using static WxCommunication.ModemComm;
 using QUATEVOLanguage;
 using LorvoRa;
 using QUATEVOProtocol;
@@ -95,14 +95,14 @@ namespace BrabeRex
 				_portStr = QUATEVOStrings.STR("Port") + ": " + _settings._portName;
 			}
 
-			if (_settings._portBaud == Baud.auto)
+			if (_settings._portBaud == Baud.bpsAuto)
 			{
 				_baudStr = QUATEVOStrings.STR("Baud: auto-detect");
 			}
 			else
 			{
-				// Strips the first three characters of the enum name, so BaudRate9600 becomes
-				// "Rate9600" and the line reads "Baud: Rate9600 bps".
+				// Strips the "bps" prefix of the enum name, so bps9600 becomes "9600" and the
+				// line reads "Baud: 9600 bps".
 				_baudStr = QUATEVOStrings.STR("Baud") + ": " + _settings._portBaud.ToString().Remove(0, 3) + " " + QUATEVOStrings.STR("bps");
 			}
 
@@ -223,15 +223,15 @@ namespace BrabeRex
             {
                 if (_baudRatesArr == null)
                 {
-				if (_settings._portBaud != Baud.none)
+				if (_settings._portBaud != Baud.bpsNone)
 				{
-					if (_settings._portBaud == Baud.auto)
+					if (_settings._portBaud == Baud.bpsAuto)
 					{
-                            _baudRatesArr = new Baud[]{ Baud.BaudRate9600
-                                                      , Baud.BaudRate19200
-                                                      , Baud.BaudRate38400
-                                                      , Baud.BaudRate57600
-                                                      , Baud.BaudRate115200};
+                            _baudRatesArr = new Baud[]{ Baud.bps9600
+                                                      , Baud.bps19200
+                                                      , Baud.bps38400
+                                                      , Baud.bps57600
+                                                      , Baud.bps115200};
 						}
 						else
 						{
@@ -241,11 +241,11 @@ namespace BrabeRex
 					}
 					else
 					{
-                        _baudRatesArr = new Baud[]{ Baud.BaudRate9600
-                                                  , Baud.BaudRate19200
-                                                  , Baud.BaudRate38400
-                                                  , Baud.BaudRate57600
-                                                  , Baud.BaudRate115200};
+                        _baudRatesArr = new Baud[]{ Baud.bps9600
+                                                  , Baud.bps19200
+                                                  , Baud.bps38400
+                                                  , Baud.bps57600
+                                                  , Baud.bps115200};
 					}
                 }
 

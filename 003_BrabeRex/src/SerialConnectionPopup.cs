@@ -77,7 +77,7 @@ namespace BrabeRex
 			this.Height = 136;
 			base.PaintBackgroundFirst = false;
 			
-			_settings = new WxCommPort.WxCommSettingsStruct(CommType.TYPE_SERIAL);
+			_settings = new WxCommPort.WxCommSettingsStruct(CommType.Serial);
 			_settings._portBaud = settings._portBaud;
 			_settings._portByteSize = settings._portByteSize;
 			_settings._portFlow = settings._portFlow;

@@ -1401,27 +1401,27 @@ namespace BrabeRex
 					switch(baudListId)
 					{
 						case 0:
-							QUATEVOProtocol.QUATEVODriver.AdjustSerialBaudrate(WxCommunication.SerialComm.Baud.Baud9600);
+							QUATEVOProtocol.QUATEVODriver.AdjustSerialBaudrate(WxCommunication.SerialComm.Baud.bps9600);
 							baseReg.SetString(LorvoRa.BaseRegistry.mainKey.HKEY_CURRENT_USER, 
 								"Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "Baud", "9600 bps");
 							break;
 						case 1:
-							QUATEVOProtocol.QUATEVODriver.AdjustSerialBaudrate(WxCommunication.SerialComm.Baud.Baud19200);
+							QUATEVOProtocol.QUATEVODriver.AdjustSerialBaudrate(WxCommunication.SerialComm.Baud.bps19200);
 							baseReg.SetString(LorvoRa.BaseRegistry.mainKey.HKEY_CURRENT_USER, 
 								"Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "Baud", "19200 bps");
 							break;
 						case 2:
-							QUATEVOProtocol.QUATEVODriver.AdjustSerialBaudrate(WxCommunication.SerialComm.Baud.Baud38400);
+							QUATEVOProtocol.QUATEVODriver.AdjustSerialBaudrate(WxCommunication.SerialComm.Baud.bps38400);
 							baseReg.SetString(LorvoRa.BaseRegistry.mainKey.HKEY_CURRENT_USER, 
 								"Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "Baud", "38400 bps");
 							break;
 						case 3:
-							QUATEVOProtocol.QUATEVODriver.AdjustSerialBaudrate(WxCommunication.SerialComm.Baud.Baud57600);
+							QUATEVOProtocol.QUATEVODriver.AdjustSerialBaudrate(WxCommunication.SerialComm.Baud.bps57600);
 							baseReg.SetString(LorvoRa.BaseRegistry.mainKey.HKEY_CURRENT_USER, 
 								"Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "Baud", "57600 bps");
 							break;
 						case 4:
-							QUATEVOProtocol.QUATEVODriver.AdjustSerialBaudrate(WxCommunication.SerialComm.Baud.Baud115200);
+							QUATEVOProtocol.QUATEVODriver.AdjustSerialBaudrate(WxCommunication.SerialComm.Baud.bps115200);
 							baseReg.SetString(LorvoRa.BaseRegistry.mainKey.HKEY_CURRENT_USER, 
 								"Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "Baud", "115200 bps");
 							// The date field is "MM.DD.YR" as built in FetchSensorVersion, so 0-2

@@ -467,10 +467,10 @@ namespace QUATEVOJobs
 			_settings._rxTerminator= 0;
 			_settings._rxTimeout   = 300;
 
-			_settings._portFlow    = SerialComm.Handshake.NONE;
-			_settings._portParity  = SerialComm.Parity.NONE;
+			_settings._portFlow    = SerialComm.Handshake.None;
+			_settings._portParity  = SerialComm.Parity.None;
 			_settings._portByteSize= (uint)SerialComm.ByteSize.SIZE8;
-			_settings._portStopBits= SerialComm.StopBits.STOP1;
+			_settings._portStopBits= SerialComm.StopBits.One;
 			
 			_settings._txBufSize   = 1024;
 			_settings._txEscapeChar= 0;
@@ -721,22 +721,22 @@ namespace QUATEVOJobs
 			switch (_baud)
 			{
 				case "9600 bps":
-					_settings._portBaud = SerialComm.Baud.BAUD9600;
+					_settings._portBaud = SerialComm.Baud.bps9600;
 					break;
 				case "19200 bps":
-					_settings._portBaud = SerialComm.Baud.BAUD19200;
+					_settings._portBaud = SerialComm.Baud.bps19200;
 					break;
 				case "38400 bps":
-					_settings._portBaud = SerialComm.Baud.BAUD38400;
+					_settings._portBaud = SerialComm.Baud.bps38400;
 					break;
 				case "57600 bps":
-					_settings._portBaud = SerialComm.Baud.BAUD57600;
+					_settings._portBaud = SerialComm.Baud.bps57600;
 					break;
 				case "115200 bps":
-					_settings._portBaud = SerialComm.Baud.BAUD115200;
+					_settings._portBaud = SerialComm.Baud.bps115200;
 					break;
 				default:
-					_settings._portBaud = SerialComm.Baud.BAUD9600;
+					_settings._portBaud = SerialComm.Baud.bps9600;
 					break;
 			}
 			

@@ -43,7 +43,7 @@ namespace QUATEVOJobs
             _wxComm = new WxCommPort();
             _wxComm.TxTerminator = 0x00;
             _wxComm.RxTerminator = 0x00;
-            _wxComm.PortType = WxCommunication.CommType.commNotDefined;
+            _wxComm.PortType = WxCommunication.CommType.NotDefined;
 
             _isOpen = false;
             _dataPort = PushCfg.undefined;
@@ -229,7 +229,7 @@ namespace QUATEVOJobs
             get { return _wxComm.SettingsStruct; }
             set
             {
-                if (value._portType == CommType.commNetwork)
+                if (value._portType == CommType.Network)
                 {
                     _wxComm.SettingsStruct = value;
                 }
@@ -420,7 +420,7 @@ namespace QUATEVOJobs
             {
                 QUATEVODriver.LastError = 1015;
 
-                if (_wxComm.LastError != WxError.noerror)
+                if (_wxComm.LastError != WxError.NO_ERROR)
                 {
                     QUATEVODriver.LastError = (int)_wxComm.LastError;
                 }
@@ -637,7 +637,7 @@ namespace QUATEVOJobs
                     }
                 }
                 // Any port error during the payload or CRC reads discards the packet.
-                if (_wxComm.LastError != WxError.noerror)
+                if (_wxComm.LastError != WxError.NO_ERROR)
                 {
                     QUATEVODriver.LastError = (int)_wxComm.LastError;
                     return null;

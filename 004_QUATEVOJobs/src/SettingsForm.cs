@@ -735,21 +735,21 @@ namespace QUATEVOJobs
 		{
 			switch (baudRate)
 			{
-				case SerialComm.Baud._9600:
+				case SerialComm.Baud.bps9600:
 					return 0;
-				case SerialComm.Baud._19200:
+				case SerialComm.Baud.bps19200:
 					return 1;
-				case SerialComm.Baud._38400:
+				case SerialComm.Baud.bps38400:
 					return 2;
-				case SerialComm.Baud._57600:
+				case SerialComm.Baud.bps57600:
 					return 3;
-				case SerialComm.Baud._115200:
+				case SerialComm.Baud.bps115200:
 					return 4;
-				case SerialComm.Baud._230400:
+				case SerialComm.Baud.bps230400:
 					return 5;
-				case SerialComm.Baud._460800:
+				case SerialComm.Baud.bps460800:
 					return 6;
-				case SerialComm.Baud._921600:
+				case SerialComm.Baud.bps921600:
 					return 7;
 				default:
 					return -1;
@@ -829,13 +829,12 @@ namespace QUATEVOJobs
 					_idBox.InputString = _config0Msg.MultiDropID.Trim().PadLeft(4, '0');
 					_descriptionBox.Text = _config0Msg.Description.Trim();
 					_locationBox.Text = _config0Msg.Location.Trim();
-					// The cur fields hold combo indexes, while the orig fields below hold the enum
-					// value as an int. The comparison at save time relies on the two numberings
-					// matching.
+					// The cur and orig fields both hold combo indexes, so the comparison at save
+					// time sees only a changed rate.
 					_curRS232Baud = _rs232BaudCombo.SelectedIndex = (baudIndex = BaudIndex(_config0Msg.RS232_BaudRate));
 					_curRS485Baud = _rs485BaudCombo.SelectedIndex = (baudIndex = BaudIndex(_config0Msg.RS485_BaudRate));
-					_origRS485Baud = (int)_config0Msg.RS485_BaudRate;
-					_origRS232Baud = (int)_config0Msg.RS232_BaudRate;
+					_origRS485Baud = BaudIndex(_config0Msg.RS485_BaudRate);
+					_origRS232Baud = BaudIndex(_config0Msg.RS232_BaudRate);
 				}
 				else
 				{
@@ -1285,7 +1284,7 @@ namespace QUATEVOJobs
 		{
 			bool change = false;
 			int newBaud = -1;
-			SerialComm.Baud saveBaud = SerialComm.Baud._9600;     //default initialization only
+			SerialComm.Baud saveBaud = SerialComm.Baud.bps9600;     //default initialization only
 			string baudKeyValue = QUATEVOStrings.STR("9600 bps");    //default initialization only
 
 			if (int.Parse(_rs232DelayBox.InputString) < 0 || int.Parse(_rs485DelayBox.InputString) < 2)
@@ -1533,9 +1532,9 @@ namespace QUATEVOJobs
 						_curRS232Baud = _rs232BaudCombo.SelectedIndex;
 						_curRS485Baud = _rs485BaudCombo.SelectedIndex;
 
-						// These casts use the combo index as the SerialComm.Baud value, so the
-						// enum must number 9600 to 115200 as 0 to 4, the same order BaudIndex
-						// returns.
+						// These casts use the combo index as the SerialComm.Baud value; the S1
+						// setter writes a value that names no rate as its digit, which is the
+						// index BaudIndex returns.
 						configMsg.RS232_BaudRate = (SerialComm.Baud)_rs232BaudCombo.SelectedIndex;
 						configMsg.RS485_BaudRate = (SerialComm.Baud)_rs485BaudCombo.SelectedIndex;
 
@@ -1565,23 +1564,23 @@ namespace QUATEVOJobs
 							switch (newBaud)
 							{
 								case 0:
-									saveBaud = SerialComm.Baud._9600;
+									saveBaud = SerialComm.Baud.bps9600;
 									baudKeyValue = QUATEVOStrings.STR("9600 bps");
 									break;
 								case 1:
-									saveBaud = SerialComm.Baud._19200;
+									saveBaud = SerialComm.Baud.bps19200;
 									baudKeyValue = QUATEVOStrings.STR("19200 bps");
 									break;
 								case 2:
-									saveBaud = SerialComm.Baud._38400;
+									saveBaud = SerialComm.Baud.bps38400;
 									baudKeyValue = QUATEVOStrings.STR("38400 bps");
 									break;
 								case 3:
-									saveBaud = SerialComm.Baud._57600;
+									saveBaud = SerialComm.Baud.bps57600;
 									baudKeyValue = QUATEVOStrings.STR("57600 bps");
 									break;
 								case 4:
-									saveBaud = SerialComm.Baud._115200;
+									saveBaud = SerialComm.Baud.bps115200;
 									baudKeyValue = QUATEVOStrings.STR("115200 bps");
 									break;
 								default:

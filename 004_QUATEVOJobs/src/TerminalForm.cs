@@ -401,7 +401,7 @@ namespace QUATEVOJobs
 			}
 			else
 			{
-				_port.PortType = CommType.SERIAL;
+				_port.PortType = CommType.Serial;
 
 				Cursor.Current = Cursors.WaitCursor;
 				
@@ -498,7 +498,7 @@ namespace QUATEVOJobs
 				byte[] buffer = new byte[(int)bufSize];
 				String rxData = "";
 
-				int numBytes = _port.Receive(ref buffer, count);
+				int numBytes = _port.Receive(out buffer, count);
 
 				// A result of -1 means the byte count is taken from NumBytesRecvd instead.
 				if (numBytes == -1)
@@ -764,7 +764,7 @@ namespace QUATEVOJobs
         public void GetRegistrySerialSettings()
 		{
 			// set up port defaults
-			_port.PortType = CommType.SERIAL;
+			_port.PortType = CommType.Serial;
 			_port.RxBufSize = (uint) 1024;
 			_port.RxEscapeChar = (byte) 0;
 			_port.RxTerminator = (byte) 0;
@@ -819,22 +819,22 @@ namespace QUATEVOJobs
 			switch (_baud)
 			{
 				case "9600 bps":
-					_port.PortBaud = SerialComm.Baud.BAUD9600;
+					_port.PortBaud = SerialComm.Baud.bps9600;
 					break;
 				case "19200 bps":
-					_port.PortBaud = SerialComm.Baud.BAUD19200;
+					_port.PortBaud = SerialComm.Baud.bps19200;
 					break;
 				case "38400 bps":
-					_port.PortBaud = SerialComm.Baud.BAUD38400;
+					_port.PortBaud = SerialComm.Baud.bps38400;
 					break;
 				case "57600 bps":
-					_port.PortBaud = SerialComm.Baud.BAUD57600;
+					_port.PortBaud = SerialComm.Baud.bps57600;
 					break;
 				case "115200 bps":
-					_port.PortBaud = SerialComm.Baud.BAUD115200;
+					_port.PortBaud = SerialComm.Baud.bps115200;
 					break;
 				default:
-					_port.PortBaud = SerialComm.Baud.BAUD9600;
+					_port.PortBaud = SerialComm.Baud.bps9600;
 					break;
 			}
 
@@ -843,13 +843,13 @@ namespace QUATEVOJobs
 			{
 		
 				case "Hardware":
-					_port.PortFlow = SerialComm.Handshake.HARDWARE;
+					_port.PortFlow = SerialComm.Handshake.RequestToSend;
 					break;
 				case "None":
-					_port.PortFlow = SerialComm.Handshake.NONE;
+					_port.PortFlow = SerialComm.Handshake.None;
 					break;
 				default:
-					_port.PortFlow = SerialComm.Handshake.NONE;
+					_port.PortFlow = SerialComm.Handshake.None;
 					break;
 			}
 
@@ -857,22 +857,22 @@ namespace QUATEVOJobs
 			switch (_parity)
 			{
 				case "None":
-					_port.PortParity = SerialComm.Parity.NONE;
+					_port.PortParity = SerialComm.Parity.None;
 					break;
 				case "Even":
-					_port.PortParity = SerialComm.Parity.EVEN;
+					_port.PortParity = SerialComm.Parity.Even;
 					break;
 				case "Odd":
-					_port.PortParity = SerialComm.Parity.ODD;
+					_port.PortParity = SerialComm.Parity.Odd;
 					break;
 				case "Mark":
-					_port.PortParity = SerialComm.Parity.MARK;
+					_port.PortParity = SerialComm.Parity.Mark;
 					break;
 				case "Space":
-					_port.PortParity = SerialComm.Parity.SPACE;
+					_port.PortParity = SerialComm.Parity.Space;
 					break;
 				default:
-					_port.PortParity = SerialComm.Parity.NONE;
+					_port.PortParity = SerialComm.Parity.None;
 					break;
 			}
 
@@ -900,17 +900,17 @@ namespace QUATEVOJobs
 			switch (_stopBits)
 			{
 				case "1":
-					_port.PortStopBits = SerialComm.StopBits.STOP1BIT;
+					_port.PortStopBits = SerialComm.StopBits.One;
 					break;
 				// A setting of 1.5 stop bits is applied as one stop bit.
 				case "1.5":
-					_port.PortStopBits = SerialComm.StopBits.STOP1BIT;
+					_port.PortStopBits = SerialComm.StopBits.One;
 					break;
 				case "2":
-					_port.PortStopBits = SerialComm.StopBits.STOP2BITS;
+					_port.PortStopBits = SerialComm.StopBits.Two;
 					break;
 				default:
-					_port.PortStopBits = SerialComm.StopBits.STOP1BIT;
+					_port.PortStopBits = SerialComm.StopBits.One;
 					break;
 			}
 		}
