@@ -13,8 +13,14 @@ namespace QUATEVOProtocol
 		/// <summary>
 		/// The enum ordinal is sent as one ASCII digit.
 		/// </summary>
-		public enum IDType {normal, temp, old_temp}   // 0, 1, 2
-		public enum SlotSelect {last_char, third_char, second_char, first_char} // 0, 1, 2, 3
+		public enum IDType {normal, temp, old_temp, ID = normal, SerialNumber = normal}   // 0, 1, 2
+		public enum SlotSelect {last_char, third_char, second_char, first_char, SlotA = last_char, SensorSelect = last_char} // 0, 1, 2, 3
+		/// <summary>
+		/// Asks for the sensor's own ID.
+		/// </summary>
+		public B0_BroadcastRequestMultidropIDMsg() : this(IDType.normal, SlotSelect.last_char)
+		{
+		}
 		public B0_BroadcastRequestMultidropIDMsg(IDType useID, SlotSelect slot) 
 		{
 			Z0Packet p = this.RequestPacket;

@@ -23,7 +23,7 @@ namespace QUATEVOProtocol
 		public CommInfoStruct()
 		{
 			// These placeholder strings are shown until a connection fills in real values.
-			_status = CommStatus.disconnected;
+			_status = CommStatus.Disconnected;
 			_deviceId = "----";
 			_speed = "----- bps";
 			_duration = "00:00:00";

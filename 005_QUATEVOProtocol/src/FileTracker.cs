@@ -131,9 +131,9 @@ namespace QUATEVOProtocol
 				// is then applied unscaled.
 				if (metric)
 					_distance = _distance * 3.2803F ;
-				// Outbound adds the stop-bar distance and inbound subtracts it. For example, 50
+				// Outbound (up) adds the stop-bar distance and inbound subtracts it. For example, 50
 				// with a stop bar of 20 gives 70 outbound and 30 inbound.
-				if(beamDirection == SensorSetupInfo.BeamDirection.outbound)
+				if(beamDirection == SensorSetupInfo.BeamDirection.up)
 					_distance = distanceToStopBar + _distance ;
 				else
 					_distance = _distance - distanceToStopBar  ;

@@ -1,4 +1,3 @@
-using StiLocalization;
 
 namespace QUATEVOProtocol
 {

@@ -14,7 +14,9 @@ namespace QUATEVOProtocol
 			port1 = (int)'F',
 			ExpA = (int) 'A',
 			port2 = (int) 'S',
-			ExpB = (int) 'B'
+			ExpB = (int) 'B',
+			PortA = port1,	// "Port 1" in the settings screen
+			PortB = port2	// "Port 2"
 		}
 
 		private char _msgType ;

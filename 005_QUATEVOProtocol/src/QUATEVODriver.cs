@@ -291,7 +291,7 @@ namespace QUATEVOProtocol
 			}
 			set
 			{
-				if (value._portType == CommType.SIM)
+				if (value._portType == CommType.Virtual)
 				{
 					_execution._wxComm.SettingsStruct = value;
 				}
@@ -444,7 +444,7 @@ namespace QUATEVOProtocol
 			SettingsStruct._netAddress.AddressString = SettingsStruct._netAddress.AddressString.Trim();
 
 			res = 0;
-			if (settings._portType == CommType.SIM)
+			if (settings._portType == CommType.Virtual)
 			{
 				// When the simulator is already running, res stays 0, so the call reports failure
 				// and _isOpen is cleared.
@@ -492,7 +492,7 @@ namespace QUATEVOProtocol
 			res = 0;
 			// The branch follows the port type currently in use, not the settings passed to the
 			// last OpenPort.
-			if (_execution._wxComm.PortType == CommType.SIM)
+			if (_execution._wxComm.PortType == CommType.Virtual)
 			{
 				if (_simulator.IsRunning)
 				{
@@ -522,12 +522,12 @@ namespace QUATEVOProtocol
 			_mutex.WaitOne();
 			// The error is reset on each request so an earlier failure does not carry over into
 			// this result.
-			_commErrors.LastError = (int)WxError.None;
+			_commErrors.LastError = (int)WxError.NO_ERROR;
 			Z0Packet rply = new Z0Packet(PacketMode.response);
 			byte[] rgwch_rply = new byte[256];
-			WxError wx_err = WxError.None;
+			WxError wx_err = WxError.NO_ERROR;
 
-			if (_execution._wxComm.PortType == CommType.SIM)
+			if (_execution._wxComm.PortType == CommType.Virtual)
 			{
 				wx_err = _simulator.ProcessRequest(request, ref rgwch_rply);
 			}
@@ -545,8 +545,8 @@ namespace QUATEVOProtocol
 			// A closed connection yields a null reply even when bytes came back. Callers must
 			// check for null before reading the payload.
 			if (rgwch_rply.Length == 0 ||
-				wx_err == WxError.ConnectionClosed || 
-				wx_err == WxError.UnexpectedConnectionClosing)
+				wx_err == WxError.CONNECTION_CLOSED || 
+				wx_err == WxError.UNEXPECTED_CONNECTION_CLOSING)
 			{
 				rply = null;
 			}
@@ -567,7 +567,7 @@ namespace QUATEVOProtocol
 
 			code = (int)(_commErrors.LastError = (int)wx_err);
 
-			if (_commErrors.LastError != (int)WxError.None)
+			if (_commErrors.LastError != (int)WxError.NO_ERROR)
 			{
 				// The error log records the failing command by the first two header characters.
 				string aa = new string(request.Header[0], 1);

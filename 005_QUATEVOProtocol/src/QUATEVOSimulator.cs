@@ -185,15 +185,25 @@ namespace QUATEVOProtocol
 
 			// Create a new sensor configuration object.
 			if (File.Exists(name)) {
-				_sensorConfig = new SS200SensorConfig(name);
+				try {
+					_sensorConfig = new SS200SensorConfig(name);
+				} catch {
+					_lastError = CommErrors.SS200_SIMULATE_INVALIDFILE;
+					return -1;
+				}
 				if (!_sensorConfig._supportedVersion) {
 					_lastError = (int) WxError.FILE_VERSION_NOT_SUPPORTED;
 					return -1;
 				}
 			} else {
 				_sensorConfig = new SS200SensorConfig();
-				_sensorConfig.SaveConfigToFile(name);
+				if (!SaveConfig()) {
+					_lastError = CommErrors.SS200_SIMULATE_FILECREATION;
+					return -1;
+				}
 			}
+			// The file tells the edition of the virtual sensor.
+			QUATEVODriver._sensorEdition = _sensorConfig._loadedVersion;
 
 
 			_modeTimer					= new System.Windows.Forms.Timer();
@@ -1546,8 +1556,7 @@ namespace QUATEVOProtocol
 		 * packet with the simulated data for that request.
 		 ***************************************************************/
 		public WxError ProcessRequest(Z0Packet request, ref byte[] rxBuf) {
-			// A null rxBuf gets no response. Headers that are not recognised succeed but leave
-			// rxBuf as it was.
+			// A null rxBuf gets no response. Headers that are not recognised succeed.
 			if (rxBuf == null) {
 				return WxError.UNAVAILABLE;
 			}
@@ -1617,15 +1626,20 @@ namespace QUATEVOProtocol
 				// simulator specific commands being tested for possible inclusion in the actual driver
 				case "D0Default":		// default the sensor
 					return D0DefaultResponse(request, ref rxBuf);
+				case "B0":
+					return B0Response(request, ref rxBuf);
 
+				// Commands with no effect on the virtual sensor (multidrop, simple protocol,
+				// firewall, push, reset, upgrade) are acknowledged.
 				default:
+					FormatResult("Success", ref rxBuf, false);
 					return WxError.NO_ERROR;
 			}
 		}
 		private WxError X5Response(Z0Packet request, ref byte[] rxBuf) {
 		
 			if (request.Payload.Length == 0) {
-				FormatResult("X5Success", ref rxBuf, false);
+				FormatResult("Success", ref rxBuf, false);
 				return WxError.NO_ERROR;
 			}
 			return WxError.BAD_PACKET;
@@ -1633,7 +1647,7 @@ namespace QUATEVOProtocol
 		private WxError XCResponse(Z0Packet request, ref byte[] rxBuf) {
 		
 			if (request.Payload.Length == 0) {
-				FormatResult("XC0", ref rxBuf, false);
+				FormatResult("0", ref rxBuf, false);
 				return WxError.NO_ERROR;
 			}
 			return WxError.BAD_PACKET;
@@ -1665,7 +1679,7 @@ namespace QUATEVOProtocol
 			_sensorConfig._rs232Baud				= (int) configMsg.RS232_BaudRate;
 			_sensorConfig._rs485Baud				= (int) configMsg.RS485_BaudRate;
 			_sensorConfig._triggerSpeedTag			= configMsg.SpeedTag;
-			FormatResult("S1Success", ref rxBuf, false);
+			FormatResult("Success", ref rxBuf, false);
 			return WxError.NO_ERROR;
 		}
 		private WxError S01Response(Z0Packet request, ref byte[] rxBuf) {
@@ -1686,7 +1700,7 @@ namespace QUATEVOProtocol
 			_sensorConfig._units						= configMsg.Units;
 			_sensorConfig._pga							= configMsg.PGAControl;
 			_sensorConfig._pushSettings					= configMsg.PushSettingsControl;
-			FormatResult("S11Success", ref rxBuf, false);
+			FormatResult("Success", ref rxBuf, false);
 			return WxError.NO_ERROR;
 		}
 		private WxError S02Response(Z0Packet request, ref byte[] rxBuf) {
@@ -1717,7 +1731,7 @@ namespace QUATEVOProtocol
 			_sensorConfig._rs232Delay							= msg.RS232Delay;
 			_sensorConfig._rs485Delay							= msg.RS485Delay;
 			_sensorConfig._sourceMode							= msg.SourceMode;
-			FormatResult("S12Success", ref rxBuf, false);
+			FormatResult("Success", ref rxBuf, false);
 
 			return WxError.NO_ERROR;
 		}
@@ -1758,7 +1772,7 @@ namespace QUATEVOProtocol
 				if (_sensorConfig._currentMode == 0) {
 					_sensorConfig.ResetMotionThresholds();
 				}
-				FormatResult("SDSuccess", ref rxBuf, false);
+				FormatResult("Success", ref rxBuf, false);
 				return WxError.NO_ERROR;
 			}
 			return WxError.BAD_PACKET;
@@ -1766,11 +1780,11 @@ namespace QUATEVOProtocol
 		private WxError SEResponse(Z0Packet request, ref byte[] rxBuf) {
 		
 			if (request.Payload.Length == 0) {
-				if (_sensorConfig.SaveConfigToFile(_simulationName)) {
-					FormatResult("SESuccess", ref rxBuf, false);
+				if (SaveConfig()) {
+					FormatResult("Success", ref rxBuf, false);
 					return WxError.NO_ERROR;
 				} else {
-					FormatResult("SEFailure", ref rxBuf, false);
+					FormatResult("Failure", ref rxBuf, false);
 					return WxError.INVALID_SENSOR_STATE;
 				}
 			}
@@ -1779,7 +1793,7 @@ namespace QUATEVOProtocol
 		private WxError SHResponse(Z0Packet request, ref byte[] rxBuf) {
 		
 			if (request.Payload.Length == 0) {
-				FormatResult("SH" + _sensorConfig._currentPort, ref rxBuf, false);
+				FormatResult(_sensorConfig._currentPort, ref rxBuf, false);
 				return WxError.NO_ERROR;
 			}
 			return WxError.BAD_PACKET;
@@ -1808,12 +1822,12 @@ namespace QUATEVOProtocol
 				_sensorConfig._trackerMaxExtension		= msg.TrackerMaxExtension;
 				_sensorConfig._trackerPassingSpeed		= msg.TrackerPassingSpeed;
 
-				FormatResult("SM0Success", ref rxBuf, false);
+				FormatResult("Success", ref rxBuf, false);
 				return WxError.NO_ERROR;
 			} else {
 				// An empty payload still writes the success text into rxBuf, even though the
 				// return value reports BAD_PACKET.
-				FormatResult("SM0Success", ref rxBuf, false);
+				FormatResult("Success", ref rxBuf, false);
 				return WxError.BAD_PACKET;
 			}
 		}
@@ -1823,10 +1837,10 @@ namespace QUATEVOProtocol
 				SM1_SetADMotionThresholdsMsg msg		= new SM1_SetADMotionThresholdsMsg(request.Payload);
 				_sensorConfig._motionThresholds1		= msg.Thresholds1to60;
 
-				FormatResult("SM1Success", ref rxBuf, false);
+				FormatResult("Success", ref rxBuf, false);
 				return WxError.NO_ERROR;
 			} else {
-				FormatResult("SM1Success", ref rxBuf, false);
+				FormatResult("Success", ref rxBuf, false);
 				return WxError.BAD_PACKET;
 			}
 		}
@@ -1836,10 +1850,10 @@ namespace QUATEVOProtocol
 				SM2_SetADMotionThresholdsMsg msg		= new SM2_SetADMotionThresholdsMsg(request.Payload);
 				_sensorConfig._motionThresholds2		= msg.Thresholds61to120;
 
-				FormatResult("SM2Success", ref rxBuf, false);
+				FormatResult("Success", ref rxBuf, false);
 				return WxError.NO_ERROR;
 			} else {
-				FormatResult("SM2Success", ref rxBuf, false);
+				FormatResult("Success", ref rxBuf, false);
 				return WxError.BAD_PACKET;
 			}
 		}
@@ -1915,7 +1929,7 @@ namespace QUATEVOProtocol
 				zone.DDCapacity									= msg.DDCapacity;
 				zone.MinQualifiedCount							= msg.QCountMin;
 				zone.MaxQualifiedCount							= msg.QCountMax;
-				FormatResult("SP0Success", ref rxBuf, false);
+				FormatResult("Success", ref rxBuf, false);
 
 				// Changing the configuration forces the channel state machine back to Off and
 				// sorts the priority order again for the combo logic.
@@ -1975,7 +1989,7 @@ namespace QUATEVOProtocol
 				ResetChannelOutput(msg.ChannelIndex);
 				_sensorConfig.SortPriorityChannels();
 
-				FormatResult("SQ0Success", ref rxBuf, false);
+				FormatResult("Success", ref rxBuf, false);
 				return WxError.NO_ERROR;
 			}
 			return WxError.BAD_PACKET;
@@ -2018,7 +2032,7 @@ namespace QUATEVOProtocol
 				ResetChannelOutput(msg.ChannelIndex);
 				_sensorConfig.SortPriorityChannels();
 
-				FormatResult("SR0Success", ref rxBuf, false);
+				FormatResult("Success", ref rxBuf, false);
 				return WxError.NO_ERROR;
 			}
 			return WxError.BAD_PACKET;
@@ -2163,7 +2177,7 @@ namespace QUATEVOProtocol
 
 
 				_trackersMutex.WaitOne();
-				for (int i=0; i < _trackers.Length; i++) {
+				for (int i=0; _trackers != null && i < _trackers.Length; i++) {
 					// Once a tracker has been reported, bit 1 of its Status is cleared and bit 2
 					// is set. Because the replay thread copies Status forward from _trackers each
 					// interval, the change lasts into later intervals.
@@ -2184,8 +2198,23 @@ namespace QUATEVOProtocol
 		private WxError D0DefaultResponse(Z0Packet request, ref byte[] rxBuf) {
 
 			_sensorConfig = new SS200SensorConfig();
-			_sensorConfig.SaveConfigToFile(_simulationName);
+			if (!SaveConfig()) {
+				FormatResult("Failure", ref rxBuf, false);
+				return WxError.INVALID_SENSOR_STATE;
+			}
+			FormatResult("Success", ref rxBuf, false);
 			return WxError.NO_ERROR;
+		}
+		private WxError B0Response(Z0Packet request, ref byte[] rxBuf) {
+			FormatResult(_sensorConfig._multidropID, ref rxBuf, false);
+			return WxError.NO_ERROR;
+		}
+		private bool SaveConfig() {
+			try {
+				return _sensorConfig.SaveConfigToFile(_simulationName);
+			} catch {
+				return false;
+			}
 		}
 		/// <summary>
 		/// The string is turned into bytes one character at a time, keeping only the low byte of

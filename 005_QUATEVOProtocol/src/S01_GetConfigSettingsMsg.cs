@@ -9,6 +9,11 @@ namespace QUATEVOProtocol
 	public class S01_GetConfigSettingsMsg : SS200Msg
 	{
 		/// <summary>
+		/// PGAControl values the radar auto-configuration writes, chosen by RF channel.
+		/// </summary>
+		public enum PGA_Control_type { Deg = 0, E_F = 1 }
+
+		/// <summary>
 		/// Requests the first config block. The request has no payload and adds 3000 to the base
 		/// timeout.
 		/// </summary>

@@ -533,28 +533,28 @@ namespace QUATEVOProtocol
 					switch((char)p[152])
 					{
 						case '0':
-							b = WxCommunication.SerialComm.Baud.Baud_9600b;
+							b = WxCommunication.SerialComm.Baud.bps9600;
 							break;
 						case '1':
-							b = WxCommunication.SerialComm.Baud.Baud_19200b;
+							b = WxCommunication.SerialComm.Baud.bps19200;
 							break;
 						case '2':
-							b = WxCommunication.SerialComm.Baud.Baud_38400b;
+							b = WxCommunication.SerialComm.Baud.bps38400;
 							break;
 						case '3':
-							b = WxCommunication.SerialComm.Baud.Baud_57600b;
+							b = WxCommunication.SerialComm.Baud.bps57600;
 							break;
 						case '4':
-							b = WxCommunication.SerialComm.Baud.Baud_115200b;
+							b = WxCommunication.SerialComm.Baud.bps115200;
 							break;
 						case '5':
-							b = WxCommunication.SerialComm.Baud.Baud_230400b;
+							b = WxCommunication.SerialComm.Baud.bps230400;
 							break;
 						case '6':
-							b = WxCommunication.SerialComm.Baud.Baud_460800b;
+							b = WxCommunication.SerialComm.Baud.bps460800;
 							break;
 						case '7':
-							b = WxCommunication.SerialComm.Baud.Baud_921600b;
+							b = WxCommunication.SerialComm.Baud.bps921600;
 							break;
 					}
 				}
@@ -567,28 +567,28 @@ namespace QUATEVOProtocol
 				int newBaud = 0;
 				switch(value)
 				{
-					case WxCommunication.SerialComm.Baud.Baud_9600b:
+					case WxCommunication.SerialComm.Baud.bps9600:
 						newBaud = 0;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_19200b:
+					case WxCommunication.SerialComm.Baud.bps19200:
 						newBaud = 1;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_38400b:
+					case WxCommunication.SerialComm.Baud.bps38400:
 						newBaud = 2;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_57600b:
+					case WxCommunication.SerialComm.Baud.bps57600:
 						newBaud = 3;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_115200b:
+					case WxCommunication.SerialComm.Baud.bps115200:
 						newBaud = 4;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_230400b:
+					case WxCommunication.SerialComm.Baud.bps230400:
 						newBaud = 5;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_460800b:
+					case WxCommunication.SerialComm.Baud.bps460800:
 						newBaud = 6;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_921600b:
+					case WxCommunication.SerialComm.Baud.bps921600:
 						newBaud = 7;
 						break;
 					default:
@@ -616,28 +616,28 @@ namespace QUATEVOProtocol
 					switch((char)p[154])
 					{
 						case '0':
-							b = WxCommunication.SerialComm.Baud.Baud_9600b;
+							b = WxCommunication.SerialComm.Baud.bps9600;
 							break;
 						case '1':
-							b = WxCommunication.SerialComm.Baud.Baud_19200b;
+							b = WxCommunication.SerialComm.Baud.bps19200;
 							break;
 						case '2':
-							b = WxCommunication.SerialComm.Baud.Baud_38400b;
+							b = WxCommunication.SerialComm.Baud.bps38400;
 							break;
 						case '3':
-							b = WxCommunication.SerialComm.Baud.Baud_57600b;
+							b = WxCommunication.SerialComm.Baud.bps57600;
 							break;
 						case '4':
-							b = WxCommunication.SerialComm.Baud.Baud_115200b;
+							b = WxCommunication.SerialComm.Baud.bps115200;
 							break;
 						case '5':
-							b = WxCommunication.SerialComm.Baud.Baud_230400b;
+							b = WxCommunication.SerialComm.Baud.bps230400;
 							break;
 						case '6':
-							b = WxCommunication.SerialComm.Baud.Baud_460800b;
+							b = WxCommunication.SerialComm.Baud.bps460800;
 							break;
 						case '7':
-							b = WxCommunication.SerialComm.Baud.Baud_921600b;
+							b = WxCommunication.SerialComm.Baud.bps921600;
 							break;
 					}
 				}
@@ -650,28 +650,28 @@ namespace QUATEVOProtocol
 				int newBaud = 0;
 				switch(value)
 				{
-					case WxCommunication.SerialComm.Baud.Baud_9600b:
+					case WxCommunication.SerialComm.Baud.bps9600:
 						newBaud = 0;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_19200b:
+					case WxCommunication.SerialComm.Baud.bps19200:
 						newBaud = 1;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_38400b:
+					case WxCommunication.SerialComm.Baud.bps38400:
 						newBaud = 2;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_57600b:
+					case WxCommunication.SerialComm.Baud.bps57600:
 						newBaud = 3;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_115200b:
+					case WxCommunication.SerialComm.Baud.bps115200:
 						newBaud = 4;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_230400b:
+					case WxCommunication.SerialComm.Baud.bps230400:
 						newBaud = 5;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_460800b:
+					case WxCommunication.SerialComm.Baud.bps460800:
 						newBaud = 6;
 						break;
-					case WxCommunication.SerialComm.Baud.Baud_921600b:
+					case WxCommunication.SerialComm.Baud.bps921600:
 						newBaud = 7;
 						break;
 					default:

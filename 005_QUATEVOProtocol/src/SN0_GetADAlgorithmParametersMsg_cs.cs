@@ -592,8 +592,13 @@ namespace QUATEVOProtocol
 
     public class SensorSetupInfo
     {
-        public enum TrafficDirection { approaching = 1, departing };
-        public enum BeamDirection { up = 1, down = 0 };
+        // LeftRight, twoway and traveldebug are display cases no sensor reports.
+        public enum TrafficDirection { approaching = 1, departing, LeftRight, twoway, traveldebug };
+        // up: the beam points away from the intersection, so ranges add the stop-bar distance.
+        // The names after down are the ones the job screens use.
+        public enum BeamDirection { up = 1, down = 0,
+            callMeAwayFromTheIntersection = up, opposed = up, Ltbeam = up, Traveling = up, Upstream = up,
+            Downwards = down };
 
         public TrafficDirection _trafficDirection;
         public BeamDirection _beamDirection;

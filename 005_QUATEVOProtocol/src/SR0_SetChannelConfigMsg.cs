@@ -1,4 +1,3 @@
-using QUATEVO;
 
 namespace QUATEVOProtocol
 {

@@ -1,4 +1,3 @@
-using QUATEVO;
 using System;
 
 namespace QUATEVOProtocol

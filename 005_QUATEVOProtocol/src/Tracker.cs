@@ -23,7 +23,30 @@ namespace QUATEVOProtocol
 		///<summary>
 		/// Highlight remain "on" once tripped until reset.
 		///</summary>
-		latch
+		latch,
+		///<summary>
+		/// The highlights the verification screens and the roadway draw: alert (a), alert in
+		/// priority (ap), per zone 0-3 by filter, violations, wrong way, and the tracker points.
+		///</summary>
+		none = off,
+		a, ap,
+		azone0, azone1, azone2, azone3,
+		apZone0, apZone1, apZone2, apZone3,
+		allZone0, allZone1, allZone2, allZone3,
+		etaZone0, etaZone1, etaZone2, etaZone3,
+		speedZone0, speedZone1, speedZone2, speedZone3,
+		etaSpeedZone0, etaSpeedZone1, etaSpeedZone2, etaSpeedZone3,
+		alertEtaZone0, alertEtaZone1, alertEtaZone2, alertEtaZone3,
+		alertSpeedZone0, alertSpeedZone1, alertSpeedZone2, alertSpeedZone3,
+		qualifyViolation, etaViolation, speedViolation, wrongWayDown,
+		tp10, tp10Down, tp10Up, tp10till4,
+		tpV, tpVDown, tpVUp, tpVtill4,
+		tentpV10, tentpV10Down, tentpV10Up, tentpV10till4,
+		tpS, tpSDown, tpSUp, tpStill4,
+		tentpVS, tentpVSDown, tentpVSUp, tentpVStill4,
+		t10, t10Down, t10Up, t10till4,
+		tentpV, tentpVSDir, tentpVSDir2, tentpVSDir3, tentpVSDir4,
+		detection
 	};
 	#endregion
 	#region Tracker

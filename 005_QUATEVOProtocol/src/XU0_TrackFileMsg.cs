@@ -636,7 +636,7 @@ namespace QUATEVOProtocol
 		public override bool Communicate()
 		{
 			// Force sensor to pad msg - set RxTerminator to 0  will only be changed for this call
-            SerSettings settingsStruct = QUATEVODriver.SettingsStruct;
+            WxCommunication.WxCommPort.WxCommSettingsStruct settingsStruct = QUATEVODriver.SettingsStruct;
             // Saves the terminator before zeroing it, so the reply is read to its full 78 or 153
             // bytes rather than stopping at the first terminator byte.
             byte storedRxTerminator = settingsStruct._rxTerminator;

@@ -1,7 +1,5 @@
 using System.Timers;
 using System.Resources;
-using Ssmbc;
-using StiLocalization;
 
 namespace QUATEVOProtocol.Execution
 {
