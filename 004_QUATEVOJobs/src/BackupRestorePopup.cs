@@ -11,11 +11,11 @@ namespace QUATEVOJobs
 
 	public class BackupRestorePopup: BaseDlgBox
 	{
-		private SSMBaseCheckBox _channelsCheck;
-		private SSMBaseCheckBox _generalCheck;
-		private SSMBaseCheckBox _positionCheck;
-		private SSMBaseCheckBox _radarCheck;
-		private SSMBaseCheckBox _clickCheck;
+		private CALDAVIOBaseCheckBox _channelsCheck;
+		private CALDAVIOBaseCheckBox _generalCheck;
+		private CALDAVIOBaseCheckBox _positionCheck;
+		private CALDAVIOBaseCheckBox _radarCheck;
+		private CALDAVIOBaseCheckBox _clickCheck;
 
 		private System.Windows.Forms.Button _okBtn;
 		private System.Windows.Forms.Button _cancelBtn;
@@ -35,51 +35,51 @@ namespace QUATEVOJobs
 
 			// The number passed in is the uID that the label mouse events pass back, so it has to
 			// be unique across this dialog's boxes.
-			_generalCheck = new SSMBaseCheckBox(1);
+			_generalCheck = new CALDAVIOBaseCheckBox(1);
 			_generalCheck.Text = QUATEVOStrings.STR("(1)General Settings");
 			_generalCheck.Bounds = BaseGlobals.MultiAdjust(new Rectangle(10, 20, 170, 14), true, true, false);
 			// The label rectangle is given unscaled, while Bounds above is scaled.
 			_generalCheck.TextBounds = new Rectangle(10, 20, 170, 14);
-			_generalCheck.LabelMouseDown += new SSMBaseCheckBox.CheckBoxLabelEvent(LabelMouseDown);
-			_generalCheck.LabelMouseUp += new SSMBaseCheckBox.CheckBoxLabelEvent(LabelMouseUp);
+			_generalCheck.LabelMouseDown += new CALDAVIOBaseCheckBox.CheckBoxLabelEvent(LabelMouseDown);
+			_generalCheck.LabelMouseUp += new CALDAVIOBaseCheckBox.CheckBoxLabelEvent(LabelMouseUp);
 			// Every group starts checked, so the caller narrows the choice by setting Categories
 			// after construction.
 			_generalCheck.Checked = true;
 			_generalCheck.Font = font;
 
-			_positionCheck = new SSMBaseCheckBox(2);
+			_positionCheck = new CALDAVIOBaseCheckBox(2);
 			_positionCheck.Text = QUATEVOStrings.STR("(2)Sensor Position");
 			_positionCheck.Bounds = BaseGlobals.MultiAdjust(new Rectangle(10, 40, 170, 14), true, true, false);
 			_positionCheck.TextBounds = new Rectangle(10, 40, 170, 14);
-			_positionCheck.LabelMouseDown += new SSMBaseCheckBox.CheckBoxLabelEvent(LabelMouseDown);
-			_positionCheck.LabelMouseUp += new SSMBaseCheckBox.CheckBoxLabelEvent(LabelMouseUp);
+			_positionCheck.LabelMouseDown += new CALDAVIOBaseCheckBox.CheckBoxLabelEvent(LabelMouseDown);
+			_positionCheck.LabelMouseUp += new CALDAVIOBaseCheckBox.CheckBoxLabelEvent(LabelMouseUp);
 			_positionCheck.Checked = true;
 			_positionCheck.Font = font;
 
-			_radarCheck = new SSMBaseCheckBox(3);
+			_radarCheck = new CALDAVIOBaseCheckBox(3);
 			_radarCheck.Text = QUATEVOStrings.STR("(3)Radar Configuration");
 			_radarCheck.Bounds = BaseGlobals.MultiAdjust(new Rectangle(10, 60, 170, 14), true, true, false);
 			_radarCheck.TextBounds = new Rectangle(10, 60, 170, 14);
-			_radarCheck.LabelMouseDown += new SSMBaseCheckBox.CheckBoxLabelEvent(LabelMouseDown);
-			_radarCheck.LabelMouseUp += new SSMBaseCheckBox.CheckBoxLabelEvent(LabelMouseUp);
+			_radarCheck.LabelMouseDown += new CALDAVIOBaseCheckBox.CheckBoxLabelEvent(LabelMouseDown);
+			_radarCheck.LabelMouseUp += new CALDAVIOBaseCheckBox.CheckBoxLabelEvent(LabelMouseUp);
 			_radarCheck.Checked = true;
 			_radarCheck.Font = font;
 
-			_channelsCheck = new SSMBaseCheckBox(4);
+			_channelsCheck = new CALDAVIOBaseCheckBox(4);
 			_channelsCheck.Text = QUATEVOStrings.STR("(4)Channel Configuration");
 			_channelsCheck.Bounds = BaseGlobals.MultiAdjust(new Rectangle(10, 80, 170, 14), true, true, false);
 			_channelsCheck.TextBounds = new Rectangle(10, 80, 170, 14);
-			_channelsCheck.LabelMouseDown += new SSMBaseCheckBox.CheckBoxLabelEvent(LabelMouseDown);
-			_channelsCheck.LabelMouseUp += new SSMBaseCheckBox.CheckBoxLabelEvent(LabelMouseUp);
+			_channelsCheck.LabelMouseDown += new CALDAVIOBaseCheckBox.CheckBoxLabelEvent(LabelMouseDown);
+			_channelsCheck.LabelMouseUp += new CALDAVIOBaseCheckBox.CheckBoxLabelEvent(LabelMouseUp);
 			_channelsCheck.Checked = true;
 			_channelsCheck.Font = font;
 
-			_clickCheck = new SSMBaseCheckBox(5);
+			_clickCheck = new CALDAVIOBaseCheckBox(5);
 			_clickCheck.Text = QUATEVOStrings.STR("(5)Click! Messaging");
 			_clickCheck.Bounds = BaseGlobals.MultiAdjust(new Rectangle(10, 100, 170, 14), true, true, false);
 			_clickCheck.TextBounds = new Rectangle(10, 100, 170, 14);
-			_clickCheck.LabelMouseDown += new SSMBaseCheckBox.CheckBoxLabelEvent(LabelMouseDown);
-			_clickCheck.LabelMouseUp += new SSMBaseCheckBox.CheckBoxLabelEvent(LabelMouseUp);
+			_clickCheck.LabelMouseDown += new CALDAVIOBaseCheckBox.CheckBoxLabelEvent(LabelMouseDown);
+			_clickCheck.LabelMouseUp += new CALDAVIOBaseCheckBox.CheckBoxLabelEvent(LabelMouseUp);
 			_clickCheck.Checked = true;
 			_clickCheck.Font = font;
 

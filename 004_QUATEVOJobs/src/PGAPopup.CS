@@ -6,7 +6,6 @@ using System.ComponentModel;
 using LorvoRa;
 using QUATEVOLanguage;
 using WxCommunication;
-using CustomTypes;
 using QUATEVOProtocol;
 
 namespace QUATEVOJobs

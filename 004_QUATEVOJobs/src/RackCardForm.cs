@@ -22,22 +22,22 @@ namespace QUATEVOJobs
 		private Timer           _pushTimer;
 		private OnOffSwitch     _signalSwitch;
 		private OnOffSwitch     _outputSwitch;
-		private SSMBaseCheckBox _chan1Checkbox;
-		private SSMBaseCheckBox _chan2Checkbox;
-		private SSMBaseCheckBox _chan3Checkbox;
-		private SSMBaseCheckBox _chan4Checkbox;
-		private SSMBaseCheckBox _chan5Checkbox;
-		private SSMBaseCheckBox _chan6Checkbox;
-		private SSMBaseCheckBox _chan7Checkbox;
-		private SSMBaseCheckBox _chan8Checkbox;
-		private SSMBaseCheckBox _chan9Checkbox;
-		private SSMBaseCheckBox _chan10Checkbox;
-		private SSMBaseCheckBox _chan11Checkbox;
-		private SSMBaseCheckBox _chan12Checkbox;
-		private SSMBaseCheckBox _chan13Checkbox;
-		private SSMBaseCheckBox _chan14Checkbox;
-		private SSMBaseCheckBox _chan15Checkbox;
-		private SSMBaseCheckBox _chan16Checkbox;
+		private CALDAVIOBaseCheckBox _chan1Checkbox;
+		private CALDAVIOBaseCheckBox _chan2Checkbox;
+		private CALDAVIOBaseCheckBox _chan3Checkbox;
+		private CALDAVIOBaseCheckBox _chan4Checkbox;
+		private CALDAVIOBaseCheckBox _chan5Checkbox;
+		private CALDAVIOBaseCheckBox _chan6Checkbox;
+		private CALDAVIOBaseCheckBox _chan7Checkbox;
+		private CALDAVIOBaseCheckBox _chan8Checkbox;
+		private CALDAVIOBaseCheckBox _chan9Checkbox;
+		private CALDAVIOBaseCheckBox _chan10Checkbox;
+		private CALDAVIOBaseCheckBox _chan11Checkbox;
+		private CALDAVIOBaseCheckBox _chan12Checkbox;
+		private CALDAVIOBaseCheckBox _chan13Checkbox;
+		private CALDAVIOBaseCheckBox _chan14Checkbox;
+		private CALDAVIOBaseCheckBox _chan15Checkbox;
+		private CALDAVIOBaseCheckBox _chan16Checkbox;
 		private SSMBaseButton   _closeBtn;
 		private SSMBaseButton   _searchBtn;
 		private SSMBaseButton   _refreshFailsafeBtn;
@@ -69,12 +69,12 @@ namespace QUATEVOJobs
 		public bool        _closing = false;
 		public delegate void SearchEvent(bool complete);
 		private string     _communcationError;
-		private SSMBaseLabel _statusLbl;
-		private SSMBaseLabel _status1Lbl;
-		private SSMBaseLabel _status2Lbl;
-		private SSMBaseLabel _versionLbl;
-		private SSMBaseLabel _version2Lbl;
-		private SSMBaseLabel _infoLbl;
+		private CALDAVIOBaseLabel _statusLbl;
+		private CALDAVIOBaseLabel _status1Lbl;
+		private CALDAVIOBaseLabel _status2Lbl;
+		private CALDAVIOBaseLabel _versionLbl;
+		private CALDAVIOBaseLabel _version2Lbl;
+		private CALDAVIOBaseLabel _infoLbl;
 		
 
 
@@ -251,100 +251,100 @@ namespace QUATEVOJobs
 			AddLabel(_outputSwitch.Label);
        		Controls.Add(_outputSwitch);
 
-			_chan1Checkbox              = new SSMBaseCheckBox(3);
+			_chan1Checkbox              = new CALDAVIOBaseCheckBox(3);
 			_chan1Checkbox.BackColor    = colorGroup;
 			_chan1Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(115, 229, 15, 15), true, true, true);
-			_chan1Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan1Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan1Checkbox);
 
-			_chan2Checkbox              = new SSMBaseCheckBox(3);
+			_chan2Checkbox              = new CALDAVIOBaseCheckBox(3);
 			_chan2Checkbox.BackColor    = colorGroup;
 			_chan2Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(115, 244, 15, 15), true, true, true);
-			_chan2Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan2Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan2Checkbox);
 
-			_chan3Checkbox              = new SSMBaseCheckBox(3);
+			_chan3Checkbox              = new CALDAVIOBaseCheckBox(3);
 			_chan3Checkbox.BackColor    = colorGroup;
 			_chan3Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(115, 259, 15, 15), true, true, true);
-			_chan3Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan3Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan3Checkbox);
 
-			_chan4Checkbox              = new SSMBaseCheckBox(3);
+			_chan4Checkbox              = new CALDAVIOBaseCheckBox(3);
 			_chan4Checkbox.BackColor    = colorGroup;
 			_chan4Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(115, 274, 15, 15), true, true, true);
-			_chan4Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan4Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan4Checkbox);
 
-			_chan5Checkbox              = new SSMBaseCheckBox(4);
+			_chan5Checkbox              = new CALDAVIOBaseCheckBox(4);
 			_chan5Checkbox.BackColor    = colorGroup;
 			_chan5Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(143, 229, 15, 15), true, true, true);
-			_chan5Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan5Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan5Checkbox);
 
-			_chan6Checkbox              = new SSMBaseCheckBox(4);
+			_chan6Checkbox              = new CALDAVIOBaseCheckBox(4);
 			_chan6Checkbox.BackColor    = colorGroup;
 			_chan6Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(143, 244, 15, 15), true, true, true);
-			_chan6Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan6Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan6Checkbox);
 
-			_chan7Checkbox              = new SSMBaseCheckBox(4);
+			_chan7Checkbox              = new CALDAVIOBaseCheckBox(4);
 			_chan7Checkbox.BackColor    = colorGroup;
 			_chan7Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(143, 259, 15, 15), true, true, true);
-			_chan7Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan7Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan7Checkbox);
 
-			_chan8Checkbox              = new SSMBaseCheckBox(4);
+			_chan8Checkbox              = new CALDAVIOBaseCheckBox(4);
 			_chan8Checkbox.BackColor    = colorGroup;
 			_chan8Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(143, 274, 15, 15), true, true, true);
-			_chan8Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan8Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan8Checkbox);
 
-			_chan9Checkbox              = new SSMBaseCheckBox(5);
+			_chan9Checkbox              = new CALDAVIOBaseCheckBox(5);
 			_chan9Checkbox.BackColor    = colorGroup;
 			_chan9Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(177, 229, 15, 15), true, true, true);
-			_chan9Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan9Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan9Checkbox);
 
-			_chan10Checkbox              = new SSMBaseCheckBox(5);
+			_chan10Checkbox              = new CALDAVIOBaseCheckBox(5);
 			_chan10Checkbox.BackColor    = colorGroup;
 			_chan10Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(177, 244, 15, 15), true, true, true);
-			_chan10Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan10Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan10Checkbox);
 
-			_chan11Checkbox              = new SSMBaseCheckBox(5);
+			_chan11Checkbox              = new CALDAVIOBaseCheckBox(5);
 			_chan11Checkbox.BackColor    = colorGroup;
 			_chan11Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(177, 259, 15, 15), true, true, true);
-			_chan11Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan11Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan11Checkbox);
 
-			_chan12Checkbox              = new SSMBaseCheckBox(5);
+			_chan12Checkbox              = new CALDAVIOBaseCheckBox(5);
 			_chan12Checkbox.BackColor    = colorGroup;
 			_chan12Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(177, 274, 15, 15), true, true, true);
-			_chan12Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan12Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan12Checkbox);
 
-			_chan13Checkbox              = new SSMBaseCheckBox(6);
+			_chan13Checkbox              = new CALDAVIOBaseCheckBox(6);
 			_chan13Checkbox.BackColor    = colorGroup;
 			_chan13Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(210, 229, 15, 15), true, true, true);
-			_chan13Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan13Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan13Checkbox);
 
-			_chan14Checkbox              = new SSMBaseCheckBox(6);
+			_chan14Checkbox              = new CALDAVIOBaseCheckBox(6);
 			_chan14Checkbox.BackColor    = colorGroup;
 			_chan14Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(210, 244, 15, 15), true, true, true);
-			_chan14Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan14Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan14Checkbox);
 
-			_chan15Checkbox              = new SSMBaseCheckBox(6);
+			_chan15Checkbox              = new CALDAVIOBaseCheckBox(6);
 			_chan15Checkbox.BackColor    = colorGroup;
 			_chan15Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(210, 259, 15, 15), true, true, true);
-			_chan15Checkbox.CheckStateChanged    += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan15Checkbox.CheckStateChanged    += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan15Checkbox);
 
-			_chan16Checkbox              = new SSMBaseCheckBox(6);
+			_chan16Checkbox              = new CALDAVIOBaseCheckBox(6);
 			_chan16Checkbox.BackColor    = colorGroup;
 			_chan16Checkbox.Bounds       = BaseGlobals.MultiAdjust(new Rectangle(210, 274, 15, 15), true, true, true);
-			_chan16Checkbox.CheckStateChanged   += new SSMBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
+			_chan16Checkbox.CheckStateChanged   += new CALDAVIOBaseCheckBox.CheckBoxEvent(ChanCheckboxCheckStateChanged);
 			Controls.Add(_chan16Checkbox);
 
 			_closeBtn				= new SSMBaseButton();
@@ -359,49 +359,49 @@ namespace QUATEVOJobs
 
 			Font font = new Font("Tahoma", 8, FontStyle.Regular);
 
-			_statusLbl           = new SSMBaseLabel(new Rectangle(  8, 143, 47, 14), false);
+			_statusLbl           = new CALDAVIOBaseLabel(new Rectangle(  8, 143, 47, 14), false);
 			_statusLbl.TextFont  = font;
 			_statusLbl.TextColor = Color.White;
 			_statusLbl.Text      = QUATEVOStrings.STR("Status:");
-			_statusLbl.TextAlign = SSMBaseLabel.Alignment.CenterLeft;
+			_statusLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterLeft;
 			AddLabel(_statusLbl);
 
-			_status1Lbl           = new SSMBaseLabel(new Rectangle(54, 143, 110, 14), false);
+			_status1Lbl           = new CALDAVIOBaseLabel(new Rectangle(54, 143, 110, 14), false);
 			_status1Lbl.TextFont  = font;
 			_status1Lbl.TextColor = Color.White;
 			_status1Lbl.Text      = QUATEVOStrings.STR("Washout Time");
-			_status1Lbl.TextAlign = SSMBaseLabel.Alignment.CenterLeft;
+			_status1Lbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterLeft;
 			AddLabel(_status1Lbl);
 
-			_status2Lbl           = new SSMBaseLabel(new Rectangle(54, 154, 110, 14), false);
+			_status2Lbl           = new CALDAVIOBaseLabel(new Rectangle(54, 154, 110, 14), false);
 			_status2Lbl.TextFont  = font;
 			_status2Lbl.TextColor = Color.White;
 			_status2Lbl.Text      = QUATEVOStrings.STR("Washout Time");
-			_status2Lbl.TextAlign = SSMBaseLabel.Alignment.CenterLeft;;
+			_status2Lbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterLeft;;
 			AddLabel(_status2Lbl);
 
-			_versionLbl           = new SSMBaseLabel(new Rectangle(  8, 168, 128, 14), false);
+			_versionLbl           = new CALDAVIOBaseLabel(new Rectangle(  8, 168, 128, 14), false);
 			_versionLbl.TextFont  = font;
 			_versionLbl.TextColor = Color.White;
 			_versionLbl.Text      = QUATEVOStrings.STR("Firmware Version:");
-			_versionLbl.TextAlign = SSMBaseLabel.Alignment.CenterLeft;
+			_versionLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterLeft;
 			AddLabel(_versionLbl);
 
-			_version2Lbl           = new SSMBaseLabel(new Rectangle(54, 180, 110, 14), false);
+			_version2Lbl           = new CALDAVIOBaseLabel(new Rectangle(54, 180, 110, 14), false);
 			_version2Lbl.TextFont  = font;
 			_version2Lbl.TextColor = Color.White;
 			_version2Lbl.Text      = "";
-			_version2Lbl.TextAlign = SSMBaseLabel.Alignment.CenterLeft;;
+			_version2Lbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterLeft;;
 			AddLabel(_version2Lbl);
 
-			_infoLbl           = new SSMBaseLabel(new Rectangle(52, 5, 113, 14), false);
+			_infoLbl           = new CALDAVIOBaseLabel(new Rectangle(52, 5, 113, 14), false);
 			_infoLbl.TextFont  = new Font("Tahoma", 7, FontStyle.Regular);
 			_infoLbl.TextColor = Color.Black;
 			_infoLbl.BackColor = SSMColors._ControlBackColor;
 			_infoLbl.RectColor = SSMColors._DefaultGroupBox;
 			_infoLbl.ShowRect  = true;
 			_infoLbl.Text      = "";
-			_infoLbl.TextAlign = SSMBaseLabel.Alignment.CenterRight;
+			_infoLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterRight;
 			AddLabel(_infoLbl);
 
 			FetchPrefsFromRegistry(false);

@@ -24,16 +24,16 @@ namespace QUATEVOJobs
 		private IncDecBox  _plusminusBox;
 		private IncDecBox  _percentBox;
 		private IncDecBox  _valueBox;
-		private SSMBaseRadioButton _plusminusRdo;
-		private SSMBaseRadioButton _percentRdo;
-		private SSMBaseRadioButton _valueRdo;
+		private CALDAVIOBaseRadioButton _plusminusRdo;
+		private CALDAVIOBaseRadioButton _percentRdo;
+		private CALDAVIOBaseRadioButton _valueRdo;
 		private SensitivityList _listBox;
 		private int[] _origData;
 		private bool _popupChanged;
 		private int _first;
 		private int _last;
 		public bool _okClicked;
-		private SSMBaseLabel _helpLbl;
+		private CALDAVIOBaseLabel _helpLbl;
 		public bool _metric;
 		
 		public SensitivityPopup( int first, int last, int[] data ,bool metric)
@@ -59,7 +59,7 @@ namespace QUATEVOJobs
 			_listBox.Columns.Add(BaseGlobals.MultiAdjust(50, true, true));
 
 			Font tmpFont = new Font("Tahoma", 8 , System.Drawing.FontStyle.Bold);
-			_plusminusRdo  = new SSMBaseRadioButton(1);
+			_plusminusRdo  = new CALDAVIOBaseRadioButton(1);
 			_plusminusRdo.Font = tmpFont;
 			_plusminusRdo.Text = "+/-";
 			_plusminusRdo.Bounds = BaseGlobals.MultiAdjust( new Rectangle( 128 , 55 , 50 , 18 ) , true , true , false );
@@ -67,14 +67,14 @@ namespace QUATEVOJobs
 			_plusminusRdo.Checked = true;
 			_plusminusRdo.Click += new System.EventHandler( RadioClick );
 			
-			_percentRdo  = new SSMBaseRadioButton(2);
+			_percentRdo  = new CALDAVIOBaseRadioButton(2);
 			_percentRdo.Font = tmpFont;
 			_percentRdo.Text = "%";
 			_percentRdo.Bounds = BaseGlobals.MultiAdjust( new Rectangle( 128 , 72 , 50 , 18 ) , true , true , false );
 			_percentRdo.TextBounds = new Rectangle( 128 , 72 , 50 , 18 );
 			_percentRdo.Click += new System.EventHandler( RadioClick );
 			
-			_valueRdo  = new SSMBaseRadioButton(3);
+			_valueRdo  = new CALDAVIOBaseRadioButton(3);
 			_valueRdo.Font = tmpFont;
 			_valueRdo.Text = QUATEVOStrings.STR("Value" );
 			_valueRdo.Bounds = BaseGlobals.MultiAdjust( new Rectangle( 128 , 89 , 55 , 18 ) , true , true , false );
@@ -162,11 +162,11 @@ namespace QUATEVOJobs
 			_cancelBtn.BackColor = Color.LightGray;
 			_cancelBtn.Click += new System.EventHandler(CancelBtnClick);
 			
-			_helpLbl = new SSMBaseLabel( new Rectangle(6, 220, 180, 30) , false );
+			_helpLbl = new CALDAVIOBaseLabel( new Rectangle(6, 220, 180, 30) , false );
 			_helpLbl.TextFont = tmpFont;
 			_helpLbl.TextColor = Color.Black;
 			_helpLbl.Text =  QUATEVOStrings.STR("Higher threshold values decrease detection sensitivity." );
-			_helpLbl.TextAlign = SSMBaseLabel.Alignment.MiddleCenter;
+			_helpLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleCenter;
 			_helpLbl.TextWrap = true;
 			
 			AddLabel(_helpLbl);

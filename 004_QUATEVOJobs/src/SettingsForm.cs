@@ -23,10 +23,10 @@ namespace QUATEVOJobs
 		private OKUndoCancel _buttons;
 		private Panel _tabCtrlPanel;
 
-		private SSMBaseTextBox _serNumBox;
+		private CALDAVIOBaseTextBox _serNumBox;
 		private IncDecBox _idBox;
-		private SSMBaseTextBox _descriptionBox;
-		private SSMBaseTextBox _locationBox;
+		private CALDAVIOBaseTextBox _descriptionBox;
+		private CALDAVIOBaseTextBox _locationBox;
 		private ComboBox _unitsCombo;
 		private ComboBox _rfChannelCombo;
 		private ComboBox _replayCombo;
@@ -46,16 +46,16 @@ namespace QUATEVOJobs
 		private IncDecBox _minTimeBox;
 		private IncDecBox _maxTimeBox;
 		private IncDecBox _passingBox;
-		private SSMBaseLabel _discoveryLbl;
-		private SSMBaseLabel _discoveryTimeLbl;
-		private SSMBaseLabel _trackPointLbl;
-		private SSMBaseLabel _vitalityLbl;
-		private SSMBaseLabel _matchLbl;
-		private SSMBaseLabel _mergeLbl;
-		private SSMBaseLabel _extensionLbl;
-		private SSMBaseLabel _minTimeLbl;
-		private SSMBaseLabel _maxTimeLbl;
-		private SSMBaseLabel _passingLbl;
+		private CALDAVIOBaseLabel _discoveryLbl;
+		private CALDAVIOBaseLabel _discoveryTimeLbl;
+		private CALDAVIOBaseLabel _trackPointLbl;
+		private CALDAVIOBaseLabel _vitalityLbl;
+		private CALDAVIOBaseLabel _matchLbl;
+		private CALDAVIOBaseLabel _mergeLbl;
+		private CALDAVIOBaseLabel _extensionLbl;
+		private CALDAVIOBaseLabel _minTimeLbl;
+		private CALDAVIOBaseLabel _maxTimeLbl;
+		private CALDAVIOBaseLabel _passingLbl;
 
 		private IncDecBox _virtualLengthBox;
 		private IncDecBox _virtualLengthBoxMetric;
@@ -130,7 +130,7 @@ namespace QUATEVOJobs
 			_generalTab.Text = QUATEVOStrings.STR("General");
 			_generalTab.MouseDown += new MouseEventHandler(TabControlMouseDown);
 
-			_serNumBox = new SSMBaseTextBox();
+			_serNumBox = new CALDAVIOBaseTextBox();
 			_serNumBox.Bounds = BaseGlobals.MultiAdjust(new Rectangle(94, 19, 127, 21), true, true, false);
 			_serNumBox.MaxLength = 16;
 			_serNumBox.Text = "0000000000000000";
@@ -150,7 +150,7 @@ namespace QUATEVOJobs
 			_idBox.Font = mFont;
 			_generalTab.Controls.Add(_idBox);
 
-			_descriptionBox = new SSMBaseTextBox();
+			_descriptionBox = new CALDAVIOBaseTextBox();
 			_descriptionBox.Bounds = BaseGlobals.MultiAdjust(new Rectangle(94, 77, 127, 21), true, true, false);
 			_descriptionBox.MaxLength = 32;
 			_descriptionBox.Text = QUATEVOStrings.STR("None");
@@ -158,7 +158,7 @@ namespace QUATEVOJobs
 			_descriptionBox.DisplaySIP = true;
 			_generalTab.Controls.Add(_descriptionBox);
 
-			_locationBox = new SSMBaseTextBox();
+			_locationBox = new CALDAVIOBaseTextBox();
 			_locationBox.Bounds = BaseGlobals.MultiAdjust(new Rectangle(94, 105, 127, 21), true, true, false);
 			_locationBox.MaxLength = 32;
 			_locationBox.Text = QUATEVOStrings.STR("None");
@@ -434,74 +434,74 @@ namespace QUATEVOJobs
 
 			Font mFontDefaultSize = new Font("Tahoma", 8, FontStyle.Bold);
 
-			_discoveryLbl = new SSMBaseLabel(new Rectangle(8, 15, 208, 14), false);
+			_discoveryLbl = new CALDAVIOBaseLabel(new Rectangle(8, 15, 208, 14), false);
 			_discoveryLbl.TextFont = mFontDefaultSize;
 			_discoveryLbl.TextColor = Color.Black;
 			_discoveryLbl.Text = QUATEVOStrings.STR("Vehicle Discovery");
-			_discoveryLbl.TextAlign = SSMBaseLabel.Alignment.CenterCenter;
+			_discoveryLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterCenter;
 			base.AddLabel(_discoveryLbl);
 
-			_discoveryTimeLbl = new SSMBaseLabel(new Rectangle(8, 37, 150, 14), false);
+			_discoveryTimeLbl = new CALDAVIOBaseLabel(new Rectangle(8, 37, 150, 14), false);
 			_discoveryTimeLbl.TextFont = mFontDefaultSize;
 			_discoveryTimeLbl.TextColor = Color.Black;
 			_discoveryTimeLbl.Text = QUATEVOStrings.STR("Discovery Time");
-			_discoveryTimeLbl.TextAlign = SSMBaseLabel.Alignment.CenterRight;
+			_discoveryTimeLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterRight;
 			base.AddLabel(_discoveryTimeLbl);
 
-			_trackPointLbl = new SSMBaseLabel(new Rectangle(8, 65, 208, 14), false);
+			_trackPointLbl = new CALDAVIOBaseLabel(new Rectangle(8, 65, 208, 14), false);
 			_trackPointLbl.TextFont = mFontDefaultSize;
 			_trackPointLbl.TextColor = Color.Black;
 			_trackPointLbl.Text = QUATEVOStrings.STR("Vehicle Track Point");
-			_trackPointLbl.TextAlign = SSMBaseLabel.Alignment.CenterCenter;
+			_trackPointLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterCenter;
 			base.AddLabel(_trackPointLbl);
 
-			_vitalityLbl = new SSMBaseLabel(new Rectangle(8, 85, 150, 14), false);
+			_vitalityLbl = new CALDAVIOBaseLabel(new Rectangle(8, 85, 150, 14), false);
 			_vitalityLbl.TextFont = mFontDefaultSize;
 			_vitalityLbl.TextColor = Color.Black;
 			_vitalityLbl.Text = QUATEVOStrings.STR("Vitality Requirement");
-			_vitalityLbl.TextAlign = SSMBaseLabel.Alignment.CenterRight;
+			_vitalityLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterRight;
 			base.AddLabel(_vitalityLbl);
 
-			_matchLbl = new SSMBaseLabel(new Rectangle(8, 108, 150, 14), false);
+			_matchLbl = new CALDAVIOBaseLabel(new Rectangle(8, 108, 150, 14), false);
 			_matchLbl.TextFont = mFontDefaultSize;
 			_matchLbl.TextColor = Color.Black;
 			_matchLbl.Text = QUATEVOStrings.STR("Match Proximity (+ or -)");
-			_matchLbl.TextAlign = SSMBaseLabel.Alignment.CenterRight;
+			_matchLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterRight;
 			base.AddLabel(_matchLbl);
 
-			_mergeLbl = new SSMBaseLabel(new Rectangle(8, 131, 150, 14), false);
+			_mergeLbl = new CALDAVIOBaseLabel(new Rectangle(8, 131, 150, 14), false);
 			_mergeLbl.TextFont = mFontDefaultSize;
 			_mergeLbl.TextColor = Color.Black;
 			_mergeLbl.Text = QUATEVOStrings.STR("Merge Proximity");
-			_mergeLbl.TextAlign = SSMBaseLabel.Alignment.CenterRight;
+			_mergeLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterRight;
 			base.AddLabel(_mergeLbl);
 
-			_extensionLbl = new SSMBaseLabel(new Rectangle(8, 155, 208, 14), false);
+			_extensionLbl = new CALDAVIOBaseLabel(new Rectangle(8, 155, 208, 14), false);
 			_extensionLbl.TextFont = mFontDefaultSize;
 			_extensionLbl.TextColor = Color.Black;
 			_extensionLbl.Text = QUATEVOStrings.STR("Vehicle Tracker Extension");
-			_extensionLbl.TextAlign = SSMBaseLabel.Alignment.CenterCenter;
+			_extensionLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterCenter;
 			base.AddLabel(_extensionLbl);
 
-			_minTimeLbl = new SSMBaseLabel(new Rectangle(8, 175, 150, 14), false);
+			_minTimeLbl = new CALDAVIOBaseLabel(new Rectangle(8, 175, 150, 14), false);
 			_minTimeLbl.TextFont = mFontDefaultSize;
 			_minTimeLbl.TextColor = Color.Black;
 			_minTimeLbl.Text = QUATEVOStrings.STR("Minimum Time");
-			_minTimeLbl.TextAlign = SSMBaseLabel.Alignment.CenterRight;
+			_minTimeLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterRight;
 			base.AddLabel(_minTimeLbl);
 
-			_maxTimeLbl = new SSMBaseLabel(new Rectangle(8, 198, 150, 14), false);
+			_maxTimeLbl = new CALDAVIOBaseLabel(new Rectangle(8, 198, 150, 14), false);
 			_maxTimeLbl.TextFont = mFontDefaultSize;
 			_maxTimeLbl.TextColor = Color.Black;
 			_maxTimeLbl.Text = QUATEVOStrings.STR("Maximum Time");
-			_maxTimeLbl.TextAlign = SSMBaseLabel.Alignment.CenterRight;
+			_maxTimeLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterRight;
 			base.AddLabel(_maxTimeLbl);
 
-			_passingLbl = new SSMBaseLabel(new Rectangle(8, 221, 150, 14), false);
+			_passingLbl = new CALDAVIOBaseLabel(new Rectangle(8, 221, 150, 14), false);
 			_passingLbl.TextFont = mFontDefaultSize;
 			_passingLbl.TextColor = Color.Black;
 			_passingLbl.Text = QUATEVOStrings.STR("Passing Speed >");
-			_passingLbl.TextAlign = SSMBaseLabel.Alignment.CenterRight;
+			_passingLbl.TextAlign = CALDAVIOBaseLabel.Alignment.CenterRight;
 			base.AddLabel(_passingLbl);
 
 			//Advanced Tab

@@ -16,22 +16,22 @@ namespace QUATEVOJobs
 	/// </summary>
 	public class SettingsPopupRC : BaseDlgBox
 	{
-        private SSMBaseComboBox _portCombo;
+        private CALDAVIOBaseComboBox _portCombo;
         private ComboBox _speedCombo;
         private ComboBox _typeCombo;
 
-        private SSMBaseTextBox _ipAddrBox;
+        private CALDAVIOBaseTextBox _ipAddrBox;
         private IncDecBox _portBox;
 
         private IncDecBox _timeoutBox;
-        private SSMBaseLabel _typeLbl;
-        private SSMBaseLabel _portLbl;
-        private SSMBaseLabel _speedLbl;
+        private CALDAVIOBaseLabel _typeLbl;
+        private CALDAVIOBaseLabel _portLbl;
+        private CALDAVIOBaseLabel _speedLbl;
 
-        private SSMBaseLabel _ipAddrLbl;
-        private SSMBaseLabel _ipPortLbl;
+        private CALDAVIOBaseLabel _ipAddrLbl;
+        private CALDAVIOBaseLabel _ipPortLbl;
 
-        private SSMBaseLabel _timeoutLbl;
+        private CALDAVIOBaseLabel _timeoutLbl;
 
       public SettingsPopupRC(string type, string comport, string speed, string ip_address, int port, int timeout)
 		{
@@ -49,11 +49,11 @@ namespace QUATEVOJobs
             _typeCombo.Font = tf;
             _typeCombo.DropDownStyle = ComboBoxStyle.DropDownList;
 
-            _portCombo = new SSMBaseComboBox();
+            _portCombo = new CALDAVIOBaseComboBox();
             _portCombo.Location = BaseGlobals.MultiAdjust( new Point(89,58), true, true, false );
             _portCombo.Width = BaseGlobals.MultiAdjust( 88, true, true );
             _portCombo.Font = tf;
-            _portCombo.ComboBoxFocused += new SSMBaseComboBox.SSMBaseComboEvent(PortComboFocused);
+            _portCombo.ComboBoxFocused += new CALDAVIOBaseComboBox.CALDAVIOBaseComboEvent(PortComboFocused);
 
 
             // Fill the port list first so that the index set on the next line refers to a listed
@@ -72,7 +72,7 @@ namespace QUATEVOJobs
             _speedCombo.DropDownStyle = ComboBoxStyle.DropDownList;
 
 
-            _ipAddrBox = new SSMBaseTextBox();
+            _ipAddrBox = new CALDAVIOBaseTextBox();
             _ipAddrBox.ReadOnly = false;
             // Same position as _portCombo. TypeComboSelectedIndexChanged shows exactly one of the
             // two.
@@ -112,54 +112,54 @@ namespace QUATEVOJobs
 
             Font lf = new Font("Tahoma", 8, FontStyle.Bold);
 
-            _typeLbl = new SSMBaseLabel(new Rectangle(6,36,82,14), false);
+            _typeLbl = new CALDAVIOBaseLabel(new Rectangle(6,36,82,14), false);
             _typeLbl.TextFont = lf;
             _typeLbl.TextColor = Color.Black;
             _typeLbl.Text = QUATEVOStrings.STR("Type");
-            _typeLbl.TextAlign = SSMBaseLabel.Alignment.Right;
-            _typeLbl.LabelForOjbect = SSMBaseLabel.LabelFor.TypeObject;
+            _typeLbl.TextAlign = CALDAVIOBaseLabel.Alignment.Right;
+            _typeLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.TypeObject;
             this.AddLabel( _typeLbl );
 
-			_portLbl = new SSMBaseLabel(new Rectangle(6,62,82,14), false);
+			_portLbl = new CALDAVIOBaseLabel(new Rectangle(6,62,82,14), false);
             _portLbl.TextFont = lf;
             _portLbl.TextColor = Color.Black;
 			_portLbl.Text = QUATEVOStrings.STR("Port");
-			_portLbl.TextAlign = SSMBaseLabel.Alignment.Right;
-            _portLbl.LabelForOjbect = SSMBaseLabel.LabelFor.TypeObject;
+			_portLbl.TextAlign = CALDAVIOBaseLabel.Alignment.Right;
+            _portLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.TypeObject;
 			this.AddLabel( _portLbl );
 
-			_speedLbl = new SSMBaseLabel(new Rectangle(6,88,82,14), false);
+			_speedLbl = new CALDAVIOBaseLabel(new Rectangle(6,88,82,14), false);
             _speedLbl.TextFont = lf;
             _speedLbl.TextColor = Color.Black;
 			_speedLbl.Text = QUATEVOStrings.STR("Speed");
-			_speedLbl.TextAlign = SSMBaseLabel.Alignment.Right;
-            _speedLbl.LabelForOjbect = SSMBaseLabel.LabelFor.TypeObject;
+			_speedLbl.TextAlign = CALDAVIOBaseLabel.Alignment.Right;
+            _speedLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.TypeObject;
 			this.AddLabel( _speedLbl );
 
             // IP labels occupy almost the same rectangles as the port and speed labels. OnPaint
             // draws only the pair that matches the selected type.
-            _ipAddrLbl = new SSMBaseLabel(new Rectangle(6,62,82,14), false);
+            _ipAddrLbl = new CALDAVIOBaseLabel(new Rectangle(6,62,82,14), false);
             _ipAddrLbl.TextFont = lf;
             _ipAddrLbl.TextColor = Color.Black;
             _ipAddrLbl.Text = QUATEVOStrings.STR("IP Address");
-            _ipAddrLbl.TextAlign = SSMBaseLabel.Alignment.Right;
-            _ipAddrLbl.LabelForOjbect = SSMBaseLabel.LabelFor.FieldZero;
+            _ipAddrLbl.TextAlign = CALDAVIOBaseLabel.Alignment.Right;
+            _ipAddrLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.FieldZero;
             this.AddLabel(_ipAddrLbl);
 
-            _ipPortLbl = new SSMBaseLabel(new Rectangle(6,87,82,14), false);
+            _ipPortLbl = new CALDAVIOBaseLabel(new Rectangle(6,87,82,14), false);
             _ipPortLbl.TextFont = lf;
             _ipPortLbl.TextColor = Color.Black;
             _ipPortLbl.Text = QUATEVOStrings.STR("Port");
-            _ipPortLbl.TextAlign = SSMBaseLabel.Alignment.Right;
-            _ipPortLbl.LabelForOjbect = SSMBaseLabel.LabelFor.Field1;
+            _ipPortLbl.TextAlign = CALDAVIOBaseLabel.Alignment.Right;
+            _ipPortLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.Field1;
             this.AddLabel(_ipPortLbl);
 
-            _timeoutLbl = new SSMBaseLabel(new Rectangle(6,113,82,14), false);
+            _timeoutLbl = new CALDAVIOBaseLabel(new Rectangle(6,113,82,14), false);
             _timeoutLbl.TextFont = lf;
             _timeoutLbl.TextColor = Color.Black;
 			_timeoutLbl.Text = QUATEVOStrings.STR("Timeout");
-			_timeoutLbl.TextAlign = SSMBaseLabel.Alignment.Right;
-            _timeoutLbl.LabelForOjbect = SSMBaseLabel.LabelFor.Field1;
+			_timeoutLbl.TextAlign = CALDAVIOBaseLabel.Alignment.Right;
+            _timeoutLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.Field1;
             this.AddLabel( _timeoutLbl );
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using SolbeFen;
 
 using LorvoRa;
 
@@ -23,7 +22,7 @@ namespace QUATEVOJobs
             _okUndoCancel.OKUndoCancelClick +=
                 new OKUndoCancel.OKUndoCancelEvent(OKUndoCancelClick);
 
-            _channelEnabledCheck = new SSMBaseCheckBox(1);
+            _channelEnabledCheck = new CALDAVIOBaseCheckBox(1);
             _channelEnabledCheck.Font = _channelFont;
             _channelEnabledCheck.Text = QUATEVOStrings.STR("Enabled");
             _channelEnabledCheck.Bounds = BaseGlobals.MultiAdjust(
@@ -31,11 +30,11 @@ namespace QUATEVOJobs
             _channelEnabledCheck.TextBounds = new Rectangle(16, 75, 68, 15);
             _channelEnabledCheck.ForeColor = Color.Black;
             _channelEnabledCheck.CheckStateChanged +=
-                new SSMBaseCheckBox.CheckBoxEvent(CheckStateChanged);
+                new CALDAVIOBaseCheckBox.CheckBoxEvent(CheckStateChanged);
             _channelEnabledCheck.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_channelEnabledCheck);
 
-            _maxLatchedCheck = new SSMBaseCheckBox(2);
+            _maxLatchedCheck = new CALDAVIOBaseCheckBox(2);
             int xloc = 116;
             // The compact framework draws these controls a few pixels apart from the full
             // framework, so the offsets below make the two line up.
@@ -48,7 +47,7 @@ namespace QUATEVOJobs
             _maxLatchedCheck.TextBounds = new Rectangle(xloc, 75, 15, 15);
             _maxLatchedCheck.ForeColor = Color.Black;
             _maxLatchedCheck.CheckStateChanged +=
-                new SSMBaseCheckBox.CheckBoxEvent(CheckStateChanged);
+                new CALDAVIOBaseCheckBox.CheckBoxEvent(CheckStateChanged);
             _maxLatchedCheck.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_maxLatchedCheck);
 
@@ -113,7 +112,7 @@ namespace QUATEVOJobs
             _maxIncDec.Controls.Add(_label);
             _label.BringToFront();
 
-            _nameText = new SSMBaseTextBox();
+            _nameText = new CALDAVIOBaseTextBox();
             _nameText.DisplaySIP = true;
             _nameText.Bounds = BaseGlobals.MultiAdjust(
                 new Rectangle(40, 26, 84, 21), true, true, true);
@@ -154,7 +153,7 @@ namespace QUATEVOJobs
             _typeCombo.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_typeCombo);
 
-            _alertEnabledCheck = new SSMBaseCheckBox(3);
+            _alertEnabledCheck = new CALDAVIOBaseCheckBox(3);
             _alertEnabledCheck.Font = _alertFont;
             _alertEnabledCheck.Text = "";
             _alertEnabledCheck.Bounds = BaseGlobals.MultiAdjust(
@@ -162,7 +161,7 @@ namespace QUATEVOJobs
             _alertEnabledCheck.TextBounds = new Rectangle(26, 137, 15, 15);
             _alertEnabledCheck.ForeColor = Color.Black;
             _alertEnabledCheck.CheckStateChanged +=
-                new SSMBaseCheckBox.CheckBoxEvent(CheckStateChanged);
+                new CALDAVIOBaseCheckBox.CheckBoxEvent(CheckStateChanged);
             _alertEnabledCheck.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_alertEnabledCheck);
 
@@ -188,7 +187,7 @@ namespace QUATEVOJobs
                 yOffset = -1;
             }
 
-            _z1InvertCheck = new SSMBaseCheckBox(4);
+            _z1InvertCheck = new CALDAVIOBaseCheckBox(4);
             _z1InvertCheck.Font = _alertFont;
             _z1InvertCheck.Text = "";
             _z1InvertCheck.Bounds = BaseGlobals.MultiAdjust(
@@ -196,11 +195,11 @@ namespace QUATEVOJobs
             _z1InvertCheck.TextBounds = new Rectangle(136 + offset, 137 + yOffset, 15, 15);
             _z1InvertCheck.ForeColor = Color.Black;
             _z1InvertCheck.CheckStateChanged +=
-                new SSMBaseCheckBox.CheckBoxEvent(CheckStateChanged);
+                new CALDAVIOBaseCheckBox.CheckBoxEvent(CheckStateChanged);
             _z1InvertCheck.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_z1InvertCheck);
 
-            _z2InvertCheck = new SSMBaseCheckBox(5);
+            _z2InvertCheck = new CALDAVIOBaseCheckBox(5);
             _z2InvertCheck.Font = _alertFont;
             _z2InvertCheck.Text = "";
             _z2InvertCheck.Bounds = BaseGlobals.MultiAdjust(
@@ -208,11 +207,11 @@ namespace QUATEVOJobs
             _z2InvertCheck.TextBounds = new Rectangle(160 + offset, 137 + yOffset, 15, 15);
             _z2InvertCheck.ForeColor = Color.Black;
             _z2InvertCheck.CheckStateChanged +=
-                new SSMBaseCheckBox.CheckBoxEvent(CheckStateChanged);
+                new CALDAVIOBaseCheckBox.CheckBoxEvent(CheckStateChanged);
             _z2InvertCheck.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_z2InvertCheck);
 
-            _z3InvertCheck = new SSMBaseCheckBox(6);
+            _z3InvertCheck = new CALDAVIOBaseCheckBox(6);
             _z3InvertCheck.Font = _alertFont;
             _z3InvertCheck.Text = "";
             _z3InvertCheck.Bounds = BaseGlobals.MultiAdjust(
@@ -220,11 +219,11 @@ namespace QUATEVOJobs
             _z3InvertCheck.TextBounds = new Rectangle(184 + offset, 137 + yOffset, 15, 15);
             _z3InvertCheck.ForeColor = Color.Black;
             _z3InvertCheck.CheckStateChanged +=
-                new SSMBaseCheckBox.CheckBoxEvent(CheckStateChanged);
+                new CALDAVIOBaseCheckBox.CheckBoxEvent(CheckStateChanged);
             _z3InvertCheck.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_z3InvertCheck);
 
-            _z4InvertCheck = new SSMBaseCheckBox(7);
+            _z4InvertCheck = new CALDAVIOBaseCheckBox(7);
             _z4InvertCheck.Font = _alertFont;
             _z4InvertCheck.Text = "";
             _z4InvertCheck.Bounds = BaseGlobals.MultiAdjust(
@@ -232,13 +231,13 @@ namespace QUATEVOJobs
             _z4InvertCheck.TextBounds = new Rectangle(208 + offset, 137 + yOffset, 15, 15);
             _z4InvertCheck.ForeColor = Color.Black;
             _z4InvertCheck.CheckStateChanged +=
-                new SSMBaseCheckBox.CheckBoxEvent(CheckStateChanged);
+                new CALDAVIOBaseCheckBox.CheckBoxEvent(CheckStateChanged);
             _z4InvertCheck.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_z4InvertCheck);
 
 
             // This checkbox gets its handlers wired but is not added to Controls here.
-            _zoneEnabledCheck = new SSMBaseCheckBox(8);
+            _zoneEnabledCheck = new CALDAVIOBaseCheckBox(8);
             _zoneEnabledCheck.Font = _zoneFont;
             _zoneEnabledCheck.Text = QUATEVOStrings.STR("Enabled");
             _zoneEnabledCheck.Bounds = BaseGlobals.MultiAdjust(
@@ -246,10 +245,10 @@ namespace QUATEVOJobs
             _zoneEnabledCheck.TextBounds = new Rectangle(102, 162, 68, 15);
             _zoneEnabledCheck.ForeColor = Color.Black;
             _zoneEnabledCheck.CheckStateChanged +=
-                new SSMBaseCheckBox.CheckBoxEvent(CheckStateChanged);
+                new CALDAVIOBaseCheckBox.CheckBoxEvent(CheckStateChanged);
             _zoneEnabledCheck.GotFocus += new EventHandler(FocusChanged);
 
-            _rangeCheck = new SSMBaseCheckBox(9);
+            _rangeCheck = new CALDAVIOBaseCheckBox(9);
             _rangeCheck.Font = _zoneFont;
             _rangeCheck.Bounds = BaseGlobals.MultiAdjust(
                 new Rectangle(23 + offset, 120 + yOffset, 15, 15), true, true, true);
@@ -257,21 +256,21 @@ namespace QUATEVOJobs
             _rangeCheck.TextBounds = new Rectangle(60 + offset, 182 + yOffset, 15, 15);
             _rangeCheck.ForeColor = Color.Black;
             _rangeCheck.CheckStateChanged +=
-                new SSMBaseCheckBox.CheckBoxEvent(CheckStateChanged);
+                new CALDAVIOBaseCheckBox.CheckBoxEvent(CheckStateChanged);
             _rangeCheck.GotFocus += new EventHandler(FocusChanged);
             _rangeCheck.Visible = false;
             Controls.Add(_rangeCheck);
 
             // This uses the same id, 9, as _rangeCheck, so CheckStateChanged cannot tell the two
             // apart by that id.
-            _speedCheck = new SSMBaseCheckBox(9);
+            _speedCheck = new CALDAVIOBaseCheckBox(9);
             _speedCheck.Font = _zoneFont;
             _speedCheck.Bounds = BaseGlobals.MultiAdjust(
                 new Rectangle(60 + offset, 182 + yOffset, 15, 15), true, true, true);
             _speedCheck.TextBounds = new Rectangle(60 + offset, 182 + yOffset, 15, 15);
             _speedCheck.ForeColor = Color.Black;
             _speedCheck.CheckStateChanged +=
-                new SSMBaseCheckBox.CheckBoxEvent(CheckStateChanged);
+                new CALDAVIOBaseCheckBox.CheckBoxEvent(CheckStateChanged);
             _speedCheck.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_speedCheck);
 
@@ -435,14 +434,14 @@ namespace QUATEVOJobs
                 new Point(37, 190), true, true, true);
             Controls.Add(_speedBox);
 
-            _etaCheck = new SSMBaseCheckBox(10);
+            _etaCheck = new CALDAVIOBaseCheckBox(10);
             _etaCheck.Font = _zoneFont;
             _etaCheck.Bounds = BaseGlobals.MultiAdjust(
                 new Rectangle(60 + offset, 198 + yOffset, 15, 15), true, true, true);
             _etaCheck.TextBounds = new Rectangle(60 + offset, 198 + yOffset, 15, 15);
             _etaCheck.ForeColor = Color.Black;
             _etaCheck.CheckStateChanged +=
-                new SSMBaseCheckBox.CheckBoxEvent(CheckStateChanged);
+                new CALDAVIOBaseCheckBox.CheckBoxEvent(CheckStateChanged);
             _etaCheck.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_etaCheck);
 
@@ -459,25 +458,25 @@ namespace QUATEVOJobs
             Controls.Add(_etaBox);
 
             // The density radio buttons are numbered separately from the checkboxes.
-            _dynamicDensityCheck = new SSMBaseRadioButton(1);
+            _dynamicDensityCheck = new CALDAVIOBaseRadioButton(1);
             _dynamicDensityCheck.Font = _zoneFont;
             _dynamicDensityCheck.Bounds = BaseGlobals.MultiAdjust(
                 new Rectangle(60 + offset, 231 + yOffset, 15, 15), true, true, true);
             _dynamicDensityCheck.TextBounds = new Rectangle(60 + offset, 231 + yOffset, 15, 15);
             _dynamicDensityCheck.ForeColor = Color.Black;
             _dynamicDensityCheck.CheckedChanged +=
-                new SSMBaseRadioButton.RadioEventHandler(RadioCheckedChanged);
+                new CALDAVIOBaseRadioButton.RadioEventHandler(RadioCheckedChanged);
             _dynamicDensityCheck.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_dynamicDensityCheck);
 
-            _qualCntCheck = new SSMBaseRadioButton(2);
+            _qualCntCheck = new CALDAVIOBaseRadioButton(2);
             _qualCntCheck.Font = _zoneFont;
             _qualCntCheck.Bounds = BaseGlobals.MultiAdjust(
                 new Rectangle(60 + offset, 216 + yOffset, 15, 15), true, true, true);
             _qualCntCheck.TextBounds = new Rectangle(60 + offset, 216 + yOffset, 15, 15);
             _qualCntCheck.ForeColor = Color.Black;
             _qualCntCheck.CheckedChanged +=
-                new SSMBaseRadioButton.RadioEventHandler(RadioCheckedChanged);
+                new CALDAVIOBaseRadioButton.RadioEventHandler(RadioCheckedChanged);
             _qualCntCheck.GotFocus += new EventHandler(FocusChanged);
             Controls.Add(_qualCntCheck);
         }

@@ -870,7 +870,7 @@ namespace QUATEVOJobs
             CloseFilterPopups(false);
 
             _qCountFilterPopup = new QCountFilterPopup(CurrentZone, _selectedZone);
-            _qCountFilterPopup.DlgBoxEventNotice += new BaseDlgBox.DlgBoxEvent(_qCountFilterPopup_DlgBoxEventNotice);
+            _qCountFilterPopup.DlgBoxEventNotice += new BaseDlgBox.DlgBoxEvent(FiltersPopupEventNotice);
 
             _qCountFilterPopup.Location = BaseGlobals.MultiAdjust(new Point(13, 101), true, true, true);
             CreatePopup(_qCountFilterPopup, QUATEVOStrings.STR("Edit Qualified Count - Zone") + (_selectedZone + 1).ToString(), true);

@@ -83,7 +83,7 @@ namespace QUATEVOJobs
 				_terminal.KeyPress += new KeyPressEventHandler(this.TerminalKeyPress);
 			}
 
-			_input = new SSMBaseTextBox();
+			_input = new CALDAVIOBaseTextBox();
 
 			{
 				_input.Bounds =
@@ -570,7 +570,7 @@ namespace QUATEVOJobs
 			}
 		}
         
-		private SSMBaseTextBox _input;
+		private CALDAVIOBaseTextBox _input;
 		private TextBox _terminal;
 		private System.Windows.Forms.Timer _dataTimer;
 		private Button _openCloseBtn;

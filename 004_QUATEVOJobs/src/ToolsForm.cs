@@ -42,7 +42,7 @@ namespace QUATEVOJobs
 		private CustomAlignment _alignmentForm;
 		private RackCardForm _rackCardForm;
 
-		private SSMBaseLabel _tool1Lbl, _tool2Lbl, _tool3Lbl, _tool4Lbl;
+		private CALDAVIOBaseLabel _tool1Lbl, _tool2Lbl, _tool3Lbl, _tool4Lbl;
 
 		/// <summary>
 		/// See the documentations for BaseForm for an explanation of these parameters
@@ -113,32 +113,32 @@ namespace QUATEVOJobs
 			Font f = new Font("Tahoma", 8f, FontStyle.Bold);
 			// Label rectangles sit along the bottom 14 pixels of each 60-pixel group box (22 + 60
 			// - 17 = 65, and 96 + 60 - 17 = 139).
-			_tool1Lbl = new SSMBaseLabel(new Rectangle(7, 65, 106, 14), false);
+			_tool1Lbl = new CALDAVIOBaseLabel(new Rectangle(7, 65, 106, 14), false);
 			_tool1Lbl.TextFont = f;
 			_tool1Lbl.TextColor = Color.LightGray;
 			_tool1Lbl.Text = QUATEVOLanguage.QUATEVOStrings.STR("Backup/Restore");
-			_tool1Lbl.TextAlign = SSMBaseLabel.Alignment.Center;
+			_tool1Lbl.TextAlign = CALDAVIOBaseLabel.Alignment.Center;
 			AddLabel(_tool1Lbl);
 
-			_tool2Lbl = new SSMBaseLabel(new Rectangle(120, 65, 106, 14), false);
+			_tool2Lbl = new CALDAVIOBaseLabel(new Rectangle(120, 65, 106, 14), false);
 			_tool2Lbl.TextFont = f;
 			_tool2Lbl.TextColor = Color.LightGray;
 			_tool2Lbl.Text = QUATEVOLanguage.QUATEVOStrings.STR("Beam Alignment");
-			_tool2Lbl.TextAlign = SSMBaseLabel.Alignment.Center;
+			_tool2Lbl.TextAlign = CALDAVIOBaseLabel.Alignment.Center;
 			AddLabel(_tool2Lbl);
 
-			_tool3Lbl = new SSMBaseLabel(new Rectangle(7, 139, 106, 14), false);
+			_tool3Lbl = new CALDAVIOBaseLabel(new Rectangle(7, 139, 106, 14), false);
 			_tool3Lbl.TextFont = f;
 			_tool3Lbl.TextColor = Color.LightGray;
 			_tool3Lbl.Text = QUATEVOLanguage.QUATEVOStrings.STR("Serial Terminal");
-			_tool3Lbl.TextAlign = SSMBaseLabel.Alignment.Center;
+			_tool3Lbl.TextAlign = CALDAVIOBaseLabel.Alignment.Center;
 			AddLabel(_tool3Lbl);
 
-			_tool4Lbl = new SSMBaseLabel(new Rectangle(120, 139, 106, 14), false);
+			_tool4Lbl = new CALDAVIOBaseLabel(new Rectangle(120, 139, 106, 14), false);
 			_tool4Lbl.TextFont = f;
 			_tool4Lbl.TextColor = Color.LightGray;
 			_tool4Lbl.Text = QUATEVOLanguage.QUATEVOStrings.STR("Rack Card Tools");
-			_tool4Lbl.TextAlign = SSMBaseLabel.Alignment.Center;
+			_tool4Lbl.TextAlign = CALDAVIOBaseLabel.Alignment.Center;
 			AddLabel(_tool4Lbl);
 			// create group boxes
 			GroupBoxes = new Rectangle[4] { new Rectangle(7, 22, 106, 60),
