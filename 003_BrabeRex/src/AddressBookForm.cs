@@ -23,7 +23,7 @@ namespace BrabeRex
 		private SSMBaseButton _closeBtn;
 		private ComboBox _bookCombo;
 		private Timer _dataTimer;
-		private SSMBaseListView _addressView;
+		private CALDAVIOBaseListView _addressView;
 		private Icon _filterBookIcon;
 		private Icon _filterBookDisabledIcon;
 		private Icon _removeBookIcon;
@@ -161,12 +161,12 @@ namespace BrabeRex
 			_bookCombo.MouseDown += new MouseEventHandler(BookCombo_MouseDown);
 			this.Controls.Add(_bookCombo);
 
-			_addressView = new SSMBaseListView();
+			_addressView = new CALDAVIOBaseListView();
 			_addressView.TitleFont = BaseGlobals.MultiAdjust( new Font("Tahoma", 7, FontStyle.Bold), true, true );
 			_addressView.RowFont = BaseGlobals.MultiAdjust( new Font("Tahoma", 7, FontStyle.Bold), true, true );
 			_addressView.RowBackColors.Add( Color.SeaShell );
 			_addressView.RowBackColors.Add( Color.PowderBlue );
-			_addressView.RowClick += new SSMBaseListView.ListViewClickEvent(AddressViewRowClick);
+			_addressView.RowClick += new CALDAVIOBaseListView.ListViewClickEvent(AddressViewRowClick);
 
 			// define the icon bounds
 			_filterBookBounds = BaseGlobals.MultiAdjust(150, 10, 18, 18, true, true, true);
@@ -617,31 +617,31 @@ namespace BrabeRex
 
 		private void AddAddressViewColumns()
 		{
-			SSMBaseListView.ColumnStruct column;
+			CALDAVIOBaseListView.ColumnStruct column;
 
-			column = new SSMBaseListView.ColumnStruct(QUATEVOLanguage.QUATEVOStrings.STR("Device ID"));
+			column = new CALDAVIOBaseListView.ColumnStruct(QUATEVOLanguage.QUATEVOStrings.STR("Device ID"));
 
 			column._width = 43;
 			_addressView.AddColumn(column);
 
-			column = new SSMBaseListView.ColumnStruct(QUATEVOLanguage.QUATEVOStrings.STR("Description"));
+			column = new CALDAVIOBaseListView.ColumnStruct(QUATEVOLanguage.QUATEVOStrings.STR("Description"));
 			column._width = 66;
 			_addressView.AddColumn(column);
 
-			column = new SSMBaseListView.ColumnStruct(QUATEVOLanguage.QUATEVOStrings.STR("Device"));
+			column = new CALDAVIOBaseListView.ColumnStruct(QUATEVOLanguage.QUATEVOStrings.STR("Device"));
 			column._width = 43;
 			_addressView.AddColumn(column);
-			column = new SSMBaseListView.ColumnStruct(QUATEVOLanguage.QUATEVOStrings.STR("Connection"));
+			column = new CALDAVIOBaseListView.ColumnStruct(QUATEVOLanguage.QUATEVOStrings.STR("Connection"));
 			column._width = 43;
 			_addressView.AddColumn(column);
-			column = new SSMBaseListView.ColumnStruct(QUATEVOLanguage.QUATEVOStrings.STR("Serial #"));
+			column = new CALDAVIOBaseListView.ColumnStruct(QUATEVOLanguage.QUATEVOStrings.STR("Serial #"));
 			column._width = 43;
 			_addressView.AddColumn(column);
 
 
 			// Hidden zero-width column holding each row's Id_Tag. Lookups use index 5 and the
 			// title "", so it must stay the last column and stay untitled.
-			column = new SSMBaseListView.ColumnStruct("");
+			column = new CALDAVIOBaseListView.ColumnStruct("");
 			column._width = 0;
 			column._visible = false;
 			_addressView.AddColumn(column);

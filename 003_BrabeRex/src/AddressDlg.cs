@@ -19,28 +19,28 @@ namespace BrabeRex {
    	private SSMBaseButton _cancelButton;
    	private ComboBox _typeCombo;
    	private IncDecBox _sensorId;
-   	private SSMBaseTextBox _serialNum;
-   	private SSMBaseTextBox _description;
+   	private CALDAVIOBaseTextBox _serialNum;
+   	private CALDAVIOBaseTextBox _description;
    	private ComboBox _comCombo;
    	private ComboBox _baudCombo;
-   	private SSMBaseTextBox _ipBox;
+   	private CALDAVIOBaseTextBox _ipBox;
    	private IncDecBox _portBox;
-   	private SSMBaseTextBox _phoneText;
+   	private CALDAVIOBaseTextBox _phoneText;
    	private AddressBookItem _item;
    	private bool _result;
    	public enum Style { new_book, new_address, edit_address, filter_book };
    	
    	private Style _dlgStyle;
    	
-   	private SSMBaseLabel _typeLbl;
-   	private SSMBaseLabel _idLbl;
-   	private SSMBaseLabel _serialNumLbl;
-   	private SSMBaseLabel _descriptionLbl;
-   	private SSMBaseLabel _portLbl;
-   	private SSMBaseLabel _baudLbl;
-   	private SSMBaseLabel _phoneNumLbl;
-   	private SSMBaseLabel _ipAddressLbl;
-   	private SSMBaseLabel _ipPortLbl;
+   	private CALDAVIOBaseLabel _typeLbl;
+   	private CALDAVIOBaseLabel _idLbl;
+   	private CALDAVIOBaseLabel _serialNumLbl;
+   	private CALDAVIOBaseLabel _descriptionLbl;
+   	private CALDAVIOBaseLabel _portLbl;
+   	private CALDAVIOBaseLabel _baudLbl;
+   	private CALDAVIOBaseLabel _phoneNumLbl;
+   	private CALDAVIOBaseLabel _ipAddressLbl;
+   	private CALDAVIOBaseLabel _ipPortLbl;
 
       public AddressDlg(Style style) {
          DragAbility = DragState.none;
@@ -82,12 +82,12 @@ namespace BrabeRex {
          		_typeCombo.DropDownStyle = ComboBoxStyle.DropDownList;
          		_typeCombo.SelectedIndexChanged += new EventHandler(this.TypeCombo_SelectedIndexChanged);
          		Controls.Add(_typeCombo);
-               _typeLbl = new SSMBaseLabel(new Rectangle(3, 28, 91, 14));
+               _typeLbl = new CALDAVIOBaseLabel(new Rectangle(3, 28, 91, 14));
                _typeLbl.TextFont   = rgFont2;
                _typeLbl.TextColor  = Color.Black;
                _typeLbl.Text = QUATEVOStrings.STR("Connection") + ":";
-               _typeLbl.LabelForOjbect = SSMBaseLabel.LabelFor.combobox;
-               _typeLbl.TextAlign = SSMBaseLabel.Alignment.MiddleRight;
+               _typeLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.combobox;
+               _typeLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleRight;
          		
          		//sensor-id input box
          		_sensorId = new IncDecBox("9999");
@@ -97,38 +97,38 @@ namespace BrabeRex {
          		_sensorId.BackColor = Color.White;
          		_sensorId.Magnify();
          		Controls.Add(_sensorId);
-               _idLbl = new SSMBaseLabel(new Rectangle(3, 52, 91, 14));
+               _idLbl = new CALDAVIOBaseLabel(new Rectangle(3, 52, 91, 14));
                _idLbl.TextFont   = rgFont2;
                _idLbl.TextColor  = Color.Black;
                _idLbl.Text = QUATEVOStrings.STR("Sensor ID") + ":";
-               _idLbl.LabelForOjbect = SSMBaseLabel.LabelFor.edit;
-               _idLbl.TextAlign = SSMBaseLabel.Alignment.MiddleRight;
+               _idLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.edit;
+               _idLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleRight;
          
          		//serial number text box
-         		_serialNum = new SSMBaseTextBox();
+         		_serialNum = new CALDAVIOBaseTextBox();
          		_serialNum.MaxLength = 16;
          		_serialNum.Bounds = BaseGlobals.MultiAdjust(95, 74, 115, 17, true, true, false);
                _serialNum.Font = rgFont;
          		Controls.Add(_serialNum);
-               _serialNumLbl = new SSMBaseLabel(new Rectangle(3, 78, 91, 14));
+               _serialNumLbl = new CALDAVIOBaseLabel(new Rectangle(3, 78, 91, 14));
                _serialNumLbl.TextFont   = rgFont2;
                _serialNumLbl.TextColor  = Color.Black;
                _serialNumLbl.Text = QUATEVOStrings.STR("Serial Number") + ":";
-               _serialNumLbl.LabelForOjbect = SSMBaseLabel.LabelFor.textbox;
-               _serialNumLbl.TextAlign = SSMBaseLabel.Alignment.MiddleRight;
+               _serialNumLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.textbox;
+               _serialNumLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleRight;
          
          		//description text box
-         		_description = new SSMBaseTextBox();
+         		_description = new CALDAVIOBaseTextBox();
          		_description.MaxLength = 100;
          		_description.Bounds = BaseGlobals.MultiAdjust(95, 99, 115, 17, true, true, false);
                _description.Font = rgFont;
          		Controls.Add(_description);
-               _descriptionLbl = new SSMBaseLabel(new Rectangle(3, 103, 91, 14));
+               _descriptionLbl = new CALDAVIOBaseLabel(new Rectangle(3, 103, 91, 14));
                _descriptionLbl.TextFont   = rgFont2;
                _descriptionLbl.TextColor  = Color.Black;
                _descriptionLbl.Text = QUATEVOStrings.STR("Description") + ":";
-               _descriptionLbl.LabelForOjbect = SSMBaseLabel.LabelFor.textbox;
-               _descriptionLbl.TextAlign = SSMBaseLabel.Alignment.MiddleRight;
+               _descriptionLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.textbox;
+               _descriptionLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleRight;
          		
          		//com port selector
          		_comCombo = new ComboBox();
@@ -137,12 +137,12 @@ namespace BrabeRex {
          		_comCombo.DropDownStyle = ComboBoxStyle.DropDownList;
          		_comCombo.Visible = false;
          		Controls.Add(_comCombo);
-               _portLbl = new SSMBaseLabel(new Rectangle(3, 128, 91, 14));
+               _portLbl = new CALDAVIOBaseLabel(new Rectangle(3, 128, 91, 14));
                _portLbl.TextFont   = rgFont2;
                _portLbl.TextColor  = Color.Black;
                _portLbl.Text = QUATEVOStrings.STR("COM Port") + ":";
-               _portLbl.LabelForOjbect = SSMBaseLabel.LabelFor.combobox;
-               _portLbl.TextAlign = SSMBaseLabel.Alignment.MiddleRight;
+               _portLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.combobox;
+               _portLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleRight;
          
          		//baud rate selector
          		_baudCombo = new ComboBox();
@@ -151,15 +151,15 @@ namespace BrabeRex {
          		_baudCombo.DropDownStyle = ComboBoxStyle.DropDownList;
          		_baudCombo.Visible = false;
          		Controls.Add(_baudCombo);
-               _baudLbl = new SSMBaseLabel(new Rectangle(3, 153, 91, 14));
+               _baudLbl = new CALDAVIOBaseLabel(new Rectangle(3, 153, 91, 14));
                _baudLbl.TextFont   = rgFont2;
                _baudLbl.TextColor  = Color.Black;
                _baudLbl.Text = QUATEVOStrings.STR("Baud Rate") + ":";
-               _baudLbl.LabelForOjbect = SSMBaseLabel.LabelFor.combobox;
-               _baudLbl.TextAlign = SSMBaseLabel.Alignment.MiddleRight;
+               _baudLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.combobox;
+               _baudLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleRight;
          	
          		//ip text input box
-         		_ipBox = new SSMBaseTextBox();
+         		_ipBox = new CALDAVIOBaseTextBox();
          		// The address box and port box sit in the same places as the COM and baud combos.
          		// Only one pair is visible at a time, as TypeCombo_SelectedIndexChanged keeps it.
          		_ipBox.Bounds = BaseGlobals.MultiAdjust(95, 124, 117, 20, true, true, false);
@@ -167,12 +167,12 @@ namespace BrabeRex {
          		_ipBox.Text = "";
          		_ipBox.Visible = false;
          		Controls.Add(_ipBox);
-               _ipAddressLbl = new SSMBaseLabel(new Rectangle(3, 127, 91, 14));
+               _ipAddressLbl = new CALDAVIOBaseLabel(new Rectangle(3, 127, 91, 14));
                _ipAddressLbl.TextFont   = rgFont2;
                _ipAddressLbl.TextColor  = Color.Black;
                _ipAddressLbl.Text = QUATEVOStrings.STR("Address") + ":";
-               _ipAddressLbl.LabelForOjbect = SSMBaseLabel.LabelFor.textbox;
-               _ipAddressLbl.TextAlign = SSMBaseLabel.Alignment.MiddleRight;
+               _ipAddressLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.textbox;
+               _ipAddressLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleRight;
          
          		//port input box
          		_portBox = new IncDecBox("65535");
@@ -183,26 +183,26 @@ namespace BrabeRex {
          		_portBox.DisplaySIP = true;
          		_portBox.BackColor = Color.White;
          		Controls.Add(_portBox);
-               _ipPortLbl = new SSMBaseLabel(new Rectangle(3, 152, 91, 14));
+               _ipPortLbl = new CALDAVIOBaseLabel(new Rectangle(3, 152, 91, 14));
                _ipPortLbl.TextFont   = rgFont2;
                _ipPortLbl.TextColor  = Color.Black;
                _ipPortLbl.Text = QUATEVOStrings.STR("Port") + ":";
-               _ipPortLbl.LabelForOjbect = SSMBaseLabel.LabelFor.edit;
-               _ipPortLbl.TextAlign = SSMBaseLabel.Alignment.MiddleRight;
+               _ipPortLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.edit;
+               _ipPortLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleRight;
          		
          		//phone text input box
-         		_phoneText = new SSMBaseTextBox();
+         		_phoneText = new CALDAVIOBaseTextBox();
          		_phoneText.Bounds = BaseGlobals.MultiAdjust(10, 144, 195, 20, true, true, false);
                _phoneText.Font   = rgFont;
          		_phoneText.Visible = false;
                _phoneText.DisplaySIP = true;
          		Controls.Add(_phoneText);
-               _phoneNumLbl = new SSMBaseLabel(new Rectangle(8, 127, 91, 14));
+               _phoneNumLbl = new CALDAVIOBaseLabel(new Rectangle(8, 127, 91, 14));
                _phoneNumLbl.TextFont   = rgFont2;
                _phoneNumLbl.TextColor  = Color.Black;
                _phoneNumLbl.Text = QUATEVOStrings.STR("Phone #") + ":";
-               _phoneNumLbl.LabelForOjbect = SSMBaseLabel.LabelFor.textbox;
-               _phoneNumLbl.TextAlign = SSMBaseLabel.Alignment.MiddleLeft;
+               _phoneNumLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.textbox;
+               _phoneNumLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleLeft;
          		
          		//button layout
          		_okButton.Bounds = BaseGlobals.MultiAdjust(41,212,64,17, true, true, false);
@@ -219,19 +219,19 @@ namespace BrabeRex {
          		this.Height  = BaseGlobals.MultiAdjust(100, true, true);
          		
          		//filename text box
-         		_description = new SSMBaseTextBox();
+         		_description = new CALDAVIOBaseTextBox();
          		_description.Bounds = BaseGlobals.MultiAdjust(8, 38, 120, 17, true, true, false);
          		_description.MaxLength = 30;
                _description.Font = rgFont;
                _description.TextChanged += new EventHandler(this.Description_TextChanged);
          		Controls.Add(_description);
                
-               _descriptionLbl = new SSMBaseLabel(new Rectangle(8, 24, 170, 14));
+               _descriptionLbl = new CALDAVIOBaseLabel(new Rectangle(8, 24, 170, 14));
                _descriptionLbl.TextFont   = rgFont2;
                _descriptionLbl.TextColor  = Color.Black;
                _descriptionLbl.Text = QUATEVOStrings.STR("Name:");
-               _descriptionLbl.LabelForOjbect = SSMBaseLabel.LabelFor.textbox;
-               _descriptionLbl.TextAlign = SSMBaseLabel.Alignment.MiddleLeft;
+               _descriptionLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.textbox;
+               _descriptionLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleLeft;
                // Here the label is registered at construction, because no type-change handler
                // rebuilds the label list in this style.
                this.AddLabel(_descriptionLbl);
@@ -254,12 +254,12 @@ namespace BrabeRex {
          		_typeCombo.DropDownStyle = ComboBoxStyle.DropDownList;
          		_typeCombo.Items.Add(QUATEVOStrings.STR("All"));
          		Controls.Add(_typeCombo);
-               _typeLbl = new SSMBaseLabel(new Rectangle(3, 34, 162, 14));
+               _typeLbl = new CALDAVIOBaseLabel(new Rectangle(3, 34, 162, 14));
                _typeLbl.TextFont   = rgFont2;
                _typeLbl.TextColor  = Color.Black;
                _typeLbl.Text = QUATEVOStrings.STR("Show Connection Types:");
-               _typeLbl.LabelForOjbect = SSMBaseLabel.LabelFor.combobox;
-               _typeLbl.TextAlign = SSMBaseLabel.Alignment.MiddleCenter;
+               _typeLbl.LabelForOjbect = CALDAVIOBaseLabel.LabelFor.combobox;
+               _typeLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleCenter;
                this.AddLabel(_typeLbl);
          
          		//button layout
@@ -552,7 +552,7 @@ namespace BrabeRex {
 			      // dialog must be hosted in one.
 			      int width  = (int)((float)((PopupForm)Parent).Bounds.Width/(BaseGlobals.ZoomFactor*BaseGlobals.DpiFactor)+0.5);
       	      int height = (int)((float)((PopupForm)Parent).Bounds.Height/(BaseGlobals.ZoomFactor*BaseGlobals.DpiFactor)+0.5);
-      	      MessageDlg dlg = new MessageDlg(QUATEVOStrings.STR("ID must be greater than 0"), MessageDlg.Style.message_ok, true, new Rectangle(((PopupForm)Parent).Bounds.X, ((PopupForm)Parent).Bounds.Y, width, height));
+      	      MessageDlg dlg = new MessageDlg(QUATEVOStrings.STR("ID must be greater than 0"), 4, true, new Rectangle(((PopupForm)Parent).Bounds.X, ((PopupForm)Parent).Bounds.Y, width, height));
                dlg.Text = QUATEVOStrings.STR("ID must be greater than 0");
                dlg.Icon = ((PopupForm)Parent).Icon;
                dlg.ShowDialog();

@@ -32,21 +32,21 @@ namespace BrabeRex
 		private string		_prevType;
 		private string		_sensorConfig;
 
-		private SSMBaseComboBox _portCombo;
+		private CALDAVIOBaseComboBox _portCombo;
 		public ComboBox		_baudCombo;
 
-		private SSMBaseTextBox _ipAddrBox;
+		private CALDAVIOBaseTextBox _ipAddrBox;
 		private IncDecBox		_ipPortBox;
 
-		private SSMBaseTextBox	_phoneText;
-		private SSMBaseComboBox	_phonePortCombo;
+		private CALDAVIOBaseTextBox	_phoneText;
+		private CALDAVIOBaseComboBox	_phonePortCombo;
 		private ComboBox	_phoneBaudCombo;
 
 		private WxCommPort.WxCommSettingsStruct  _settings;
 		private IncDecBox	_idBox;
 
-		private SSMBaseRadioButton				_autoDetectRadioBtn;
-		private SSMBaseRadioButton				_useIdRadioBtn;
+		private CALDAVIOBaseRadioButton				_autoDetectRadioBtn;
+		private CALDAVIOBaseRadioButton				_useIdRadioBtn;
 		private Button		_advancedBtn;
 		private Button		_connectBtn;
 		
@@ -204,9 +204,9 @@ namespace BrabeRex
 			icon						= new Icon(stream, 20, 20);
 			_errorLogIcon				= icon;
 
-			_portCombo = new SSMBaseComboBox();
+			_portCombo = new CALDAVIOBaseComboBox();
 			_baudCombo = new ComboBox();
-			_phonePortCombo = new SSMBaseComboBox();
+			_phonePortCombo = new CALDAVIOBaseComboBox();
 			_phoneBaudCombo = new ComboBox();
 
 			_advancedBtn = new Button();
@@ -219,7 +219,7 @@ namespace BrabeRex
 			_portCombo.Visible = false;
 			// The port list is re-read each time the combo gets focus, so adapters plugged in
 			// after the form opened appear.
-			_portCombo.ComboBoxFocused+= new SSMBaseComboBox.SSMBaseComboEvent(PortComboFocused);
+			_portCombo.ComboBoxFocused+= new CALDAVIOBaseComboBox.CALDAVIOBaseComboEvent(PortComboFocused);
 			_phonePortCombo.Visible = false;
 
 			_baudCombo.Items.Add(QUATEVOStrings.STR("AutoDetect"));
@@ -249,20 +249,20 @@ namespace BrabeRex
 			_idBox.InputString = "0000";
 			_idBox.Visible = false;
 
-			_autoDetectRadioBtn = new SSMBaseRadioButton(1);
+			_autoDetectRadioBtn = new CALDAVIOBaseRadioButton(1);
 			_autoDetectRadioBtn.ForeColor = SSMColors._ActiveGroupText;
 			_autoDetectRadioBtn.BackColor = SSMColors._DefaultGroupBox;
 			_autoDetectRadioBtn.Text = QUATEVOStrings.STR("Automatically detect sensors");
 			_autoDetectRadioBtn.Visible = false;
 			_autoDetectRadioBtn.Enabled = true;
-			_autoDetectRadioBtn.CheckedChanged += new SSMBaseRadioButton.RadioEventHandler(RadioButtonsChanged);
-			_useIdRadioBtn = new SSMBaseRadioButton(2);			
+			_autoDetectRadioBtn.CheckedChanged += new CALDAVIOBaseRadioButton.RadioEventHandler(RadioButtonsChanged);
+			_useIdRadioBtn = new CALDAVIOBaseRadioButton(2);			
 			_useIdRadioBtn.ForeColor = SSMColors._ActiveGroupText;
 			_useIdRadioBtn.BackColor = SSMColors._DefaultGroupBox;
 			_useIdRadioBtn.Text = QUATEVOStrings.STR("Enter sensor ID");
 			_useIdRadioBtn.Visible = false;
 			_useIdRadioBtn.Enabled = true;
-			_useIdRadioBtn.CheckedChanged += new SSMBaseRadioButton.RadioEventHandler(RadioButtonsChanged);
+			_useIdRadioBtn.CheckedChanged += new CALDAVIOBaseRadioButton.RadioEventHandler(RadioButtonsChanged);
 			
 			_advancedBtn.BackColor = Color.LightGray;
 			_advancedBtn.Visible = false;
@@ -274,7 +274,7 @@ namespace BrabeRex
 			_connectBtn.Click += new EventHandler(ConnectBtnClick);
 			_connectBtn.Visible = false;
 
-			_ipAddrBox = new SSMBaseTextBox();
+			_ipAddrBox = new CALDAVIOBaseTextBox();
 			_ipAddrBox.ReadOnly = false;
 			_ipAddrBox.Text = "";
 			_ipAddrBox.Visible = false;
@@ -287,7 +287,7 @@ namespace BrabeRex
 			_ipPortBox.Visible = false;
 			_ipPortBox.DisplaySIP = true;
 
-			_phoneText = new SSMBaseTextBox();
+			_phoneText = new CALDAVIOBaseTextBox();
 			_phoneText.Visible = false;
 			_phoneText.DisplaySIP = true;
 
@@ -2978,7 +2978,7 @@ namespace BrabeRex
 			if (_type == QUATEVOStrings.STR("Simulator")) return;
 			Form visibleParent = this;
 			VersionControlForm versionForm = new VersionControlForm(ref visibleParent, this.ActualLocation, false, false, false);
-			if (versionForm.Status == VersionControlForm.VersionStatus.OUTDATED)
+			if (versionForm.Status == VersionControlForm.CompatibilityStatus.incompatible)
 			{
 				
 				versionForm.ShowDialog();

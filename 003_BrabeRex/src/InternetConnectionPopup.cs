@@ -170,7 +170,7 @@ namespace BrabeRex
             _failureIcon = new Icon(iconStream, 54, 54);
 
             _cancelButton = new Button();
-            _cancelButton.Bounds = BaseGlobals.MultiAdjust(new Rectangle(94, 111, 50, 18));
+            _cancelButton.Bounds = BaseGlobals.MultiAdjust(new Rectangle(94, 111, 50, 18), true, true, false);
             _cancelButton.Font = BaseGlobals.MultiAdjust(new Font("Tahoma", 8F, FontStyle.Bold));
             _cancelButton.Text = QUATEVOStrings.STR("Cancel");
             _cancelButton.BackColor = Color.FromArgb(192, 192, 192);
@@ -666,31 +666,31 @@ namespace BrabeRex
 
             if (updateConnecting)
             {
-                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(40, 12, 78, 14)));
+                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(40, 12, 78, 14), true, true, false));
             }
 
             if (updateCancelling || updateFailure || updateConnected)
             {
-                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(10, 12, 178, 46)));
-                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(10, 32, 178, 14)));
-                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(50, 53, 60, 58)));
+                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(10, 12, 178, 46), true, true, false));
+                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(10, 32, 178, 14), true, true, false));
+                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(50, 53, 60, 58), true, true, false));
 
                 // The extra line for "(push was disabled)" lies outside the other areas, so it
                 // needs its own invalidate.
                 if (updateConnected && _pushStopped == 1)
                 {
-                    Invalidate(BaseGlobals.MultiAdjust(new Rectangle(10, 44, 70, 20)));
+                    Invalidate(BaseGlobals.MultiAdjust(new Rectangle(10, 44, 70, 20), true, true, false));
                 }
             }
 
             if (updateAddress)
             {
-                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(10, 27, 131, 14)));
+                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(10, 27, 131, 14), true, true, false));
             }
 
             if (updatePort)
             {
-                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(29, 40, 67, 14)));
+                Invalidate(BaseGlobals.MultiAdjust(new Rectangle(29, 40, 67, 14), true, true, false));
             }
 
             if (updateConnecting || updateCancelling || updateFailure || updateConnected || updateAddress || updatePort)
@@ -707,7 +707,7 @@ namespace BrabeRex
         /// </summary>
         private void UpdateHandler(int x, int y, int w, int h, bool updateInfo)
         {
-            Invalidate(BaseGlobals.MultiAdjust(new Rectangle(x, y, w, h)));
+            Invalidate(BaseGlobals.MultiAdjust(new Rectangle(x, y, w, h), true, true, false));
             Update();
             if (updateInfo)
                 UpdateInfo();

@@ -45,7 +45,7 @@ namespace BrabeRex
 
 		private Panel    _tabCtrlPanel;
 
-		private SSMBaseTextBox _initStringText;
+		private CALDAVIOBaseTextBox _initStringText;
 		private ComboBox _speakerCombo;
 		private ComboBox _listedCommands;
 		public CheckBox _manualDialCheck;
@@ -245,7 +245,7 @@ namespace BrabeRex
 			this.Controls.Add(_delayTextBoxNetwork);
 			this.Controls.Add(_bufSzTextBoxNetwork);
 
-			_initStringText = new SSMBaseTextBox();
+			_initStringText = new CALDAVIOBaseTextBox();
 			_initStringText.Location = BaseGlobals.MultiAdjust(new Point(15, 25),true,true,true);
 			_initStringText.Width = BaseGlobals.MultiAdjust(160,true,true);
 			_initStringText.Font = smallBoldFont;
