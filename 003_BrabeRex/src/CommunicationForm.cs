@@ -322,6 +322,9 @@ namespace BrabeRex
 			// Ports are listed before settings are read so the saved port name can be matched
 			// against the list.
 			RetrieveCOMPortsFromRegistry();
+			// A modem dials out on one of the same ports; AutoDetect (entry 0) does not apply to it.
+			for (int i = 1; i < _portCombo.Items.Count; i++)
+				_phonePortCombo.Items.Add(_portCombo.Items[i]);
 			RetrieveSettingsFromRegistry();
 
 			_portCombo.Font = modFont;
@@ -1232,6 +1235,24 @@ namespace BrabeRex
 				BaseGlobals.DrawIcon(g, tmpIcon3, 130, 8, true);
 			}
 
+			if (_type == QUATEVOStrings.STR("Modem"))
+			{
+				BaseGlobals.FillRectangle(g, fillBlue, 175, 4, 55, 51, true);
+				BaseGlobals.DrawRectangle(g, highlight, 176, 5, 53, 51, true);
+				BaseGlobals.DrawRectangle(g, border, 177, 6, 51, 51, true);
+				BaseGlobals.DrawLine(g, fillBlue, 178, 55, 226, 55, true);
+				BaseGlobals.DrawLine(g, fillBlue, 178, 56, 226, 56, true);
+				BaseGlobals.DrawString(g, QUATEVOStrings.STR("Modem"), font, text, 180+extraOffset, 36, true);
+				BaseGlobals.DrawIcon(g, _connectionModemIcon, 190, 10, true);
+				_settings._portType = CommType.Modem;
+			}
+			else
+			{
+				BaseGlobals.DrawRectangle(g, border, 175, 4, 55, 48, true);
+				BaseGlobals.DrawString(g, QUATEVOStrings.STR("Modem"), font, inactiveText, 180+extraOffset, 33, true);
+				BaseGlobals.DrawIcon(g, _connectionModemIcon, 190, 7, true);
+			}
+
 			font.Dispose();
 			if (releaseGraphics)
 			{
@@ -1502,6 +1523,16 @@ namespace BrabeRex
 				Controls.Add(_internetPopup);
 				_internetPopup.Show();
 				_internetPopup.BringToFront();
+			}
+			else if (_type == QUATEVOStrings.STR("Modem"))
+			{
+				CommState = CommStatus.Connecting;
+
+				_modemPopup = new ModemConnectionPopup(_settings, this);
+				_modemPopup.NotifyConnectionPopupEvent += new ModemConnectionPopup.ConnectionPopupEvent(ConnectionPopupEvent);
+				_modemPopup.Location = BaseGlobals.MultiAdjust(new Point(56, 79), true, true, false);
+				_modemPopup.Show();
+				_modemPopup.BringToFront();
 			}
 			else if (_type == QUATEVOStrings.STR("Simulator"))
 			{
@@ -1878,7 +1909,7 @@ namespace BrabeRex
 			}
 			else if (type == QUATEVOStrings.STR("Modem"))
 			{
-				x += 61;
+				x += 175;
 				y += 4;
 				width = 55;
 				height = 56;
@@ -1919,6 +1950,10 @@ namespace BrabeRex
 			else if (BaseGlobals.MultiAdjust(new Rectangle(118, 4, 54, 47)).Contains(pt))
 			{
 				return QUATEVOStrings.STR("Simulator");
+			}
+			else if (BaseGlobals.MultiAdjust(new Rectangle(175, 4, 54, 47)).Contains(pt))
+			{
+				return QUATEVOStrings.STR("Modem");
 			}
 
 			return "";
@@ -2242,12 +2277,15 @@ namespace BrabeRex
 
 			
 			string strTmp = "";
+			// A modem line keeps its own flow, parity, stop and data bits, as the Modem tab of the
+			// advanced settings saves them.
+			string lineKey = "Software\\OBDELIN\\SSMAdvance\\COMM\\" + (_settings._portType == CommType.Modem ? "Modem" : "Serial");
 
 			// Flow control is Hardware only for the exact string "Hardware". Anything else,
 			// including missing, means None.
 			_settings._portFlow = SerialComm.Handshake.None;
 			strTmp = "";
-			strTmp = baseReg.GetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "FlowControl");
+			strTmp = baseReg.GetString(HKEY_CURRENT_USER, lineKey, "FlowControl");
 			if (strTmp != "")
 			{
 				if (strTmp == "Hardware")
@@ -2259,7 +2297,7 @@ namespace BrabeRex
 			// Unrecognised parity text leaves None.
 			_settings._portParity = SerialComm.Parity.None;
 			strTmp = "";
-			strTmp = baseReg.GetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "Parity");
+			strTmp = baseReg.GetString(HKEY_CURRENT_USER, lineKey, "Parity");
 			if (strTmp != "")
 			{
 				if (strTmp == "Even")
@@ -2283,14 +2321,14 @@ namespace BrabeRex
 
 			_settings._portStopBits = SerialComm.StopBits.One;
 			strTmp = "";
-			strTmp = baseReg.GetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "StopBits");
+			strTmp = baseReg.GetString(HKEY_CURRENT_USER, lineKey, "StopBits");
 			if (strTmp != "")
 			{
 				if (strTmp == "1.5")
 				{
 					_settings._portStopBits = SerialComm.StopBits.OnePointFive;
 				}
-				else if (strTmp == "Odd")
+				else if (strTmp == "2")
 				{
 					_settings._portStopBits = SerialComm.StopBits.Two;
 				}
@@ -2298,7 +2336,7 @@ namespace BrabeRex
 
 
 			// Data bits default to 8 when the value is missing or not a number.
-			_settings._portByteSize = (byte)GetRegInt(baseReg.GetString(HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "DataBits"), 8);
+			_settings._portByteSize = (byte)GetRegInt(baseReg.GetString(HKEY_CURRENT_USER, lineKey, "DataBits"), 8);
 
 		}
 		/// <summary>
@@ -2932,24 +2970,26 @@ namespace BrabeRex
 		public bool ValidateCommPort()
 		{
 			bool commValid = true;
+			// A modem dials out on the port of its own combo.
+			CALDAVIOBaseComboBox portCombo = (_settings._portType == CommType.Modem) ? _phonePortCombo : _portCombo;
 			
 			// If Autodetect skip the validation
-			if( _portCombo.Text == QUATEVOStrings.STR("AutoDetect"))
+			if( portCombo.Text == QUATEVOStrings.STR("AutoDetect"))
 				return commValid;
 
 
 			// Accepts "COM" followed by an integer, in any letter case. For example "com3" becomes
 			// "COM3" and is valid. "COM" alone or "COMX" shows the warning.
-			_portCombo.Text = _portCombo.Text.ToUpper();
-			if (!_portCombo.Text.StartsWith("COM"))
+			portCombo.Text = portCombo.Text.ToUpper();
+			if (!portCombo.Text.StartsWith("COM"))
 			{
 				commValid = false;
 			}
-			else if (_portCombo.Text.StartsWith("COM"))
+			else if (portCombo.Text.StartsWith("COM"))
 			{
 				try
 				{
-					int.Parse(_portCombo.Text.Substring(3));
+					int.Parse(portCombo.Text.Substring(3));
 				}
 				catch
 				{

@@ -80,6 +80,11 @@ namespace BrabeRex
             _settings._dialMethod = settings._dialMethod;
 			_settings._phoneNum = settings._phoneNum;
 			_settings._initString = settings._initString;
+			// Once the modems are connected the line carries the sensor protocol, as a serial
+			// line does.
+			_settings._rxTerminator = 13;
+			_settings._rxEscapeChar = 126;
+			_settings._txTerminator = 13;
 
             _bitmap = new Bitmap(123, 136);
 
@@ -667,8 +672,32 @@ namespace BrabeRex
 				return; 
 			}
 
-			// Reached only after the connected branch above. That path also ends by reporting
-			// "Failed" after 2.5 s.
+			// Reached only after the connected branch above: the sensor behind the modems must
+			// answer a stop-push (or X5 when it was asleep) before the link counts as connected.
+			QUATEVODriver.MetricUnits = false;
+			if (new XC_StopPushMsg().Communicate() || new X5_StopPushMsg().Communicate())
+			{
+				S0_GetConfigSettingsMsg s0Msg = new S0_GetConfigSettingsMsg();
+				if (s0Msg.Communicate())
+				{
+					QUATEVODriver.MultidropID = s0Msg.MultiDropID;
+					QUATEVODriver.Serial = s0Msg.SerialNumber;
+					QUATEVODriver.Location = s0Msg.Location;
+					QUATEVODriver.Description = s0Msg.Description;
+				}
+				S01_GetConfigSettingsMsg s01Msg = new S01_GetConfigSettingsMsg();
+				QUATEVODriver.MetricUnits = s01Msg.Communicate() && s01Msg.Units == "Metric";
+				SN0_GetADAlgorithmParametersMsg sn0Msg = new SN0_GetADAlgorithmParametersMsg();
+				if (sn0Msg.Communicate())
+				{
+					QUATEVODriver._sensorSetupInfo = sn0Msg.GetSensorSetupInfo();
+				}
+				_statusStr = QUATEVOStrings.STR("You are connected!");
+				Thread.Sleep(2500);
+				objArr[0] = QUATEVOStrings.STR("Connected");
+				_parentPopup.Invoke(((ModemConnectionPopup)_parentPopup)._connectionEventDelegate, objArr);
+				return;
+			}
 			_connectingStr = _statusStr = QUATEVOStrings.STR("Connection failed!");
 			_animationPosition = 1;
 

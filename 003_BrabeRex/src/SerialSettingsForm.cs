@@ -825,7 +825,7 @@ namespace BrabeRex
 							}
 							else if (dataRet == "Space")
 							{
-								PortParity = SerialComm.Parity.Odd;						
+								PortParity = SerialComm.Parity.Space;						
 							}
 						}
 						//stop bits
@@ -874,7 +874,7 @@ namespace BrabeRex
 					case WxCommunication.CommType.Modem:
 						delay = reg.GetString(RegRoot, @"Software\OBDELIN\SSMAdvance\COMM\Modem", "AddedDelay");
 						BufSz = reg.GetString(RegRoot, @"Software\OBDELIN\SSMAdvance\COMM\Modem", "BufferSize");
-						string ManDial = reg.GetString(RegRoot, @"Software\OBDELIN\SSMAdvance\Modem", "DialMode");
+						string ManDial = reg.GetString(RegRoot, @"Software\OBDELIN\SSMAdvance\COMM\Modem", "DialMode");
 
 						if (delay == "")
 							delay = "1000";
