@@ -1050,7 +1050,7 @@ namespace QUATEVOJobs
                         return false;
                     _channels[i].Enabled = channel.Enabled;
                     _channels[i].Name = channel.Name;
-                    _channels[i].Type = channel.Type;
+                    _channels[i].Type = (ChannelType)channel.Type;
                     _channels[i].Delay = channel.Delay;
                     _channels[i].Extend = channel.Extend;
                     _channels[i].MaxLatched = channel.MaxLatched;
@@ -1081,7 +1081,7 @@ namespace QUATEVOJobs
                         setAlertMsg.InvertZone4 = alert.ZonesInverted[3];
 
                         _channels[i].Alerts[j].Enabled = alert.Enabled;
-                        _channels[i].Alerts[j].Logic = alert.Logic;
+                        _channels[i].Alerts[j].Logic = (OutputLogic)alert.Logic;
                         _channels[i].Alerts[j].ZonesInverted[0] = alert.ZonesInverted[0];
                         _channels[i].Alerts[j].ZonesInverted[1] = alert.ZonesInverted[1];
                         _channels[i].Alerts[j].ZonesInverted[2] = alert.ZonesInverted[2];

@@ -105,8 +105,8 @@ namespace QUATEVOJobs
             _importBrowser.Font = font;
 
             LorvoRa.BaseRegistry reg = new LorvoRa.BaseRegistry(LorvoRa.BaseGlobals.FullFramework);
-            _createBrowser.FilePath = reg.GetString((uint)Win32.RegistryRoot.HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\Tools", "CreateTemplatePath");
-            _importBrowser.FilePath = reg.GetString((uint)Win32.RegistryRoot.HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\Tools", "ImportTemplatePath");
+            _createBrowser.FilePath = reg.GetString(LorvoRa.BaseRegistry.HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\Tools", "CreateTemplatePath");
+            _importBrowser.FilePath = reg.GetString(LorvoRa.BaseRegistry.HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\Tools", "ImportTemplatePath");
             _createBrowser.ScrollToEnd();
             _importBrowser.ScrollToEnd();
 
@@ -232,7 +232,7 @@ namespace QUATEVOJobs
         void CreateBtnClick(object sender, EventArgs e)
         {
             LorvoRa.BaseRegistry reg = new LorvoRa.BaseRegistry(LorvoRa.BaseGlobals.FullFramework);
-            reg.SetString((uint)Win32.RegistryRoot.HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\Tools", "CreateTemplatePath",_createBrowser.FilePath);
+            reg.SetString(LorvoRa.BaseRegistry.HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\Tools", "CreateTemplatePath",_createBrowser.FilePath);
             _createBtn.Enabled = false;
             _importBtn.Enabled = false;
             //check for existence
@@ -360,7 +360,7 @@ namespace QUATEVOJobs
         {
             // The chosen path is remembered before the import is tried, even if the import fails.
             LorvoRa.BaseRegistry reg = new LorvoRa.BaseRegistry(LorvoRa.BaseGlobals.FullFramework);
-            reg.SetString((uint)Win32.RegistryRoot.HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\Tools", "ImportTemplatePath",_importBrowser.FilePath);
+            reg.SetString(LorvoRa.BaseRegistry.HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\Tools", "ImportTemplatePath",_importBrowser.FilePath);
             _createBtn.Enabled = false;
             _importBtn.Enabled = false;
 

@@ -99,30 +99,30 @@ namespace QUATEVOJobs
 			_outputBtn = new Button();
 			_templateBtn = new Button();
 			_closeBtn = new Button();
-			Font font = BaseGlobals.MultiAdjust(new Font("Tahoma", 8f, FontStyle.Bold), bScaleFont: true, bReflect: true);
+			Font font = BaseGlobals.MultiAdjust(new Font("Tahoma", 8f, FontStyle.Bold), true, true);
 			_setupBtn.Text = QUATEVOStrings.STR("Set Up Channels-Alerts-Zones");
 			_setupBtn.Font = font;
-			_setupBtn.Bounds = BaseGlobals.MultiAdjust(new Rectangle(15, 12, 199, 21), bScaleFont: true, bScaleLocation: true, bReflect: true);
+			_setupBtn.Bounds = BaseGlobals.MultiAdjust(new Rectangle(15, 12, 199, 21), true, true, true);
 			_setupBtn.BackColor = Color.LightGray;
 			_setupBtn.Click += SetupBtnClick;
 			_verifyBtn.Text = QUATEVOStrings.STR("Verify Channels-Alerts-Zones");
 			_verifyBtn.Font = font;
-			_verifyBtn.Bounds = BaseGlobals.MultiAdjust(new Rectangle(15, 79, 199, 21), bScaleFont: true, bScaleLocation: true, bReflect: true);
+			_verifyBtn.Bounds = BaseGlobals.MultiAdjust(new Rectangle(15, 79, 199, 21), true, true, true);
 			_verifyBtn.BackColor = Color.LightGray;
 			_verifyBtn.Click += VerifyBtnClick;
 			_outputBtn.Text = QUATEVOStrings.STR("Set Up Output Communication");
 			_outputBtn.Font = font;
-			_outputBtn.Bounds = BaseGlobals.MultiAdjust(new Rectangle(15, 146, 186, 21), bScaleFont: true, bScaleLocation: true, bReflect: true);
+			_outputBtn.Bounds = BaseGlobals.MultiAdjust(new Rectangle(15, 146, 186, 21), true, true, true);
 			_outputBtn.BackColor = Color.LightGray;
 			_outputBtn.Click += OutputBtnClick;
 			_templateBtn.Text = QUATEVOStrings.STR("Import/Create a Template");
 			_templateBtn.Font = font;
-			_templateBtn.Bounds = BaseGlobals.MultiAdjust(new Rectangle(15, 213, 186, 21), bScaleFont: true, bScaleLocation: true, bReflect: true);
+			_templateBtn.Bounds = BaseGlobals.MultiAdjust(new Rectangle(15, 213, 186, 21), true, true, true);
 			_templateBtn.BackColor = Color.LightGray;
 			_templateBtn.Click += TemplateBtnClick;
 			_closeBtn.Text = QUATEVOStrings.STR("Close");
 			_closeBtn.Font = font;
-			_closeBtn.Bounds = BaseGlobals.MultiAdjust(new Rectangle(3, 276, 54, 17), bScaleFont: true, bScaleLocation: true, bReflect: true);
+			_closeBtn.Bounds = BaseGlobals.MultiAdjust(new Rectangle(3, 276, 54, 17), true, true, true);
 			_closeBtn.BackColor = Color.LightGray;
 			_closeBtn.Click += CloseBtnClick;
 			base.Controls.Add(_setupBtn);
@@ -638,10 +638,10 @@ namespace QUATEVOJobs
 			base.OnMouseDown(e);
 			// The flash button is a painted area, not a control, so clicks are hit-tested by hand
 			// against the scaled rectangle.
-			if (e.Button == MouseButtons.Left && BaseGlobals.MultiAdjust(new Rectangle(204, 270, 24, 24), bScaleFont: true, bScaleLocation: true, bReflect: true).Contains(new Point(e.X, e.Y)))
+			if (e.Button == MouseButtons.Left && BaseGlobals.MultiAdjust(new Rectangle(204, 270, 24, 24), true, true, true).Contains(new Point(e.X, e.Y)))
 			{
 				_flashPressed = true;
-				Invalidate(BaseGlobals.MultiAdjust(new Rectangle(204, 270, 24, 24), bScaleFont: true, bScaleLocation: true, bReflect: true));
+				Invalidate(BaseGlobals.MultiAdjust(new Rectangle(204, 270, 24, 24), true, true, true));
 				Update();
 			}
 		}
@@ -654,11 +654,11 @@ namespace QUATEVOJobs
 				return;
 			}
 			_flashPressed = false;
-			Invalidate(BaseGlobals.MultiAdjust(new Rectangle(204, 270, 24, 24), bScaleFont: true, bScaleLocation: true, bReflect: true));
+			Invalidate(BaseGlobals.MultiAdjust(new Rectangle(204, 270, 24, 24), true, true, true));
 			Update();
 			// A save happens only if the button is released inside the same area. This saves
 			// whatever _changesMade says, even when there are no changes.
-			if (e.Button != MouseButtons.Left || !BaseGlobals.MultiAdjust(new Rectangle(204, 270, 24, 24), bScaleFont: true, bScaleLocation: true, bReflect: true).Contains(new Point(e.X, e.Y)))
+			if (e.Button != MouseButtons.Left || !BaseGlobals.MultiAdjust(new Rectangle(204, 270, 24, 24), true, true, true).Contains(new Point(e.X, e.Y)))
 			{
 				return;
 			}

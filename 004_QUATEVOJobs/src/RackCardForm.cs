@@ -1406,12 +1406,12 @@ namespace QUATEVOJobs
 
 		private void LabelMouseDown(MouseEventArgs e, int uID)
 		{
-			_labels.LabelMouseDown(e, uID);
+			b.LabelMouseDown(e, uID);
 		}
 
 		private void LabelMouseUp(MouseEventArgs e, int uID)
 		{
-			_labels.LabelMouseUp(e, uID);
+			b.LabelMouseUp(e, uID);
 		}
 	}
 }

@@ -31,6 +31,13 @@ namespace QUATEVOJobs
 			
 			return base.Add(value);
 		}
+
+		// The rows are ListViewItems; SensitivityPopup reads their Selected and SubItems.
+		public new System.Windows.Forms.ListViewItem this[int index]
+		{
+			get { return (System.Windows.Forms.ListViewItem)base[index]; }
+			set { base[index] = value; }
+		}
 		#endregion Public Methods
 	}
 

@@ -279,7 +279,7 @@ namespace QUATEVOJobs
 			_alertEnabledCheck.ForeColor = _alertTextColor;
 			
 			//zone logic value
-			if(this.CurrentAlert.Logic == QUATEVOJobs.AlertLogicType.OR)
+			if(this.CurrentAlert.Logic == OutputLogic.or)
 			{
 				// Any logic other than OR shows as the second combo entry.
 				_logicCombo.SelectedIndex = 0;

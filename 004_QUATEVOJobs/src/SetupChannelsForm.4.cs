@@ -693,7 +693,7 @@ namespace QUATEVOJobs
                 // Per-channel alert limits depend on the channel type. A standard channel accepts
                 // 0 to 3 and a latched channel 0 to 1. Any other type is only checked against
                 // negative values.
-                if ((_alertSelect < 0) || (_ct == ChannelType.standard && _alertSelect >= 4) || (_ct == ChannelType.latched && _alertSelect >= 2))
+                if ((_alertSelect < 0) || (_ct == ChannelType.normal && _alertSelect >= 4) || (_ct == ChannelType.latched && _alertSelect >= 2))
                 {
                     _alertSelect = 0;
                 }

@@ -205,10 +205,10 @@ namespace QUATEVOJobs
                     (x + 18) - width,
                     y - 5,
                     (int)sizeF.Width + 2 + width,
-                    (int)sizeF.Height - 1);
+                    (int)sizeF.Height - 1, false);
                 BaseGlobals.DrawString(g, s, smallBold, System.Drawing.Color.Black, 
                     x + 18 + width,
-                    y - 5);
+                    y - 5, false);
             }
 
             private void DrawSimpleZoneLabels(ref System.Drawing.Graphics g)
@@ -324,10 +324,10 @@ namespace QUATEVOJobs
                     this._nearLabelRect.X - width,
                     this._nearLabelRect.Y, 
                     this._nearLabelRect.Width + width,
-                    this._nearLabelRect.Height);
+                    this._nearLabelRect.Height, false);
                 BaseGlobals.DrawString(g, nearString, smallBold, System.Drawing.Color.Black, 
                     x1-2 + width,
-                    y2+5);
+                    y2+5, false);
                 sizeF = g.MeasureString(farString, smallBold);
                 x2 -= (int)((sizeF.Width+2)/2);
                 // draw far label
@@ -337,10 +337,10 @@ namespace QUATEVOJobs
                     this._farLabelRect.X - width,
                     this._farLabelRect.Y, 
                     this._farLabelRect.Width + width,
-                    this._farLabelRect.Height);
+                    this._farLabelRect.Height, false);
                 BaseGlobals.DrawString(g, farString, smallBold, System.Drawing.Color.Black,
                     x2 - 1 + width,
-                    y1-5 );
+                    y1-5, false);
             }
 
             // ---------- methods ---------
