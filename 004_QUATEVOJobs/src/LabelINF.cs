@@ -31,7 +31,7 @@ namespace QUATEVOJobs
                 this.Font,
                 System.Drawing.Color.Black,
                 subtractThis,
-                0);
+                0, false);
         }
     }
 }

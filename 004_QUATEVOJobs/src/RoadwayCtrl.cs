@@ -1446,7 +1446,7 @@ namespace QUATEVOJobs
 
 				size = g.MeasureString(nearLabel, font);
 				BaseGlobals.FillRectangle(g, localTextColor, xPos, 
-					nearLabelY, (int)size.Width + 2, (int)size.Height - 1);
+					nearLabelY, (int)size.Width + 2, (int)size.Height - 1, false);
 				
 				// Text on Windows CE is drawn 1 px further right than on the full framework. The
 				// same offset is used wherever labels are drawn.
@@ -1457,14 +1457,14 @@ namespace QUATEVOJobs
 				}
 
 				BaseGlobals.DrawString(g, nearLabel, font, 
-					localTextBorderColor, xPos + xpadding, nearLabelY);
+					localTextBorderColor, xPos + xpadding, nearLabelY, false);
 				
 				size = g.MeasureString(farLabel, font);
 				BaseGlobals.FillRectangle(g, localTextColor, xPos2, 
-					farLabelY, (int)size.Width + 1, (int)size.Height - 1);
+					farLabelY, (int)size.Width + 1, (int)size.Height - 1, false);
 				
 				BaseGlobals.DrawString(g, farLabel, font, 
-					localTextBorderColor, xPos2 + xpadding, farLabelY);
+					localTextBorderColor, xPos2 + xpadding, farLabelY, false);
 			}
 		}
 
@@ -1594,31 +1594,31 @@ namespace QUATEVOJobs
 							}
 						}
 
-						BaseGlobals.FillRectangle(g, filler, localRect);
+						BaseGlobals.FillRectangle(g, filler, localRect, false);
 						if (intersects)
 						{
 							BaseGlobals.FillRectangle(g, averageColor, new Rectangle(localRect.X,intersectRect.Y, 
-								localRect.Width, intersectRect.Height));
+								localRect.Width, intersectRect.Height), false);
 						}
 						
 						localRect.Width = localRect.Width - (padding - localRect.X);
 						localRect.X = padding;
-						BaseGlobals.FillRectangle(g, filler2, localRect);
+						BaseGlobals.FillRectangle(g, filler2, localRect, false);
 						
 						if (intersects)
 						{
 							BaseGlobals.FillRectangle(g, averageColor2, new Rectangle(localRect.X,intersectRect.Y, 
-								localRect.Width, intersectRect.Height));
+								localRect.Width, intersectRect.Height), false);
 						}
 						
 						localRect.Width = localRect.Width - (padding2 - localRect.X);
 						localRect.X = padding2;
-						BaseGlobals.FillRectangle(g, filler3, localRect);
+						BaseGlobals.FillRectangle(g, filler3, localRect, false);
 						
 						if (intersects)
 						{
 							BaseGlobals.FillRectangle(g, averageColor3, new Rectangle(localRect.X,intersectRect.Y, 
-								localRect.Width, intersectRect.Height));
+								localRect.Width, intersectRect.Height), false);
 						}
 
 						Color boldSepBorderColor = this.GetBorderColor(filler);
@@ -1626,7 +1626,7 @@ namespace QUATEVOJobs
                         BaseGlobals.DrawRectangle(g, boldSepBorderColor, rect, false);   
 						if (intersects)
 						{
-							BaseGlobals.DrawRectangle(g, Color.Black, intersectOutRect);   
+							BaseGlobals.DrawRectangle(g, Color.Black, intersectOutRect, false);   
 						}
 					
 						// print 
@@ -1679,13 +1679,13 @@ namespace QUATEVOJobs
 							c2 = Color.White;
 						}
 						
-						BaseGlobals.DrawString(g, data1, font, c1, hrPadding, yPos);
+						BaseGlobals.DrawString(g, data1, font, c1, hrPadding, yPos, false);
 					
 						if (dir == 1)
 						{
-							BaseGlobals.FillRectangle(g, c1, padding - 8, yPos + 2, 2, 2);
-							BaseGlobals.FillRectangle(g, c1, padding - 5, yPos + 7, 2, 2);
-							BaseGlobals.DrawLine(g, c2, padding - 8, yPos + 7, padding - 4, yPos + 3);
+							BaseGlobals.FillRectangle(g, c1, padding - 8, yPos + 2, 2, 2, false);
+							BaseGlobals.FillRectangle(g, c1, padding - 5, yPos + 7, 2, 2, false);
+							BaseGlobals.DrawLine(g, c2, padding - 8, yPos + 7, padding - 4, yPos + 3, false);
 						}
 						
 						c1 = Color.Black;
@@ -1698,13 +1698,13 @@ namespace QUATEVOJobs
 							c2 = Color.White;
 						}
 				
-						BaseGlobals.DrawString(g, data2, font, c1, padding3, yPos);
+						BaseGlobals.DrawString(g, data2, font, c1, padding3, yPos, false);
 
 						if (dir == 2)
 						{
-							BaseGlobals.FillRectangle(g, c1, padding2 - 8, yPos + 2, 2, 2);
-							BaseGlobals.FillRectangle(g, c1, padding2 - 5, yPos + 7, 2, 2);
-							BaseGlobals.DrawLine(g, c2, padding2 - 8, yPos + 7, padding2 - 4, yPos + 3);
+							BaseGlobals.FillRectangle(g, c1, padding2 - 8, yPos + 2, 2, 2, false);
+							BaseGlobals.FillRectangle(g, c1, padding2 - 5, yPos + 7, 2, 2, false);
+							BaseGlobals.DrawLine(g, c2, padding2 - 8, yPos + 7, padding2 - 4, yPos + 3, false);
 						}
 						
 						c1 = Color.Black;
@@ -1717,19 +1717,19 @@ namespace QUATEVOJobs
 							c2 = Color.White;
 						}
 				
-						BaseGlobals.DrawString(g, data3, font, c1, padding4, yPos);
+						BaseGlobals.DrawString(g, data3, font, c1, padding4, yPos, false);
 
 						if (dir == 3)
 						{
-							BaseGlobals.FillRectangle(g, c1, this.TrackerBounds[i].Right - 8, yPos + 2, 2, 2);
-							BaseGlobals.FillRectangle(g, c1, this.TrackerBounds[i].Right - 5, yPos + 7, 2, 2);
-							BaseGlobals.DrawLine(g, c2, this.TrackerBounds[i].Right - 8, yPos + 7, this.TrackerBounds[i].Right - 4, yPos + 3);
+							BaseGlobals.FillRectangle(g, c1, this.TrackerBounds[i].Right - 8, yPos + 2, 2, 2, false);
+							BaseGlobals.FillRectangle(g, c1, this.TrackerBounds[i].Right - 5, yPos + 7, 2, 2, false);
+							BaseGlobals.DrawLine(g, c2, this.TrackerBounds[i].Right - 8, yPos + 7, this.TrackerBounds[i].Right - 4, yPos + 3, false);
 						}
 
 						BaseGlobals.DrawLine(g, c2, padding, this.TrackerBounds[i].Y + 1, 
-							padding, this.TrackerBounds[i].Y + this.TrackerBounds[i].Height - 2);
+							padding, this.TrackerBounds[i].Y + this.TrackerBounds[i].Height - 2, false);
 						BaseGlobals.DrawLine(g, c2, padding2, this.TrackerBounds[i].Y + 1, 
-							padding2, this.TrackerBounds[i].Y + this.TrackerBounds[i].Height - 2);
+							padding2, this.TrackerBounds[i].Y + this.TrackerBounds[i].Height - 2, false);
 					}
 					else if (this._trackerData != null && this._trackerData.Length > i)
 					{
@@ -1738,7 +1738,7 @@ namespace QUATEVOJobs
 						Color filler = this.TrackerColors[i, 0];
 						Rectangle localRect = this.TrackerBounds[i];
 
-						BaseGlobals.FillRectangle(g, filler, localRect);
+						BaseGlobals.FillRectangle(g, filler, localRect, false);
 
 						Color boldSepBorderColor = this.GetBorderColor(filler);
 
@@ -1756,8 +1756,8 @@ namespace QUATEVOJobs
 									this.TrackerBounds[i].Width + 1, this.TrackerBounds[i].Height + 1);
 								intersectRect.Intersect(this.TrackerBounds[j]);
 								averageColor = this.GetAverageColor(this.TrackerColors[i, 0], this.TrackerColors[j, 0]);
-								BaseGlobals.FillRectangle(g, averageColor, intersectRect);
-								BaseGlobals.DrawRectangle(g, Color.Black, intersectOutRect);
+								BaseGlobals.FillRectangle(g, averageColor, intersectRect, false);
+								BaseGlobals.DrawRectangle(g, Color.Black, intersectOutRect, false);
 							}
 						}
 						
@@ -1783,7 +1783,7 @@ namespace QUATEVOJobs
 							}
 
 							int yPos = this.TrackerBounds[i].Y + this.TrackerBounds[i].Height/2 - 6;
-							BaseGlobals.DrawString(g, data, font, localTextColor, xPos, yPos);
+							BaseGlobals.DrawString(g, data, font, localTextColor, xPos, yPos, false);
 						}
 					}
 				}
@@ -1794,7 +1794,7 @@ namespace QUATEVOJobs
 				{
 					Color filler = this.TrackerColors[i, 0];
 					Rectangle localRect = this.TrackerBounds[i];
-					BaseGlobals.FillRectangle(g, filler, localRect);
+					BaseGlobals.FillRectangle(g, filler, localRect, false);
 
 					Color sepBorderColor = this.GetBorderColor(filler);
 
@@ -1812,8 +1812,8 @@ namespace QUATEVOJobs
 								this.TrackerBounds[i].Width + 1, this.TrackerBounds[i].Height + 1);
 							intersectRect.Intersect(this.TrackerBounds[j]);
 							averageColor = this.GetAverageColor(this.TrackerColors[i, 0], this.TrackerColors[j, 0]);
-							BaseGlobals.FillRectangle(g, averageColor, intersectRect);
-							BaseGlobals.DrawRectangle(g, Color.Black, intersectOutRect);
+							BaseGlobals.FillRectangle(g, averageColor, intersectRect, false);
+							BaseGlobals.DrawRectangle(g, Color.Black, intersectOutRect, false);
 						}
 					}
 						
@@ -2047,7 +2047,7 @@ namespace QUATEVOJobs
 			}
 
 			BaseGlobals.DrawIcon(g, this._beamIcon, 
-				this._roadwayX + padding, this._sensorY - 36);
+				this._roadwayX + padding, this._sensorY - 36, false);
 		}
 		
 		private void DrawSensor(ref Graphics g)
@@ -2077,11 +2077,11 @@ namespace QUATEVOJobs
 			Font localFont = new Font("Tahoma", 7, FontStyle.Bold);
 		
 			// black outline
-			BaseGlobals.FillRectangle(g, Color.Black, x,y-1,width,height);
+			BaseGlobals.FillRectangle(g, Color.Black, x,y-1,width,height, false);
 			
 			// white bumper
-			BaseGlobals.FillRectangle(g, Color.White, x+2,y,width-4,height-2);
-			BaseGlobals.DrawLine(g, Color.White, x+1,y+1,x+width-2,y+1);
+			BaseGlobals.FillRectangle(g, Color.White, x+2,y,width-4,height-2, false);
+			BaseGlobals.DrawLine(g, Color.White, x+1,y+1,x+width-2,y+1, false);
 					
 			// sensor distance
 			if (_units == Units.metric)
@@ -2127,14 +2127,14 @@ namespace QUATEVOJobs
 				{
 					x -= (int)size.Width + 23;
 				}
-				BaseGlobals.FillRectangle(g, Color.White, x, y, (int)size.Width + 3, (int)size.Height - 1);
+				BaseGlobals.FillRectangle(g, Color.White, x, y, (int)size.Width + 3, (int)size.Height - 1, false);
 				if (!this.FullFramework)
 				{
-					BaseGlobals.DrawString(g, value, localFont, Color.Black, x + 1, y);
+					BaseGlobals.DrawString(g, value, localFont, Color.Black, x + 1, y, false);
 				}
 				else
 				{
-					BaseGlobals.DrawString(g, value, localFont, Color.Black, x, y);
+					BaseGlobals.DrawString(g, value, localFont, Color.Black, x, y, false);
 				}
 				_sensorRect = new Rectangle(x, y, 57, 11).MultiAdjust(true, true, false);
 			}
@@ -2193,9 +2193,9 @@ namespace QUATEVOJobs
 			
 			Font font = new Font("Tahoma", 7, FontStyle.Bold);
 
-			BaseGlobals.FillRectangle(g, Color.Black, x + 1, y + 1, width + 1, height + 1);
-			BaseGlobals.FillRectangle(g, Color.FromArgb(255, 255, 128), x, y, width, height);
-			BaseGlobals.DrawRectangle(g, Color.FromArgb(128, 128, 128), x, y, width + 1, height + 1);
+			BaseGlobals.FillRectangle(g, Color.Black, x + 1, y + 1, width + 1, height + 1, false);
+			BaseGlobals.FillRectangle(g, Color.FromArgb(255, 255, 128), x, y, width, height, false);
+			BaseGlobals.DrawRectangle(g, Color.FromArgb(128, 128, 128), x, y, width + 1, height + 1, false);
 
 			string caption = this.DataSelectorCaption; 
 			if (caption.Length > 0)
@@ -2215,7 +2215,7 @@ namespace QUATEVOJobs
 					x++;
 				}
 
-				BaseGlobals.DrawString(g, caption, font, Color.Black, x, y);
+				BaseGlobals.DrawString(g, caption, font, Color.Black, x, y, false);
 			}
 		}
 		
@@ -2258,7 +2258,7 @@ namespace QUATEVOJobs
 					if (this._stopbarRect.Y > 273)
 					{
 						// below beam
-						BaseGlobals.DrawString(g, QUATEVOStrings.STR("Stop bar"), font, localWhite, _roadwayX + 6, 253);
+						BaseGlobals.DrawString(g, QUATEVOStrings.STR("Stop bar"), font, localWhite, _roadwayX + 6, 253, false);
 						BaseGlobals.FillPolygon(g, localWhite, new Point[] {
 																	   new Point(_roadwayX + 27, _sensorY + 31),
 																	   new Point(_roadwayX + 22, _sensorY + 25),
@@ -2268,12 +2268,12 @@ namespace QUATEVOJobs
 																	   new Point(_roadwayX + 29, _sensorY + 25),
 																	   new Point(_roadwayX + 33, _sensorY + 25),
 																	   new Point(_roadwayX + 27, _sensorY + 31)
-																   });
+																   }, false);
 					}
 					else if (this._stopbarRect.Y < 20)
 					{
 						//above sensor
-						BaseGlobals.DrawString(g, QUATEVOStrings.STR("Stop bar"), font, localWhite, _roadwayX + 6, _sensorY - 216);
+						BaseGlobals.DrawString(g, QUATEVOStrings.STR("Stop bar"), font, localWhite, _roadwayX + 6, _sensorY - 216, false);
 						BaseGlobals.FillPolygon(g, localWhite, new Point[] {
 																	   new Point(_roadwayX + 27, _sensorY - 226),
 																	   new Point(_roadwayX + 22, _sensorY - 220),
@@ -2283,12 +2283,12 @@ namespace QUATEVOJobs
 																	   new Point(_roadwayX + 29, _sensorY - 220),
 																	   new Point(_roadwayX + 33, _sensorY - 220),
 																	   new Point(_roadwayX + 27, _sensorY - 226)
-																   });
+																   }, false);
 					}
 					else
 					{
-                        BaseGlobals.DrawRectangle(g, localBarColor, this._roadwayX, this._stopbarRect.Y-1, barWidth+2, 5);
-						BaseGlobals.FillRectangle(g, localWhite, this._roadwayX+1,this._stopbarRect.Y, barWidth, 3);
+                        BaseGlobals.DrawRectangle(g, localBarColor, this._roadwayX, this._stopbarRect.Y-1, barWidth+2, 5, false);
+						BaseGlobals.FillRectangle(g, localWhite, this._roadwayX+1,this._stopbarRect.Y, barWidth, 3, false);
 					}
 					
 					if (QUATEVODriver._sensorSetupInfo._beamDirection == 
@@ -2312,8 +2312,8 @@ namespace QUATEVOJobs
 					{
 						this._stopbarY = 243 + ((_sensorDistance/5)*2);
 					}
-					BaseGlobals.DrawRectangle(g, localBarColor, this._roadwayX, this._stopbarY-1, barWidth+2, 5);
-					BaseGlobals.FillRectangle(g, localWhite, this._roadwayX+1,this._stopbarY, barWidth, 3);
+					BaseGlobals.DrawRectangle(g, localBarColor, this._roadwayX, this._stopbarY-1, barWidth+2, 5, false);
+					BaseGlobals.FillRectangle(g, localWhite, this._roadwayX+1,this._stopbarY, barWidth, 3, false);
 				}
 			}
 			else
@@ -2325,7 +2325,7 @@ namespace QUATEVOJobs
 					this._stopbarRect = new Rectangle(_roadwayX + 6, _sensorY - 226, 41, 22);
 					if (UseWideRoadFormat)
 					{
-						BaseGlobals.DrawString(g, QUATEVOStrings.STR("Stop bar"), font, localWhite, _roadwayX + 6, _sensorY - 219);
+						BaseGlobals.DrawString(g, QUATEVOStrings.STR("Stop bar"), font, localWhite, _roadwayX + 6, _sensorY - 219, false);
 						BaseGlobals.FillPolygon(g, localWhite, new Point[] {
 																		new Point(_roadwayX + 14, _sensorY - 228),
 																		new Point(_roadwayX + 9, _sensorY - 222),
@@ -2335,11 +2335,11 @@ namespace QUATEVOJobs
 																		new Point(_roadwayX + 16, _sensorY - 222),
 																		new Point(_roadwayX + 20, _sensorY - 222),
 																		new Point(_roadwayX + 14, _sensorY - 228)
-																	});
+																	}, false);
 					}
 					else
 					{
-						BaseGlobals.DrawString(g, QUATEVOStrings.STR("Stop bar"), font, localWhite, _roadwayX + 6, _sensorY - 215);
+						BaseGlobals.DrawString(g, QUATEVOStrings.STR("Stop bar"), font, localWhite, _roadwayX + 6, _sensorY - 215, false);
 						BaseGlobals.FillPolygon(g, localWhite, new Point[] {
 																		new Point(_roadwayX + 25, _sensorY - 230 + 6),
 																		new Point(_roadwayX + 20, _sensorY - 224 + 6),
@@ -2349,7 +2349,7 @@ namespace QUATEVOJobs
 																		new Point(_roadwayX + 27, _sensorY - 224 + 6),
 																		new Point(_roadwayX + 31, _sensorY - 224 + 6),
 																		new Point(_roadwayX + 25, _sensorY - 230 + 6)
-																	});
+																	}, false);
 					}
 				}
 				else
@@ -2369,7 +2369,7 @@ namespace QUATEVOJobs
 					if (this._stopbarY > 273)
 					{
 						// below beam
-						BaseGlobals.DrawString(g, QUATEVOStrings.STR("Stop bar"), font, localWhite, _roadwayX + 6, 253);
+						BaseGlobals.DrawString(g, QUATEVOStrings.STR("Stop bar"), font, localWhite, _roadwayX + 6, 253, false);
 						BaseGlobals.FillPolygon(g, localWhite, new Point[] {
 																	   new Point(_roadwayX + 27, _sensorY + 31),
 																	   new Point(_roadwayX + 22, _sensorY + 25),
@@ -2379,13 +2379,13 @@ namespace QUATEVOJobs
 																	   new Point(_roadwayX + 29, _sensorY + 25),
 																	   new Point(_roadwayX + 33, _sensorY + 25),
 																	   new Point(_roadwayX + 27, _sensorY + 31)
-																   });
+																   }, false);
 
 					}
 					else
 					{	
-						BaseGlobals.DrawRectangle(g, localBarColor, this._roadwayX, this._stopbarY -1, barWidth+2, 5);
-						BaseGlobals.FillRectangle(g, localWhite, this._roadwayX+1,this._stopbarY, barWidth, 3);
+						BaseGlobals.DrawRectangle(g, localBarColor, this._roadwayX, this._stopbarY -1, barWidth+2, 5, false);
+						BaseGlobals.FillRectangle(g, localWhite, this._roadwayX+1,this._stopbarY, barWidth, 3, false);
 					}
 				}
 			}
@@ -2429,8 +2429,8 @@ namespace QUATEVOJobs
 
 				BaseGlobals.DrawRectangle(g, localBlack, 
 					_zoneBounds[selZone].X + 1, _zoneBounds[selZone].Y + 1, 
-					_zoneBounds[selZone].Width, _zoneBounds[selZone].Height);
-				BaseGlobals.DrawRectangle(g, localLight, _zoneBounds[selZone]);
+					_zoneBounds[selZone].Width, _zoneBounds[selZone].Height, false);
+				BaseGlobals.DrawRectangle(g, localLight, _zoneBounds[selZone], false);
 				
 				
 				int padding = 0;
@@ -2443,23 +2443,23 @@ namespace QUATEVOJobs
 					SizeF size = g.MeasureString(caption, font);
 
 					BaseGlobals.FillRectangle(g, localBlack, 
-						new Rectangle(x, y, (int)size.Width, (int)size.Height));
+						new Rectangle(x, y, (int)size.Width, (int)size.Height), false);
 
 					padding = _zoneBounds[selZone].X + _zoneBounds[selZone].Width/2;
 					int padding2 = _zoneBounds[selZone].Y + _zoneBounds[selZone].Height/2;
 									
 					BaseGlobals.DrawLine(g, localLight, padding, 
-						padding2, padding + 10, padding2 - 10);
+						padding2, padding + 10, padding2 - 10, false);
 					BaseGlobals.DrawLine(g, localBlack, padding + 1, 
-						padding2, padding + 11, padding2 - 10);						
+						padding2, padding + 11, padding2 - 10, false);						
 					BaseGlobals.DrawLine(g, localLight, padding + 10, 
-						padding2 - 10, padding + 24, padding2 - 10);
+						padding2 - 10, padding + 24, padding2 - 10, false);
 					BaseGlobals.DrawLine(g, localBlack, padding + 11, 
-						padding2 - 9, padding + 24, padding2 - 9);
-					BaseGlobals.DrawLine(g, localLight, padding, padding2, padding, padding2 - 3);
+						padding2 - 9, padding + 24, padding2 - 9, false);
+					BaseGlobals.DrawLine(g, localLight, padding, padding2, padding, padding2 - 3, false);
 
-					BaseGlobals.DrawLine(g, localLight, padding, padding2, padding + 3, padding2);
-					BaseGlobals.DrawLine(g, localBlack, padding + 1, padding2 + 1, padding + 3, padding2 + 1);						
+					BaseGlobals.DrawLine(g, localLight, padding, padding2, padding + 3, padding2, false);
+					BaseGlobals.DrawLine(g, localBlack, padding + 1, padding2 + 1, padding + 3, padding2 + 1, false);						
 				}
 
 				padding = 0;
@@ -2468,8 +2468,8 @@ namespace QUATEVOJobs
 					padding += 1;
 				}
 
-				BaseGlobals.DrawString(g, caption, font, localBlack, x + 1 + padding, y + 1);
-				BaseGlobals.DrawString(g, caption, font, localLight, x + padding, y);
+				BaseGlobals.DrawString(g, caption, font, localBlack, x + 1 + padding, y + 1, false);
+				BaseGlobals.DrawString(g, caption, font, localLight, x + padding, y, false);
 			}
 
 			font.Dispose();
@@ -2508,16 +2508,16 @@ namespace QUATEVOJobs
 				{
 					BaseGlobals.DrawRectangle(g, localFillColor, 
 						this._zoneBounds[i].X + 2, this._zoneBounds[i].Y + 2, 
-						this._zoneBounds[i].Width - 3, this._zoneBounds[i].Height);
+						this._zoneBounds[i].Width - 3, this._zoneBounds[i].Height, false);
 					BaseGlobals.DrawRectangle(g, localBorder, 
 						this._zoneBounds[i].X, this._zoneBounds[i].Y, 
-						this._zoneBounds[i].Width + 1, this._zoneBounds[i].Height + 1);
+						this._zoneBounds[i].Width + 1, this._zoneBounds[i].Height + 1, false);
 					BaseGlobals.DrawRectangle(g, localBorder, this._zoneBounds[i].X + 1, 
-						this._zoneBounds[i].Y + 1, this._zoneBounds[i].Width - 1, this._zoneBounds[i].Height - 1);
+						this._zoneBounds[i].Y + 1, this._zoneBounds[i].Width - 1, this._zoneBounds[i].Height - 1, false);
 				}
 				else
 				{
-					BaseGlobals.DrawRectangle(g, localBorder, this._zoneBounds[i]);
+					BaseGlobals.DrawRectangle(g, localBorder, this._zoneBounds[i], false);
 				}
 				
 				if (i == this.ZoneNumber && this._showZoneDetail)
@@ -2539,23 +2539,23 @@ namespace QUATEVOJobs
 						SizeF size = g.MeasureString(caption, font);
 
 						BaseGlobals.FillRectangle(g, localFillColor, 
-							new Rectangle(x, y, (int)size.Width, (int)size.Height - 1));
+							new Rectangle(x, y, (int)size.Width, (int)size.Height - 1), false);
 						int padding = this._zoneBounds[i].X + 28;
 						int padding2 = y + 6;
 										
-						BaseGlobals.DrawLine(g, localBorder, padding, padding2, padding + 12, padding2);
+						BaseGlobals.DrawLine(g, localBorder, padding, padding2, padding + 12, padding2, false);
 						
-						BaseGlobals.DrawLine(g, localFillColor, padding, padding2 + 1, padding + 12, padding2 + 1);
+						BaseGlobals.DrawLine(g, localFillColor, padding, padding2 + 1, padding + 12, padding2 + 1, false);
 					
-						BaseGlobals.DrawLine(g, localBorder, padding + 12, padding2, padding + 21, padding2 + 9);
+						BaseGlobals.DrawLine(g, localBorder, padding + 12, padding2, padding + 21, padding2 + 9, false);
 						
-						BaseGlobals.DrawLine(g, localFillColor, padding + 12, padding2 + 1, padding + 20, padding2 + 9);						
+						BaseGlobals.DrawLine(g, localFillColor, padding + 12, padding2 + 1, padding + 20, padding2 + 9, false);						
 						
-						BaseGlobals.DrawLine(g, localBorder, padding + 21, padding2 + 9, padding + 18, padding2 + 9);
+						BaseGlobals.DrawLine(g, localBorder, padding + 21, padding2 + 9, padding + 18, padding2 + 9, false);
 						
-						BaseGlobals.DrawLine(g, localBorder, padding + 21, padding2 + 9, padding + 21, padding2 + 6);
+						BaseGlobals.DrawLine(g, localBorder, padding + 21, padding2 + 9, padding + 21, padding2 + 6, false);
 					
-						BaseGlobals.DrawLine(g, localFillColor, padding + 21, padding2 + 10, padding + 18, padding2 + 10);
+						BaseGlobals.DrawLine(g, localFillColor, padding + 21, padding2 + 10, padding + 18, padding2 + 10, false);
 						
 						BaseGlobals.DrawLine(g, localFillColor, padding + 22, padding2 + 10, padding + 22, padding2 + 6, true);
 						
@@ -2565,9 +2565,9 @@ namespace QUATEVOJobs
 							padding += 1;
 						}
 						BaseGlobals.DrawString(g, caption, new Font("Tahoma", 7, FontStyle.Bold), 
-							Color.Black, x + 1 + padding, y + 1);
+							Color.Black, x + 1 + padding, y + 1, false);
 						BaseGlobals.DrawString(g, caption, new Font("Tahoma", 7, FontStyle.Bold), 
-							localWhite, x + padding, y);
+							localWhite, x + padding, y, false);
 						return;
 					}
 					
@@ -2577,9 +2577,9 @@ namespace QUATEVOJobs
 						captionPadding += 1;
 					}
 					BaseGlobals.DrawString(g, caption, new Font("Tahoma", 7, FontStyle.Bold), 
-						Color.Black, x + 1 + captionPadding, y + 1);
+						Color.Black, x + 1 + captionPadding, y + 1, false);
 					BaseGlobals.DrawString(g, caption, new Font("Tahoma", 7, FontStyle.Bold), 
-						Color.White, x + captionPadding, y);
+						Color.White, x + captionPadding, y, false);
 				}
 			}
 		}
@@ -2912,7 +2912,7 @@ namespace QUATEVOJobs
 					break;
 			}
 
-			BaseGlobals.DrawRectangle(g, localBorder, x, y, width + 1, height + 1);
+			BaseGlobals.DrawRectangle(g, localBorder, x, y, width + 1, height + 1, false);
 			g.Dispose();
 		}
 

@@ -26,47 +26,47 @@ namespace QUATEVOJobs
 		/// </summary>
 		public event TriViewPopupEvent ViewChanged;
 
-		private SSMBaseCheckBox _rbRange1;
+		private CALDAVIOBaseCheckBox _rbRange1;
 
-		private SSMBaseCheckBox _rbRange2;
+		private CALDAVIOBaseCheckBox _rbRange2;
 
-		private SSMBaseCheckBox _rbRange3;
+		private CALDAVIOBaseCheckBox _rbRange3;
 
-		private SSMBaseCheckBox _rbSpeed1;
+		private CALDAVIOBaseCheckBox _rbSpeed1;
 
-		private SSMBaseCheckBox _rbSpeed2;
+		private CALDAVIOBaseCheckBox _rbSpeed2;
 
-		private SSMBaseCheckBox _rbSpeed3;
+		private CALDAVIOBaseCheckBox _rbSpeed3;
 
-		private SSMBaseCheckBox _rbETA1;
+		private CALDAVIOBaseCheckBox _rbETA1;
 
-		private SSMBaseCheckBox _rbETA2;
+		private CALDAVIOBaseCheckBox _rbETA2;
 
-		private SSMBaseCheckBox _rbETA3;
+		private CALDAVIOBaseCheckBox _rbETA3;
 
-		private SSMBaseCheckBox _rbID1;
+		private CALDAVIOBaseCheckBox _rbID1;
 
-		private SSMBaseCheckBox _rbID2;
+		private CALDAVIOBaseCheckBox _rbID2;
 
-		private SSMBaseCheckBox _rbID3;
+		private CALDAVIOBaseCheckBox _rbID3;
 
-		private SSMBaseCheckBox _rbCount1;
+		private CALDAVIOBaseCheckBox _rbCount1;
 
-		private SSMBaseCheckBox _rbCount2;
+		private CALDAVIOBaseCheckBox _rbCount2;
 
-		private SSMBaseCheckBox _rbCount3;
+		private CALDAVIOBaseCheckBox _rbCount3;
 
-		private SSMBaseCheckBox _rbDiscovery1;
+		private CALDAVIOBaseCheckBox _rbDiscovery1;
 
-		private SSMBaseCheckBox _rbDiscovery2;
+		private CALDAVIOBaseCheckBox _rbDiscovery2;
 
-		private SSMBaseCheckBox _rbDiscovery3;
+		private CALDAVIOBaseCheckBox _rbDiscovery3;
 
-		private SSMBaseCheckBox _rbPriority1;
+		private CALDAVIOBaseCheckBox _rbPriority1;
 
-		private SSMBaseCheckBox _rbPriority2;
+		private CALDAVIOBaseCheckBox _rbPriority2;
 
-		private SSMBaseCheckBox _rbPriority3;
+		private CALDAVIOBaseCheckBox _rbPriority3;
 
 		private TrackerDataType _column1;
 
@@ -96,71 +96,71 @@ namespace QUATEVOJobs
 			// Grid layout: columns sit at x 66, 89 and 111, and rows step by 18 starting at y 37.
 			// For example, the Priority row is at 37 + 6 * 18 = 145. Bounds are scaled by
 			// MultiAdjust, but TextBounds keep the unscaled design coordinates.
-			_rbRange1 = new SSMBaseCheckBox(1);
+			_rbRange1 = new CALDAVIOBaseCheckBox(1);
 			_rbRange1.Bounds = BaseGlobals.MultiAdjust(new Rectangle(66 + num, 37 + num2, 13, 13), true, true, false);
 			_rbRange1.TextBounds = new Rectangle(66 + num, 37 + num2, 13, 13);
-			_rbRange2 = new SSMBaseCheckBox(2);
+			_rbRange2 = new CALDAVIOBaseCheckBox(2);
 			_rbRange2.Bounds = BaseGlobals.MultiAdjust(new Rectangle(89 + num, 37 + num2, 13, 13), true, true, false);
 			_rbRange2.TextBounds = new Rectangle(89 + num, 37 + num2, 13, 13);
-			_rbRange3 = new SSMBaseCheckBox(3);
+			_rbRange3 = new CALDAVIOBaseCheckBox(3);
 			_rbRange3.Bounds = BaseGlobals.MultiAdjust(new Rectangle(111 + num, 37 + num2, 13, 13), true, true, false);
 			_rbRange3.TextBounds = new Rectangle(111 + num, 37 + num2, 13, 13);
-			_rbSpeed1 = new SSMBaseCheckBox(4);
+			_rbSpeed1 = new CALDAVIOBaseCheckBox(4);
 			_rbSpeed1.Bounds = BaseGlobals.MultiAdjust(new Rectangle(66 + num, 55 + num2, 13, 13), true, true, false);
 			_rbSpeed1.TextBounds = new Rectangle(66 + num, 55 + num2, 13, 13);
-			_rbSpeed2 = new SSMBaseCheckBox(5);
+			_rbSpeed2 = new CALDAVIOBaseCheckBox(5);
 			_rbSpeed2.Bounds = BaseGlobals.MultiAdjust(new Rectangle(89 + num, 55 + num2, 13, 13), true, true, false);
 			_rbSpeed2.TextBounds = new Rectangle(89 + num, 55 + num2, 13, 13);
-			_rbSpeed3 = new SSMBaseCheckBox(6);
+			_rbSpeed3 = new CALDAVIOBaseCheckBox(6);
 			_rbSpeed3.Bounds = BaseGlobals.MultiAdjust(new Rectangle(111 + num, 55 + num2, 13, 13), true, true, false);
 			_rbSpeed3.TextBounds = new Rectangle(111 + num, 55 + num2, 13, 13);
 			// This check is replaced when UpdateCheckBoxes runs from the stored column values.
 			_rbSpeed3.Checked = true;
-			_rbETA1 = new SSMBaseCheckBox(7);
+			_rbETA1 = new CALDAVIOBaseCheckBox(7);
 			_rbETA1.Bounds = BaseGlobals.MultiAdjust(new Rectangle(66 + num, 73 + num2, 13, 13), true, true, false);
 			_rbETA1.TextBounds = new Rectangle(66 + num, 73 + num2, 13, 13);
-			_rbETA2 = new SSMBaseCheckBox(8);
+			_rbETA2 = new CALDAVIOBaseCheckBox(8);
 			_rbETA2.Bounds = BaseGlobals.MultiAdjust(new Rectangle(89 + num, 73 + num2, 13, 13), true, true, false);
 			_rbETA2.TextBounds = new Rectangle(89 + num, 73 + num2, 13, 13);
-			_rbETA3 = new SSMBaseCheckBox(9);
+			_rbETA3 = new CALDAVIOBaseCheckBox(9);
 			_rbETA3.Bounds = BaseGlobals.MultiAdjust(new Rectangle(111 + num, 73 + num2, 13, 13), true, true, false);
 			_rbETA3.TextBounds = new Rectangle(111 + num, 73 + num2, 13, 13);
 			_rbETA3.Checked = true;
-			_rbID1 = new SSMBaseCheckBox(10);
+			_rbID1 = new CALDAVIOBaseCheckBox(10);
 			_rbID1.Bounds = BaseGlobals.MultiAdjust(new Rectangle(66 + num, 91 + num2, 13, 13), true, true, false);
 			_rbID1.TextBounds = new Rectangle(66 + num, 91 + num2, 13, 13);
-			_rbID2 = new SSMBaseCheckBox(11);
+			_rbID2 = new CALDAVIOBaseCheckBox(11);
 			_rbID2.Bounds = BaseGlobals.MultiAdjust(new Rectangle(89 + num, 91 + num2, 13, 13), true, true, false);
 			_rbID2.TextBounds = new Rectangle(89 + num, 91 + num2, 13, 13);
-			_rbID3 = new SSMBaseCheckBox(12);
+			_rbID3 = new CALDAVIOBaseCheckBox(12);
 			_rbID3.Bounds = BaseGlobals.MultiAdjust(new Rectangle(111 + num, 91 + num2, 13, 13), true, true, false);
 			_rbID3.TextBounds = new Rectangle(111 + num, 91 + num2, 13, 13);
 			_rbID3.Checked = true;
-			_rbCount1 = new SSMBaseCheckBox(13);
+			_rbCount1 = new CALDAVIOBaseCheckBox(13);
 			_rbCount1.Bounds = BaseGlobals.MultiAdjust(new Rectangle(66 + num, 109 + num2, 13, 13), true, true, false);
 			_rbCount1.TextBounds = new Rectangle(66 + num, 109 + num2, 13, 13);
-			_rbCount2 = new SSMBaseCheckBox(14);
+			_rbCount2 = new CALDAVIOBaseCheckBox(14);
 			_rbCount2.Bounds = BaseGlobals.MultiAdjust(new Rectangle(89 + num, 109 + num2, 13, 13), true, true, false);
 			_rbCount2.TextBounds = new Rectangle(89 + num, 109 + num2, 13, 13);
-			_rbCount3 = new SSMBaseCheckBox(15);
+			_rbCount3 = new CALDAVIOBaseCheckBox(15);
 			_rbCount3.Bounds = BaseGlobals.MultiAdjust(new Rectangle(111 + num, 109 + num2, 13, 13), true, true, false);
 			_rbCount3.TextBounds = new Rectangle(111 + num, 109 + num2, 13, 13);
-			_rbDiscovery1 = new SSMBaseCheckBox(16);
+			_rbDiscovery1 = new CALDAVIOBaseCheckBox(16);
 			_rbDiscovery1.Bounds = BaseGlobals.MultiAdjust(new Rectangle(66 + num, 127 + num2, 13, 13), true, true, false);
 			_rbDiscovery1.TextBounds = new Rectangle(66 + num, 127 + num2, 13, 13);
-			_rbDiscovery2 = new SSMBaseCheckBox(17);
+			_rbDiscovery2 = new CALDAVIOBaseCheckBox(17);
 			_rbDiscovery2.Bounds = BaseGlobals.MultiAdjust(new Rectangle(89 + num, 127 + num2, 13, 13), true, true, false);
 			_rbDiscovery2.TextBounds = new Rectangle(89 + num, 127 + num2, 13, 13);
-			_rbDiscovery3 = new SSMBaseCheckBox(18);
+			_rbDiscovery3 = new CALDAVIOBaseCheckBox(18);
 			_rbDiscovery3.Bounds = BaseGlobals.MultiAdjust(new Rectangle(111 + num, 127 + num2, 13, 13), true, true, false);
 			_rbDiscovery3.TextBounds = new Rectangle(111 + num, 127 + num2, 13, 13);
-			_rbPriority1 = new SSMBaseCheckBox(19);
+			_rbPriority1 = new CALDAVIOBaseCheckBox(19);
 			_rbPriority1.Bounds = BaseGlobals.MultiAdjust(new Rectangle(66 + num, 145 + num2, 13, 13), true, true, false);
 			_rbPriority1.TextBounds = new Rectangle(66 + num, 145 + num2, 13, 13);
-			_rbPriority2 = new SSMBaseCheckBox(20);
+			_rbPriority2 = new CALDAVIOBaseCheckBox(20);
 			_rbPriority2.Bounds = BaseGlobals.MultiAdjust(new Rectangle(89 + num, 145 + num2, 13, 13), true, true, false);
 			_rbPriority2.TextBounds = new Rectangle(89 + num, 145 + num2, 13, 13);
-			_rbPriority3 = new SSMBaseCheckBox(21);
+			_rbPriority3 = new CALDAVIOBaseCheckBox(21);
 			_rbPriority3.Bounds = BaseGlobals.MultiAdjust(new Rectangle(111 + num, 145 + num2, 13, 13), true, true, false);
 			_rbPriority3.TextBounds = new Rectangle(111 + num, 145 + num2, 13, 13);
 			// All 21 boxes share one handler, which tells them apart by comparing the sender

@@ -1,7 +1,6 @@
 using System.ComponentModel.Design;
 using System.Drawing;
 using System.Windows.Forms;
-using Wx;
 using LorvoRa;
 using LorvoRa.Strings;
 

@@ -702,7 +702,7 @@ namespace QUATEVOJobs {
                 ZoneSelected = -1;
             } else {
                 ChannelType chtype = _channels[ChannelSelected].Type;
-                if ((chtype == ChannelType.standard && AlertSelected > 3) ||
+                if ((chtype == ChannelType.normal && AlertSelected > 3) ||
                     (chtype == ChannelType.latched && AlertSelected > 1)) {
                     AlertSelected = -1;
                 } else if (AlertSelected >= 0 && !_channels[ChannelSelected].Alerts[AlertSelected].Enabled) {
@@ -742,7 +742,7 @@ namespace QUATEVOJobs {
                     zoneString);
                 ChannelType chtype = _channels[i].Type;
                 if (alert < 0 ||
-                    (chtype == ChannelType.standard && alert > 3) ||
+                    (chtype == ChannelType.normal && alert > 3) ||
                     (chtype == ChannelType.latched && alert > 1)) {
                     alert = -1;
                 }
