@@ -54,11 +54,10 @@ namespace LorvoRa
 					@"Software\OBDELIN\SSMHD\Paths", "CurrentDirectory");
 
 				// An empty or missing registry value falls back to the folder of the running
-				// assembly. The "file:\" prefix is removed from the CodeBase-derived path.
+				// assembly.
 				if(_currentDirectory == null || _currentDirectory == "")
 				{
-					_currentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-					_currentDirectory = _currentDirectory.Replace(@"file:\", "");
+					_currentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 				}
 				return _currentDirectory;
 			}
@@ -67,8 +66,7 @@ namespace LorvoRa
 				BaseRegistry reg = new BaseRegistry(FullFramework);
 				DirectoryInfo dir = new DirectoryInfo(value);
 				// Only an existing directory is written to the registry. Otherwise the field falls
-				// back to the assembly folder, which is not stored or stripped of its "file:"
-				// prefix.
+				// back to the assembly folder, which is not stored.
 				if(dir.Exists)
 				{
 					_currentDirectory = value; 
@@ -78,7 +76,7 @@ namespace LorvoRa
 				}
 				else
 				{
-					_currentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+					_currentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 				}
 
 			}

@@ -157,9 +157,9 @@ namespace LorvoRa
 				string s = value;
 				// Only a separator past index 0 is cut, so "C:\dir\file.txt" is checked as
 				// "C:\dir", while a value with no separator is checked as given.
-				if (s.LastIndexOf("\\") > 0)
+				if (s.LastIndexOf(Path.DirectorySeparatorChar) > 0)
 				{
-					s = s.Substring(0,s.LastIndexOf("\\"));
+					s = s.Substring(0,s.LastIndexOf(Path.DirectorySeparatorChar));
 				}
 				try
 				{
