@@ -67,6 +67,7 @@ namespace QUATEVOJobs
 			_closeBtn.BackColor = Color.LightGray;
 			_closeBtn.Click += new EventHandler(CloseBtnClick);
 			Controls.Add(_closeBtn);
+			BackColor = Color.FromArgb(213, 196, 98);
 
 			Cursor.Current = Cursors.WaitCursor;
 			_pgaMsg = new S01_GetConfigSettingsMsg();
@@ -134,7 +135,7 @@ namespace QUATEVOJobs
 				int max = 1;
 				foreach (int t in _thresholds)
 					max = Math.Max(max, t);
-				BaseGlobals.DrawRectangle(g, Color.Gray, 8, 52, 218, 185, true);
+				BaseGlobals.FillRectangle(g, Color.White, 8, 52, 218, 185, true);
 				for (int i = 0; i < NUM_BINS; i++)
 				{
 					int x = 10 + (i * 214) / NUM_BINS;

@@ -1217,12 +1217,12 @@ namespace QUATEVOJobs
         }
 
 		/// <summary>
-		/// Layout is the save action. OK and Cancel both restore the values last read from the
-		/// device and close without sending anything.
+		/// OK is the save action. Cancel restores the values last read from the device and closes
+		/// without sending anything.
 		/// </summary>
 		private void OKUndoCancelClick(OKUndoCancel.OKUndoCancelResult result)
 		{
-            if (result == OKUndoCancel.OKUndoCancelResult.OK || result == OKUndoCancel.OKUndoCancelResult.Cancel)
+            if (result == OKUndoCancel.OKUndoCancelResult.Cancel)
             {
                 if (ChangesMade && result == OKUndoCancel.OKUndoCancelResult.Cancel)
                 {
@@ -1240,7 +1240,7 @@ namespace QUATEVOJobs
                 _closeMe = true;
                 Close();
             }
-            else if (result == OKUndoCancel.OKUndoCancelResult.Layout)
+            else if (result == OKUndoCancel.OKUndoCancelResult.OK)
 			{
 				if (ChangesMade)
 				{
