@@ -2557,7 +2557,7 @@ namespace QUATEVOJobs
 					
 						BaseGlobals.DrawLine(g, localFillColor, padding + 21, padding2 + 10, padding + 18, padding2 + 10, false);
 						
-						BaseGlobals.DrawLine(g, localFillColor, padding + 22, padding2 + 10, padding + 22, padding2 + 6, true);
+						BaseGlobals.DrawLine(g, localFillColor, padding + 22, padding2 + 10, padding + 22, padding2 + 6, false);
 						
 						padding = 0;
 						if (!this.FullFramework)
