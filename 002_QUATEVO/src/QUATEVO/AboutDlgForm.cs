@@ -18,8 +18,8 @@ namespace QUATEVO
 		private MenuItem _cmenuItem1;
 		private AdvancedSetupPasswordForm _advancedSetupForm;
 		private Bitmap _background;
-		private SSMBaseLabel _copyrightLbl;
-		private SSMBaseLabel _versionLbl;
+		private CALDAVIOBaseLabel _copyrightLbl;
+		private CALDAVIOBaseLabel _versionLbl;
 		
 		public AboutDlgForm(ref Form parent, Point pos, bool startIcon, bool taskbar, bool sip) : base(ref parent, pos, startIcon, taskbar, sip)
 		{
@@ -32,15 +32,15 @@ namespace QUATEVO
 			
 			_iconCE = new Icon(executingAssembly.GetManifestResourceStream("QUATEVO.quatevo.ico"), 16, 16);
 			
-			_versionLbl = new SSMBaseLabel(SSMCommon._AboutVersionRect, true);
+			_versionLbl = new CALDAVIOBaseLabel(SSMCommon._AboutVersionRect, true);
 			_versionLbl.Text = "Version 3.2.6"
 			;
-			_versionLbl.TextAlign = SSMBaseLabel.Alignment.MiddleCenter;
+			_versionLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleCenter;
 			_versionLbl.TextColor = Color.White;
 			_versionLbl.TextFont = SSMCommon._AboutVersionFont;
-			_copyrightLbl = new SSMBaseLabel(SSMCommon._AboutCopyrightRect, true);
+			_copyrightLbl = new CALDAVIOBaseLabel(SSMCommon._AboutCopyrightRect, true);
 			_copyrightLbl.Text = "Copyright 2008-2016. \nAll rights reserved.";
-			_copyrightLbl.TextAlign = SSMBaseLabel.Alignment.TopLeft;
+			_copyrightLbl.TextAlign = CALDAVIOBaseLabel.Alignment.TopLeft;
 			_copyrightLbl.TextColor = Color.White;
 			_copyrightLbl.TextFont = SSMCommon._AboutCopyrightFont;
 			base.AddLabel(_versionLbl);

@@ -24,7 +24,7 @@ namespace QUATEVO
 			base.Icon = new Icon(executingAssembly.GetManifestResourceStream("QUATEVO.quatevo.ico"));
 			
 			_iconCE = new Icon(executingAssembly.GetManifestResourceStream("QUATEVO.quatevo.ico"), 16, 16);
-			_passwordText = new SSMBaseTextBox();
+			_passwordText = new CALDAVIOBaseTextBox();
 			_passwordText.Bounds = BaseGlobals.MultiAdjust(new Rectangle(60, 144, 115, 20), true, true, false);
 			_passwordText.Font = BaseGlobals.MultiAdjust(new Font("Tahoma", 8f, FontStyle.Regular), true, true);
 			_passwordText.KeyPress += PasswordTextKeyPress;

@@ -46,7 +46,7 @@ namespace QUATEVO
 		/// </summary>
 		private double _tmpZoom;								
 		private Rectangle _zoomToolRect;						
-		private SSMBaseLabel _versionLbl;							
+		private CALDAVIOBaseLabel _versionLbl;							
 		private bool _connectNow;
 
 		//constructor
@@ -93,9 +93,9 @@ namespace QUATEVO
 			base.Icon = new Icon(assy.GetManifestResourceStream("QUATEVO.quatevo.ico"),16,16);
 			_iconCE = new Icon(assy.GetManifestResourceStream("QUATEVO.quatevo.ico"),16,16);
 
-			_versionLbl = new SSMBaseLabel(new Rectangle(10,170,216,20), true);
+			_versionLbl = new CALDAVIOBaseLabel(new Rectangle(10,170,216,20), true);
 			_versionLbl.Text = "Version 3.2.6";
-			_versionLbl.TextAlign = SSMBaseLabel.Alignment.BottomCenter;
+			_versionLbl.TextAlign = CALDAVIOBaseLabel.Alignment.BottomCenter;
 			_versionLbl.TextColor = Color.White;
 			_versionLbl.TextFont = new Font("Tahoma", 11, FontStyle.Regular);
 			base.AddLabel(_versionLbl);
@@ -157,7 +157,7 @@ namespace QUATEVO
 
 		/// <summary>
 		/// Rebuilds the menu on every right click. "Sensor Versions" is added only while the status
-		/// is Online, because it queries the sensor.
+		/// is Connected, because it queries the sensor.
 		/// </summary>
 		private void PopupContextMenu()
 		{
@@ -187,7 +187,7 @@ namespace QUATEVO
 			_cmenuItem3.Click += new EventHandler(this.ContextMenuItem3Click);
 			_contextMenu.MenuItems.Add(_cmenuItem3);
 
-			if (QUATEVODriver._commInfoStruct._status == QUATEVOProtocol.CommStatus.Online)
+			if (QUATEVODriver._commInfoStruct._status == QUATEVOProtocol.CommStatus.Connected)
 			{
 				_cmenuItem4 = new MenuItem();
 				_cmenuItem4.Text = "&" + QUATEVOStrings.STR("Sensor Versions");
@@ -244,7 +244,7 @@ namespace QUATEVO
 			}
 
 			//get QUATEVO build version
-			string quatevoBuildVersion = GetJobVersion(QUATEVOStrings.STR("SSM Advance v3.2.6"),"3");
+			string quatevoBuildVersion = GetJobVersion("QUATEVO","3");
 			// The version dialog is a single shared field, so any existing one is disposed first.
 			_versionDlg = new BrabeRex.AboutVersionDlg("\n " + quatevoBuildVersion,
 				QUATEVOStrings.STR("QUATEVO Build Version"), 
@@ -476,8 +476,8 @@ namespace QUATEVO
 					if (_jobStringsArr[i] == QUATEVOStrings.STR("Tools"))
 						_jobsArr[i].Active = true;
 
-					else if ((QUATEVODriver._commInfoStruct._status != QUATEVOProtocol.CommStatus.None)
-						&& (QUATEVODriver._commInfoStruct._status != QUATEVOProtocol.CommStatus.Offline))
+					else if ((QUATEVODriver._commInfoStruct._status != QUATEVOProtocol.CommStatus.Disconnected)
+						&& (QUATEVODriver._commInfoStruct._status != QUATEVOProtocol.CommStatus.NoResponse))
 						_jobsArr[i].Active = true;
 					else
 						_jobsArr[i].Active = false;
@@ -1201,20 +1201,20 @@ namespace QUATEVO
 			{ //unhide or start the comm job
 				if (_commStatusDlg != null)
 					CloseCommStatusDlg();
-				// The shortcut action depends on the status. None starts a quick connect. Offline
-				// restarts the comm job. Online or Accessing opens the connection info popup once.
+				// The shortcut action depends on the status. Disconnected starts a quick connect. NoResponse
+				// restarts the comm job. Connected or Connecting opens the connection info popup once.
 				switch(QUATEVODriver._commInfoStruct._status) {
-					case (QUATEVOProtocol.CommStatus.None):				//no client selected?
+					case (QUATEVOProtocol.CommStatus.Disconnected):				//no client selected?
 						_commJob.QuickStart(ActualLocation);
 						_selection = -1;
 						break;
-					case (QUATEVOProtocol.CommStatus.Offline):				//offline?
+					case (QUATEVOProtocol.CommStatus.NoResponse):				//offline?
 						_commJob.QuitJob();
 						_commJob.QuickStart(ActualLocation);
 						BringToFront();
 						_selection = -1;
 						break;
-					case (QUATEVOProtocol.CommStatus.Online):				//online?
+					case (QUATEVOProtocol.CommStatus.Connected):				//online?
 						if (_commStatusDlg == null)
 						{
 							_commStatusDlg = new BrabeRex.CommStatusDlg(BaseGlobals.MultiAdjust(169, true, true), BaseGlobals.MultiAdjust(169, true, true), this);
@@ -1224,7 +1224,7 @@ namespace QUATEVO
 							CreatePopup(_commStatusDlg, QUATEVOStrings.STR("Connection Info"), true);
 						}
 						break;
-					case (QUATEVOProtocol.CommStatus.Accessing):			//server job running already?
+					case (QUATEVOProtocol.CommStatus.Connecting):			//server job running already?
 						if (_commStatusDlg == null)
 						{
 							_commStatusDlg = new BrabeRex.CommStatusDlg(BaseGlobals.MultiAdjust(169, true, true), BaseGlobals.MultiAdjust(169, true, true), this);
@@ -1241,8 +1241,8 @@ namespace QUATEVO
 			{	//quick connect shortcut icon
 				if(_commJob.IsQuickConnectActive)
 					BaseGlobals.DrawIcon(g, _commJob.QuickConnectIcon, 212, 6, true);
-				else if((QUATEVODriver._commInfoStruct._status != QUATEVOProtocol.CommStatus.None) 
-					 && (QUATEVODriver._commInfoStruct._status != QUATEVOProtocol.CommStatus.Offline))
+				else if((QUATEVODriver._commInfoStruct._status != QUATEVOProtocol.CommStatus.Disconnected) 
+					 && (QUATEVODriver._commInfoStruct._status != QUATEVOProtocol.CommStatus.NoResponse))
 				{
 					BaseGlobals.DrawIcon(g, QUATEVODriver._commInfoStruct._statusIcon, 212, 6, true);
 				}
