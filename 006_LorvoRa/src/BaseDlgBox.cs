@@ -634,7 +634,8 @@ namespace LorvoRa
 			noClick,
 			close,
 			ok,
-			cancel,
+			// The close box (X): PopupForm and the boxes' handlers read it as cancel.
+			cancel = xClick,
 			OK = ok,
 			Cancel = cancel,
 			Close = close,

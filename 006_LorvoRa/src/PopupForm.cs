@@ -186,7 +186,10 @@ namespace LorvoRa
 		}
 		private void ControlDisposed(object sender, EventArgs e)
 		{
-			this.Close();
+			// Closing a popup whose window is gone disposes it, which disposes the box again (Mono);
+			// once it is disposing, it is not closed again.
+			if (!Disposing && !IsDisposed)
+				this.Close();
 		}
 		private void DragDialog(object sender, int x, int y)
 		{
