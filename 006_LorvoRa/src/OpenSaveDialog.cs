@@ -246,7 +246,7 @@ namespace LorvoRa
                         // In folder mode, the chosen subfolder name is joined with one backslash
                         // whether or not the folder text already ends in one. For example, "C:\"
                         // plus "Data" gives "C:\\Data".
-                        return _folderCombo.Text + @"\" + _fileName.Text;
+                        return _folderCombo.Text + Path.DirectorySeparatorChar.ToString() + _fileName.Text;
                     }
                     else
                     {
@@ -258,9 +258,9 @@ namespace LorvoRa
                 {
                     // File mode adds a separator only when needed. For example, "C:\" plus "a.txt"
                     // gives "C:\a.txt", and "\Temp" plus "a.txt" gives "\Temp\a.txt".
-                    if (!_folderCombo.Text.EndsWith(@"\"))
+                    if (!_folderCombo.Text.EndsWith(Path.DirectorySeparatorChar.ToString()))
                     {
-                        return _folderCombo.Text + @"\" + _fileName.Text;
+                        return _folderCombo.Text + Path.DirectorySeparatorChar.ToString() + _fileName.Text;
                     }
                     else
                     {
@@ -280,10 +280,10 @@ namespace LorvoRa
                 {
                     _folderCombo.Text = value;
                 }
-                else if (fileName.IndexOf(@"\") >= 0)
+                else if (fileName.IndexOf(Path.DirectorySeparatorChar.ToString()) >= 0)
                 {
                     _folderCombo.Text = fileName.Substring(0,
-                        fileName.LastIndexOf(@"\"));
+                        fileName.LastIndexOf(Path.DirectorySeparatorChar.ToString()));
                     // A drive-only folder such as "C:" gets its backslash back to become "C:\".
                     // FolderTextChanged then sees a trailing backslash and navigates.
                     if (_folderCombo.Text.Length > 0)
@@ -291,11 +291,11 @@ namespace LorvoRa
                         int pos = _folderCombo.Text.Length - 1;
                         if (_folderCombo.Text[pos] == ':')
                         {
-                            _folderCombo.Text += @"\";
+                            _folderCombo.Text += Path.DirectorySeparatorChar.ToString();
                         }
                     }
                     _fileName.Text = fileName.Substring
-                        (fileName.LastIndexOf(@"\") + 1);
+                        (fileName.LastIndexOf(Path.DirectorySeparatorChar.ToString()) + 1);
                 }
                 else
                 {
@@ -502,7 +502,7 @@ namespace LorvoRa
             }
 
             // "\" is the device root, which is refused as a save target.
-            if (_folderCombo.Text == @"\")
+            if (_folderCombo.Text == Path.DirectorySeparatorChar.ToString())
             {
                 MessageDlg msgInfo = new MessageDlg
                     (BaseStrings.STR("The current directory is not writable."),
@@ -582,10 +582,9 @@ namespace LorvoRa
                     }
                     break;
                 case (Navigation.child):
-                    // Outer backslashes are trimmed before the join. For example, "\My Documents"
-                    // plus "Work" gives "My Documents\Work". Off the full framework, the trim
-                    // below applies the same rule to every result except the root.
-                    newFolder = path.Trim(new char[]{'\\'}) + @"\" + folder;
+                    // The folder is joined with the system's separator. Off the full framework, the
+                    // trim below drops the outer backslashes of every result except the root.
+                    newFolder = Path.Combine(path, folder);
                     break;
                 case (Navigation.current):
                     break;
@@ -661,7 +660,7 @@ namespace LorvoRa
                 for(int i = 0; i < dirs.Length; i++)
                 {
                     ListViewItem item = new ListViewItem
-                        (dirs[i].Substring(dirs[i].LastIndexOf(@"\") + 1));
+                        (dirs[i].Substring(dirs[i].LastIndexOf(Path.DirectorySeparatorChar.ToString()) + 1));
                     // Image index 0 is the folder icon and 1 is the file icon. FileViewItemClick
                     // tells folders from files by this index alone.
                     item.ImageIndex = 0;
@@ -688,7 +687,7 @@ namespace LorvoRa
                 for(int i = 0; i < files.Length; i++)
                 {
                     ListViewItem item = new ListViewItem
-                        (files[i].Substring(files[i].LastIndexOf(@"\") + 1));
+                        (files[i].Substring(files[i].LastIndexOf(Path.DirectorySeparatorChar.ToString()) + 1));
                     item.ImageIndex = 1;
                         
                     _fileView.Items.Add(item);
@@ -704,7 +703,7 @@ namespace LorvoRa
         /// </summary>
         private void FolderTextChanged(object sender, System.EventArgs e)
         {
-            if (_folderCombo.Text.EndsWith(@"\"))
+            if (_folderCombo.Text.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 this.Navigate(Navigation.current, _folderCombo.Text);
                 _fileView.AdjustScrollbars();
@@ -717,7 +716,7 @@ namespace LorvoRa
         /// </summary>
         private void FolderSelectedIndexChanged(object sender, System.EventArgs e)
         {
-            if (!_folderCombo.Text.EndsWith(@"\"))
+            if (!_folderCombo.Text.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 this.Navigate(Navigation.current, _folderCombo.Text);
                 _fileView.AdjustScrollbars();
@@ -854,12 +853,12 @@ namespace LorvoRa
             string folder = "";
             // At the root the folder is empty, so the new path becomes "\Name" rather than
             // "\\Name".
-            if (_folderCombo.Text != @"\")
+            if (_folderCombo.Text != Path.DirectorySeparatorChar.ToString())
             {
                 folder = _folderCombo.Text;
             }
             Directory.CreateDirectory
-                (folder + @"\" + newFolder);
+                (folder + Path.DirectorySeparatorChar.ToString() + newFolder);
 
             this.Controls.Remove(_newFolderDlg);
             _fileView.AdjustScrollbars();
