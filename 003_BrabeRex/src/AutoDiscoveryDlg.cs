@@ -43,6 +43,10 @@ namespace BrabeRex
 			DisposeOnClose = false;
 			_settings = settings;
 			_settings._targetNet = TargetNetwork.Multidrop;
+			// Frames end with a carriage return, as the connection popups set them.
+			_settings._rxTerminator = 13;
+			_settings._rxEscapeChar = 126;
+			_settings._txTerminator = 13;
 
 			// Entry 0 of each list is AutoDetect: it stands for all the others.
 			_ports = new ArrayList();
@@ -194,12 +198,6 @@ namespace BrabeRex
 		{
 			StopSearch();
 			base.Close();
-		}
-
-		protected override void Dispose(bool disposing)
-		{
-			StopSearch();
-			base.Dispose(disposing);
 		}
 	}
 }

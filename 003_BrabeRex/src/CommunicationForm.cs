@@ -1487,7 +1487,8 @@ namespace BrabeRex
 				// With AutoDetect selected, every real port (entries 1..Count-1) is handed to the
 				// popup to try. With a named port the popup gets null and uses
 				// _settings._portName. For example [AutoDetect, COM1, COM3] gives {COM1, COM3}.
-				if(_portCombo.SelectedIndex == 0)
+				// The shown text decides, as ValidateCommPort reads it: a typed port keeps the index.
+				if(_portCombo.Text == QUATEVOStrings.STR("AutoDetect"))
 				{
 					string[] items = new string[_portCombo.Items.Count - 1];
 

@@ -787,9 +787,11 @@ namespace BrabeRex
 
 						//flow control
 						string dataRet = "";
+						// The setters below fill the tab of this form's own type, so its own line settings are read.
+						string lineKey = @"Software\OBDELIN\SSMAdvance\COMM\" + (_portType == CommType.Modem ? "Modem" : "Serial");
 						FlowControl = SerialComm.Handshake.None; //set to none then change it if not the case
 						dataRet = "";
-						dataRet = reg.GetString(RegRoot, @"Software\OBDELIN\SSMAdvance\COMM\Serial", "FlowControl");
+						dataRet = reg.GetString(RegRoot, lineKey, "FlowControl");
 						if (dataRet != "")
 						{
 							if (dataRet == "None")
@@ -804,7 +806,7 @@ namespace BrabeRex
 						//parity
 						PortParity = SerialComm.Parity.None;
 						dataRet = "";
-						dataRet = reg.GetString(RegRoot, @"Software\OBDELIN\SSMAdvance\COMM\Serial", "Parity");
+						dataRet = reg.GetString(RegRoot, lineKey, "Parity");
 						if (dataRet != "")
 						{
 							if (dataRet == "None")
@@ -831,7 +833,7 @@ namespace BrabeRex
 						//stop bits
 						PortStopBits = SerialComm.StopBits.One;
 						dataRet = "";
-						dataRet = reg.GetString(RegRoot, @"Software\OBDELIN\SSMAdvance\COMM\Serial", "StopBits");
+						dataRet = reg.GetString(RegRoot, lineKey, "StopBits");
 						if (dataRet != "")
 						{
 							if (dataRet == "1")
@@ -850,7 +852,7 @@ namespace BrabeRex
 						//data bits
 						DataBits = 8;
 						dataRet = "";
-						dataRet = reg.GetString(RegRoot, @"Software\OBDELIN\SSMAdvance\COMM\Serial", "DataBits");
+						dataRet = reg.GetString(RegRoot, lineKey, "DataBits");
 						if (dataRet != "")
 						{
 							if (dataRet == "8")

@@ -305,8 +305,9 @@ namespace BrabeRex
 				// Query embedded firmware resources for the firmware file versions.
 				QuerySSMCEVersion();
 
+				// A build that carries no firmware file has no version to hold the sensor to.
 				for(int i=0;
-					i<4;
+					i<4 && (_dspFile != null || _fpgaFile != null);
 					i++)
 				{
 					if(_sensorFieldsArr[i] != _ssmceFieldsArr[i])
