@@ -31,7 +31,7 @@ namespace BrabeRex
     {
       // True means the quick-connect action is offered, which is only while the driver reports
       // disconnected.
-      get { if(QUATEVODriver._commInfoStruct._status == CommStatus.disconnected)
+      get { if(QUATEVODriver._commInfoStruct._status == CommStatus.Disconnected)
             { return true; }
             return false;
           }
@@ -74,7 +74,7 @@ namespace BrabeRex
       _commForm.CommEvent += new CommunicationForm.CommunicationEvent(HandleCommEvent);
       _commForm.Closing += new CancelEventHandler(CommFormClosing);
 
-      _prevStatus = CommStatus.disconnected;
+      _prevStatus = CommStatus.Disconnected;
       QUATEVODriver.CancelUpload = false;
     }//constructor
 
@@ -149,7 +149,7 @@ namespace BrabeRex
       Cursor.Current = Cursors.Default;
       switch(status)
       {
-        case CommStatus.disconnected: 
+        case CommStatus.Disconnected: 
           _homepageString = QUATEVOStrings.STR("Communication");
           if (NewContent != null)
             NewContent( "None" );
@@ -157,13 +157,13 @@ namespace BrabeRex
             RefreshJob("disconnected");
           break;
 
-        case CommStatus.connecting: 
+        case CommStatus.Connecting: 
           _homepageString = QUATEVOStrings.STR("Communication...connecting");
           if (RefreshJob != null)
             RefreshJob("disconnecting");
           break;
 
-        case CommStatus.connected: 
+        case CommStatus.Connected: 
           _homepageString = QUATEVOStrings.STR("Communication");
           if (NewContent != null)
             NewContent(device);
@@ -171,12 +171,12 @@ namespace BrabeRex
             RefreshJob("connected");
           // The form closes itself only when a connection comes from disconnected or writing, so a
           // repeat connected event while already connected leaves the form where the user put it.
-          if ( _prevStatus == CommStatus.disconnected ||
-               _prevStatus == CommStatus.writing )
+          if ( _prevStatus == CommStatus.Disconnected ||
+               _prevStatus == CommStatus.Writing )
             _commForm.Close();
           break;
 
-        case CommStatus.noResponse:
+        case CommStatus.NoResponse:
           _homepageString = QUATEVOStrings.STR("Communication");
           if (RefreshJob != null)
             RefreshJob("no response");
@@ -200,7 +200,7 @@ namespace BrabeRex
 		{
 	      // Device messages are sent only while the link is up; the port is closed in every case,
 	      // and any failure during exit is swallowed so shutdown goes on.
-	      if ( QUATEVODriver._commInfoStruct._status == CommStatus.connected || QUATEVODriver._commInfoStruct._status == CommStatus.writing )
+	      if ( QUATEVODriver._commInfoStruct._status == CommStatus.Connected || QUATEVODriver._commInfoStruct._status == CommStatus.Writing )
           {
             S8_EnableFirewallMsg msg8 = new S8_EnableFirewallMsg();
             msg8.Communicate();

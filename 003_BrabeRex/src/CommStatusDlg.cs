@@ -63,13 +63,13 @@ namespace BrabeRex
     {
       get { string str = "disconnected";
         switch(QUATEVODriver._commInfoStruct._status)
-        { case CommStatus.connected: str = "connected";
+        { case CommStatus.Connected: str = "connected";
             break;
-          case CommStatus.connecting: str = "connecting";
+          case CommStatus.Connecting: str = "connecting";
             break;
-          case CommStatus.disconnected: str = "disconnected";
+          case CommStatus.Disconnected: str = "disconnected";
             break;
-          case CommStatus.noResponse: str = "no response";
+          case CommStatus.NoResponse: str = "no response";
             break;
         }
         return str;

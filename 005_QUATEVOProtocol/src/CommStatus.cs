@@ -2,8 +2,7 @@
 namespace QUATEVOProtocol
 {
     /// <summary>
-    /// Connection states of a device link. Each state has one name; the names after it are the
-    /// ones the homepage (None, Offline, Online, Accessing), CommJob and CommStatusDlg still use.
+    /// Connection states of a device link, one name each.
     /// </summary>
     public enum CommStatus
     {
@@ -15,12 +14,6 @@ namespace QUATEVOProtocol
         Cancelling,
         Unknown,
         Responding,
-        Writing,
-
-        None = Disconnected, disconnected = Disconnected,
-        Accessing = Connecting, connecting = Connecting,
-        Online = Connected, connected = Connected,
-        Offline = NoResponse, noResponse = NoResponse,
-        writing = Writing
+        Writing
     }
 }
