@@ -2425,7 +2425,8 @@ namespace LorvoRa
     /// </summary>
     public void InputKeyPress(KeyPressEventArgs e)
     {
-      if (_readOnly)
+      // A box that takes no key input (AllowKeyInput false) changes only through its arrows.
+      if (_readOnly || !_allowKeyInput)
       {
         return;
       }

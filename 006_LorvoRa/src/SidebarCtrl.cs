@@ -473,6 +473,12 @@ namespace LorvoRa
 					{
 						forward = true;
 					}
+					// OnPaint draws the arrow box centred in the bar, so a tap on it counts too.
+					else if (e.X >= offset && e.X <= offset+BaseGlobals.MultiAdjust(15,true,true) &&
+						e.Y > BaseGlobals.MultiAdjust(2,true,true))
+					{
+						forward = true;
+					}
 				}
 				else  //detect below the title
 				{
