@@ -860,14 +860,13 @@ namespace QUATEVOJobs
                     setConfig2Msg.RFChannel = sc._rfChannel;
                     setConfig2Msg.RS232Delay = sc._rs232Delay;
                     setConfig2Msg.RS485Delay = sc._rs485Delay;
-                    // Each discovery range goes both to the sensor and into the freshly rebuilt
-                    // _channels, so the driver cache later gets the restored value.
-                    setConfig2Msg.DiscoveryRangeCh1 = _channels[0].Alert1.Zone1.DiscoveryRange =
-                        sc._channels[0].Alert1.Zone1.DiscoveryRange;
-                    setConfig2Msg.DiscoveryRangeCh2 = _channels[1].Alert1.Zone1.DiscoveryRange =
-                        sc._channels[1].Alert1.Zone1.DiscoveryRange;
-                    setConfig2Msg.DiscoveryRangeCh3 = _channels[2].Alert1.Zone1.DiscoveryRange =
-                        sc._channels[2].Alert1.Zone1.DiscoveryRange;
+                    // Each discovery range goes to the sensor and, when channels are restored, into
+                    // the freshly rebuilt _channels, so the driver cache later gets the restored value.
+                    setConfig2Msg.DiscoveryRangeCh1 = sc._channels[0].Alert1.Zone1.DiscoveryRange;
+                    setConfig2Msg.DiscoveryRangeCh2 = sc._channels[1].Alert1.Zone1.DiscoveryRange;
+                    setConfig2Msg.DiscoveryRangeCh3 = sc._channels[2].Alert1.Zone1.DiscoveryRange;
+                    for (int i = 0; _backupRestoreCategories[3] && i < 3; i++)
+                        _channels[i].Alert1.Zone1.DiscoveryRange = sc._channels[i].Alert1.Zone1.DiscoveryRange;
                     setConfig2Msg.ComboChannel = sc._comboChannels;
 
                     // Source mode is restored only in backdoor mode. Otherwise the sensor's

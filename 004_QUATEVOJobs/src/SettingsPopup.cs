@@ -104,9 +104,10 @@ namespace QUATEVOJobs
 		public string COMPortStr
 		{
 			get{
-				// GetItemText on a null selection returns an empty string, so this reads empty
-				// when no port exists.
-				return _portCombo.GetItemText(_portCombo.SelectedItem);
+				// The port box takes typed names too (a port the system does not list, such as
+				// COM1 mapped to a pseudo-terminal), so its text is read; it is empty when no
+				// port exists.
+				return _portCombo.Text;
 			}
 			// A value not in the list falls back to the first port. The Count check covers a
 			// machine with no serial ports, where no selection is made.
