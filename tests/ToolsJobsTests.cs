@@ -1,0 +1,337 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using LorvoRa;
+using QUATEVOJobs;
+using QUATEVOProtocol;
+using StandIns;
+using WxCommunication;
+using Xunit;
+
+namespace QUATEVOTests
+{
+	/// <summary>
+	/// The Tools job: each tool opened from the Tools screen as its job opens it.
+	/// </summary>
+	public class ToolsJobsTests : IDisposable
+	{
+		private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+		private readonly string _store = Path.Combine(Path.GetTempPath(), "tools-" + Guid.NewGuid().ToString("N"));
+		private readonly string _before = Environment.GetEnvironmentVariable("WIN32STUB_REGISTRY");
+		private readonly List<string> _files = new List<string>();
+		private ToolsJob _job;
+
+		public ToolsJobsTests()
+		{
+			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _store);
+		}
+
+		public void Dispose()
+		{
+			if (_job != null)
+				_job.QuitJob();
+			QUATEVODriver.ClosePort();
+			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _before);
+			foreach (string file in _files.Concat(new[] { _store }))
+				File.Delete(file);
+		}
+
+		private static object Get(object owner, string name)
+		{
+			return owner.GetType().GetField(name, Private).GetValue(owner);
+		}
+
+		private static object Call(object owner, string name, params object[] args)
+		{
+			return owner.GetType().GetMethod(name, Private).Invoke(owner, args);
+		}
+
+		/// <summary>
+		/// Starts the Tools job and runs the tool of box <paramref name="selection"/> as a click on it does.
+		/// </summary>
+		private T Tool<T>(int selection, string field)
+		{
+			Form parent = new Form();
+			_job = new ToolsJob(ref parent);
+			_job.StartJob(Point.Empty);
+			object tools = Get(_job, "_toolsForm");
+			tools.GetType().GetField("_selection", Private).SetValue(tools, selection);
+			Call(tools, "RunFeature");
+			return (T)Get(tools, field);
+		}
+
+		/// <summary>
+		/// Runs <paramref name="action"/>, closing every message box it shows (a question so closed
+		/// is answered No), and returns their texts.
+		/// </summary>
+		private static List<string> Answering(Action action)
+		{
+			List<string> seen = new List<string>();
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (MessageDlg dlg in Application.OpenForms.OfType<MessageDlg>().ToArray())
+				{
+					seen.Add(string.Join(" ", dlg.Message));
+					dlg.Close();
+				}
+			};
+			timer.Start();
+			try
+			{
+				action();
+			}
+			finally
+			{
+				timer.Dispose();
+			}
+			return seen;
+		}
+
+		private static bool Until(Func<bool> done, int seconds)
+		{
+			for (DateTime end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end; )
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			return done();
+		}
+
+		private string TempFile(string extension)
+		{
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
+			_files.Add(file);
+			return file;
+		}
+
+		/// <summary>
+		/// Opens the driver on a virtual sensor at Main St with channel 1 named NORTH.
+		/// </summary>
+		private void VirtualSensor()
+		{
+			QUATEVODriver._firmwareVersion = null;
+			QUATEVODriver._sensorEdition = "Standard";
+			SS200SensorConfig config = new SS200SensorConfig();
+			config._location = "Main St";
+			config._channels[0].Name = "NORTH";
+			WxCommPort.WxCommSettingsStruct settings = new WxCommPort.WxCommSettingsStruct(CommType.Virtual);
+			settings._portName = TempFile(".vsf");
+			config.SaveConfigToFile(settings._portName);
+			Assert.Equal(1, QUATEVODriver.OpenPort(settings));
+		}
+
+		private static string SensorLocation()
+		{
+			S0_GetConfigSettingsMsg msg = new S0_GetConfigSettingsMsg();
+			Assert.True(msg.Communicate());
+			return msg.Location.Trim();
+		}
+
+		/// <summary>
+		/// A click on Back-up or Restore, then OK in the category popup with only the given categories.
+		/// </summary>
+		private static List<string> BackupOrRestore(BackupRestoreForm form, string button, bool[] categories)
+		{
+			return Answering(delegate
+			{
+				Call(form, button, null, null);
+				BackupRestorePopup popup = form.Controls.OfType<BackupRestorePopup>().Single();
+				popup.Categories = categories;
+				Call(popup, "OkButtonClick", null, null);
+			});
+		}
+
+		[Fact]
+		public void BackupThenRestoreOfTheGeneralSettingsAloneLeavesTheChannels()
+		{
+			VirtualSensor();
+			BackupRestoreForm form = Tool<BackupRestoreForm>(0, "_backupRestoreForm");
+			string backup = TempFile(".ssc");
+			((BrowseCtrl)Get(form, "_browseBackup")).FilePath = backup;
+			Assert.Contains("Backup successful!", BackupOrRestore(form, "BackupBtnClick", new[] { true, true, true, true, true }));
+			Assert.Contains("General.Location=Main St", File.ReadAllText(backup));
+
+			string restore = TempFile(".ssc");
+			File.WriteAllText(restore, File.ReadAllText(backup).Replace("Main St", "Elm St").Replace("=NORTH", "=SOUTH"));
+			((BrowseCtrl)Get(form, "_browseRestore")).FilePath = restore;
+			Assert.Contains("Restore successful!", BackupOrRestore(form, "RestoreBtnClick", new[] { true, false, false, false, false }));
+			Assert.Equal("Elm St", SensorLocation());
+			SR1_GetChannelConfigMsg channel = new SR1_GetChannelConfigMsg(0);
+			Assert.True(channel.Communicate());
+			Assert.Equal("NORTH", channel.ChannelName.Trim());
+		}
+
+		[Fact]
+		public void NoBackupFileIsAskedForAndAZoneBeyondTheSensorsReachIsRestoredOnlyIfConfirmed()
+		{
+			VirtualSensor();
+			BackupRestoreForm form = Tool<BackupRestoreForm>(0, "_backupRestoreForm");
+			Assert.Equal(new[] { "Select a file to save the configuration to." },
+				Answering(() => Call(form, "BackupBtnClick", null, null)));
+
+			SS200SensorConfig config = new SS200SensorConfig();
+			config._location = "Elm St";
+			config._channels[0].Alert1.Zone1.Enabled = true;
+			config._channels[0].Alert1.Zone1.FarRange = 200;
+			string restore = TempFile(".ssc");
+			config.SaveConfigToFile(restore);
+			((BrowseCtrl)Get(form, "_browseRestore")).FilePath = restore;
+			List<string> seen = BackupOrRestore(form, "RestoreBtnClick", new[] { true, true, true, true, true });
+			Assert.Contains("1 of 1 zones in the backup file are out of the sensor's range, restore anyway?", seen);
+			Assert.Equal("Main St", SensorLocation());
+		}
+
+		[Fact]
+		public void FactoryDefaultsResetTheSensorAndForgetTheCachedChannels()
+		{
+			VirtualSensor();
+			QUATEVODriver._channelCfg[0] = new Channel();
+			BackupRestoreForm form = Tool<BackupRestoreForm>(0, "_backupRestoreForm");
+			Assert.Contains("Restored defaults successfully!", Answering(() => Call(form, "FactoryBtnClick", null, null)));
+			Assert.Equal("", SensorLocation());
+			Assert.All(QUATEVODriver._channelCfg, Assert.Null);
+		}
+
+		[Fact]
+		public void AlignmentStartsFromTheMountingTableAndAimsAtTheTarget()
+		{
+			SensorSetupInfo before = QUATEVODriver._sensorSetupInfo;
+			QUATEVODriver._sensorSetupInfo = new SensorSetupInfo();
+			QUATEVODriver._sensorSetupInfo._distanceAboveRoad = 20;
+			QUATEVODriver._sensorSetupInfo._distanceToLaneCenter = 10;
+			try
+			{
+				CustomAlignment form = Tool<CustomAlignment>(2, "_alignmentForm");
+				IncDecResBox roll = (IncDecResBox)Get(form, "_idrbRoll");
+				IncDecResBox x = (IncDecResBox)Get(form, "_idrbPan");
+				IncDecResBox y = (IncDecResBox)Get(form, "_idrbTilt");
+				Assert.Equal(new[] { 31.0, -10, 50 }, new[] { roll, x, y }.Select(b => b.FieldFloatValues[0]));
+
+				x.InputString = "-020";
+				form.DrawFootprint(Graphics.FromImage(new Bitmap(240, 320)));
+				Assert.Equal("Pan:\n-21.8°", form._lblCenterlineXValue.Text);
+				Assert.Equal("Tilt:\n-20.4°", form._lblCenterlineYValue.Text);
+
+				// A target beyond the box's reach is held at 2000 ft, where no angle is given.
+				y.InputString = "2500";
+				form.DrawFootprint(Graphics.FromImage(new Bitmap(240, 320)));
+				Assert.Equal(2000, y.FieldFloatValues[0]);
+				Assert.Equal("Inf", form._lblCenterlineXValue.Text);
+			}
+			finally
+			{
+				QUATEVODriver._sensorSetupInfo = before;
+			}
+		}
+
+		[Fact]
+		public void TerminalSendsTypedLinesAndShowsWhatComesBackOverAPseudoTerminal()
+		{
+			TcpListener peer = new TcpListener(IPAddress.Loopback, 0);
+			peer.Start();
+			Process socat = Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 tcp:127.0.0.1:" + ((IPEndPoint)peer.LocalEndpoint).Port) { UseShellExecute = false, RedirectStandardError = true });
+			string line;
+			while ((line = socat.StandardError.ReadLine()) != null && line.IndexOf("PTY is ") < 0)
+			{
+			}
+			Environment.SetEnvironmentVariable("WXCOMM_COM1", line.Substring(line.IndexOf("PTY is ") + 7));
+			try
+			{
+				NetworkStream device = peer.AcceptTcpClient().GetStream();
+				device.ReadTimeout = 5000;
+				TerminalForm form = Tool<TerminalForm>(1, "_terminalForm");
+				Call(form, "OpenCloseBtnClick", null, null);
+				TextBox input = (TextBox)Get(form, "_input");
+				input.Text = "S0";
+				Call(form, "InputKeyPress", input, new KeyPressEventArgs('\r'));
+				byte[] sent = new byte[3];
+				Assert.True(Until(() => device.DataAvailable, 5));
+				Assert.Equal(3, device.Read(sent, 0, 3));
+				Assert.Equal("S0\r", Encoding.ASCII.GetString(sent));
+
+				device.Write(Encoding.ASCII.GetBytes("OK\r"), 0, 3);
+				TextBox terminal = (TextBox)Get(form, "_terminal");
+				Assert.True(Until(() => terminal.Text.Contains("<-OK"), 5));
+				Assert.StartsWith("->S0", terminal.Text);
+				Call(form, "OpenCloseBtnClick", null, null);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("WXCOMM_COM1", null);
+				socat.Kill();
+				peer.Stop();
+			}
+		}
+
+		[Fact]
+		public void TerminalOnAPortThatIsMissingSaysSo()
+		{
+			new BaseRegistry(true).SetString(BaseRegistry.HKEY_CURRENT_USER, "Software\\OBDELIN\\SS200\\Serial", "Port", "COM97");
+			TerminalForm form = Tool<TerminalForm>(1, "_terminalForm");
+			Assert.Equal(new[] { "COM97 not available!" }, Answering(() => Call(form, "OpenCloseBtnClick", null, null)));
+		}
+
+		private const string RACK = "Software\\OBDELIN\\SSMAdvance\\Tools\\RackCard";
+
+		[Fact]
+		public void RackCardToolsFindTheCardsAndDriveTheOutputsAndIdentifyOfOne()
+		{
+			RackCardStandIn bus = new RackCardStandIn(0);
+			BaseRegistry registry = new BaseRegistry(true);
+			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "Type", "Network");
+			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "IP_Address", "127.0.0.1");
+			registry.SetInt(BaseRegistry.HKEY_CURRENT_USER, RACK, "IP_Port", bus.Port);
+			RackCardForm form = Tool<RackCardForm>(3, "_rackCardForm");
+			Call(form, "OpenCloseBtnClick", null, null);
+			Assert.True(SSXDriver.IsOpen);
+			Assert.All(bus.Cards, c => Assert.Equal(60, c.PushStopSeconds));
+
+			Call(form, "SearchBtnClick", null, null);
+			Assert.True(Until(() => Get(form, "_searchThread") == null, 60));
+			Assert.Equal(new object[] { 0xFFFFFF, 101, 102 }, ((ArrayList)Get(form, "_idList")).ToArray());
+			Assert.Equal("V1.0.2", ((ArrayList)Get(form, "_versionList"))[2]);
+			Assert.Equal("Timeout (No data)", ((ArrayList)Get(form, "_failsafeList"))[1]);
+
+			DeviceView view = (DeviceView)Get(form, "_deviceView");
+			view.RowSelected = 1;
+			Call(form, "DeviceViewRowSelectedChange", view, 0, 1, null);
+			((OnOffSwitch)Get(form, "_outputSwitch")).SwitchState = true;
+			form.OutputSwitchedOn();
+			((CALDAVIOBaseCheckBox)Get(form, "_chan1Checkbox")).Checked = true;
+			((CALDAVIOBaseCheckBox)Get(form, "_chan9Checkbox")).Checked = true;
+			// The outputs go out every second, and the failsafe is read again after each.
+			Assert.True(Until(() => "OK".Equals(((ArrayList)Get(form, "_failsafeList"))[1]), 5));
+			Assert.Equal(0x0101, bus.Cards[0].Outputs);
+			Assert.Equal(0, bus.Cards[1].Outputs);
+
+			((OnOffSwitch)Get(form, "_signalSwitch")).SwitchState = true;
+			form.SignalSwitchedOn();
+			Assert.True(Until(() => bus.Cards[0].IdentifySeconds == 16, 5));
+			form.Close();
+			Assert.False(SSXDriver.IsOpen);
+			Assert.Equal(0, bus.Cards[0].IdentifySeconds);
+			Assert.All(bus.Cards, c => Assert.Equal(1, c.PushStopSeconds));
+		}
+
+		[Fact]
+		public void RackCardToolsRefuseASerialPortNotNamedCom()
+		{
+			new BaseRegistry(true).SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "Port", "ttyS0");
+			RackCardForm form = Tool<RackCardForm>(3, "_rackCardForm");
+			Assert.Equal(new[] { "Invalid COM port!" }, Answering(() => Call(form, "OpenCloseBtnClick", null, null)));
+			Assert.False(SSXDriver.IsOpen);
+		}
+	}
+}
