@@ -184,6 +184,14 @@ namespace LorvoRa
 				}
 			}
 		}
+		protected override void Dispose(bool disposing)
+		{
+			// A modal popup disposed from its own handlers is closed first: Mono leaves the other
+			// windows disabled when ShowDialog ends without a close.
+			if (disposing && Modal && !IsDisposed)
+				Close();
+			base.Dispose(disposing);
+		}
 		private void ControlDisposed(object sender, EventArgs e)
 		{
 			// Closing a popup whose window is gone disposes it, which disposes the box again (Mono);
