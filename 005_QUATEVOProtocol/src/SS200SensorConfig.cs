@@ -48,13 +48,14 @@ namespace QUATEVOProtocol
 			public int		MinSpeed				= 1;
 			public int		MaxSpeed				= 100;
 			public bool		ETAEnabled				= false;
-			public float	MinETA					= 0;
+			// The least the setup and template screens take (0.1 s, 0.1 s, 0.1, 1 %, 1).
+			public float	MinETA					= 0.1f;
 			public float	MaxETA					= 25.5f;
 			public bool		DynamicDensityEnabled	= false;
-			public int		DDHeadway				= 0;
-			public int		DDScaleFactor			= 0;
-			public int		DDCapacity				= 0;
-			public int		MinQualifiedCount		= 0;
+			public int		DDHeadway				= 1;
+			public int		DDScaleFactor			= 1;
+			public int		DDCapacity				= 1;
+			public int		MinQualifiedCount		= 1;
 			public int		MaxQualifiedCount		= 25;
 			public int		DiscoveryRange			= 0;	// feet
 
@@ -139,8 +140,8 @@ namespace QUATEVOProtocol
 		public int				_rs485Baud			= 9600;
 		public string			_units				= "English";
 		public int				_rfChannel			= 0;
-		public string			_rs232Delay			= "0000";
-		public string			_rs485Delay			= "0000";
+		public string			_rs232Delay			= "0002";	// ms; the settings screen takes 2 at least
+		public string			_rs485Delay			= "0002";
 		public int				_sourceMode			= 0;
 
 		// Position (category 1)
@@ -205,6 +206,8 @@ namespace QUATEVOProtocol
 			{
 				_pushSettings[i] = new PushSettings();
 			}
+			// The output push ('X','A') the output communication screen sets, off until set.
+			_pushSettings[0] = new PushSettings('X', 'A', PushSettings.PushPort.port1, false, false);
 			ResetMotionThresholds();
 			_categories = new bool[NUM_CATEGORIES] { true, true, true, true, true };
 			_supportedVersion = true;
