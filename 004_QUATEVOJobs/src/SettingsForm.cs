@@ -1056,7 +1056,7 @@ namespace QUATEVOJobs
 				// Restores from the messages cached at load time, with no new query.
 				if (_config0Msg != null)
 				{
-					_serNumBox.Text = _config0Msg.SerialNumber;
+					_serNumBox.Text = _config0Msg.SerialNumber.Trim();
 					_idBox.InputString = _config0Msg.MultiDropID.PadLeft(4, '0');
 					_descriptionBox.Text = _config0Msg.Description.Trim();
 					_locationBox.Text = _config0Msg.Location.Trim();
