@@ -15,7 +15,8 @@ namespace QUATEVOProtocol
 		private StreamReader _fileReader;
 		private StreamWriter _fileWriter;
 		private Hashtable _fileHash;
-		private ArrayList _fileList;
+		// Set even when no file is open, so values set then are dropped and SaveFile returns false.
+		private ArrayList _fileList = new ArrayList();
 		private int[] _prevCounts;
 
 		///Constructor: Initializes file and file handles for both
