@@ -3452,6 +3452,14 @@ namespace QUATEVOJobs
 				tempColor2 = tempWWColor;
 				tempColor1 = tempWWColor;
 			}
+			// The verify screen's matches: a tracker that meets every filter of a zone of the
+			// selected alert takes that zone's highlight colour; one the sensor flags for the
+			// selected channel takes the first.
+			else if (mode == TrackerHLMode.a || (mode >= TrackerHLMode.allZone0 && mode <= TrackerHLMode.allZone3))
+			{
+				tempColor1 = tempColor2 = tempColor3 =
+					_zoneBorderHighlightColors[mode == TrackerHLMode.a ? 0 : mode - TrackerHLMode.allZone0];
+			}
 
 			Color[] localColors = new Color[3]{tempColor1, tempColor2, tempColor3};
 			return localColors;

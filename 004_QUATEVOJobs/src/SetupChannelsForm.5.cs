@@ -908,8 +908,8 @@ namespace QUATEVOJobs
         private void RangePopupEventNotice(object sender, LorvoRa.BaseDlgBox.DlgBoxResult result)
         {
             // The popups are closed from a timer and not straight away, so the popup is not torn
-            // down while its own OK event is still running.
-            if ((this._rangePopup != null) && (result == LorvoRa.BaseDlgBox.DlgBoxResult.ok))
+            // down while its own close event is still running. Its close box is its only way out.
+            if ((this._rangePopup != null) && (result == LorvoRa.BaseDlgBox.DlgBoxResult.Cancel))
             {
                 this._closePopupsTimer.Enabled = true;
             }
