@@ -959,8 +959,8 @@ namespace BrabeRex
 				string fileName = fileDlg.FileName;
 				// Splits the chosen path into folder and bare name. For example,
 				// "C:\books\Field.abf" gives lastPath "C:\books\" and book name "Field". The name
-				// must contain a dot after the last backslash, or Substring throws.
-				int pathEnd = fileName.LastIndexOf("\\") + 1;
+				// must contain a dot after the last separator, or Substring throws.
+				int pathEnd = fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1;
 				lastPath = fileName.Substring(0, pathEnd);
 				int nameStart = pathEnd;
 				int nameEnd = fileName.LastIndexOf(".") - nameStart;
@@ -1097,8 +1097,8 @@ namespace BrabeRex
 					sw.WriteLine(item.toString());
 				}
 				sw.Close();
-				// Unlike the import location, the stored export folder has no trailing backslash.
-				lastPath = fileDlg.FileName.Substring(0,fileDlg.FileName.LastIndexOf("\\"));
+				// Unlike the import location, the stored export folder has no trailing separator.
+				lastPath = fileDlg.FileName.Substring(0,fileDlg.FileName.LastIndexOf(Path.DirectorySeparatorChar));
 				reg.SetString(0x80000001, "Software\\OBDELIN\\SSMAdvance\\AddressBooks", "LastExportLocation", lastPath);
 			}
 		}

@@ -1757,9 +1757,9 @@ namespace BrabeRex
 			// Avanced Setting Hack
 			_settings._dialMethod = ModemComm.Dial.Automatic;
 			
-			// A still-open advanced form overrides the stored values. Without one, the registry
-			// values for the current port type are used.
-			if(_advancedSettingsForm != null)
+			// A still-open advanced form of this line overrides the stored values. Without one, the
+			// registry values for the current port type are used.
+			if(_advancedSettingsForm != null && _advancedSettingsForm.ConnectionType == _settings._portType)
 			{
 				_settings._rxUserTimeout = _advancedSettingsForm.AddedDelay;
 				_settings._rxBufSize = _advancedSettingsForm.RxBufferSize;

@@ -539,6 +539,7 @@ namespace BrabeRex
 		
 		public WxCommunication.CommType ConnectionType
 		{
+			get { return _portType; }
 			set
 			{
 				_portType = value;

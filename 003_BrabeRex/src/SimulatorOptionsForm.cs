@@ -67,10 +67,10 @@ namespace BrabeRex
 			_fileBrowser.Parent = this;
 			_fileBrowser.Font = f;
 
-			// The title shows only the file name, the text after the last backslash, or Default
+			// The title shows only the file name, the text after the last separator, or Default
 			// when no existing file was given.
 			if ((simulatorName != null) && (simulatorName.Length > 0) && File.Exists(simulatorName))
-				Text += " (" + simulatorName.Substring(simulatorName.LastIndexOf("\\") + 1) + ")";
+				Text += " (" + simulatorName.Substring(simulatorName.LastIndexOf(Path.DirectorySeparatorChar) + 1) + ")";
 			else
 				Text += " (" + QUATEVOStrings.STR("Default") + ")"; 
 
