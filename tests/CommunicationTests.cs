@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using BrabeRex;
@@ -20,6 +23,8 @@ namespace QUATEVOTests
 		private const string COMM = "Software\\OBDELIN\\SSMAdvance\\COMM";
 		private readonly string _store = Path.Combine(Path.GetTempPath(), "comm-" + Guid.NewGuid().ToString("N"));
 		private readonly string _before = Environment.GetEnvironmentVariable("WIN32STUB_REGISTRY");
+		private readonly string _multidropID = QUATEVODriver.MultidropID;
+		private readonly List<string> _files = new List<string>();
 
 		public CommunicationTests()
 		{
@@ -28,17 +33,38 @@ namespace QUATEVOTests
 
 		public void Dispose()
 		{
+			if (_screen != null && _screen.CommState != CommStatus.Disconnected)
+				_screen.ConnectBtnClick(null, EventArgs.Empty);
+			if (_multidropID != null)
+				QUATEVODriver.MultidropID = _multidropID;
+			Environment.SetEnvironmentVariable("WXCOMM_COM9", null);
 			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _before);
-			File.Delete(_store);
+			foreach (string file in _files.Concat(new[] { _store }))
+				File.Delete(file);
 		}
 
-		private static string VirtualSensorFile(string serialNumber)
+		private string VirtualSensorFile(string serialNumber, string id = "0000")
 		{
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".vsf");
 			SS200SensorConfig config = new SS200SensorConfig();
 			config._serialNum = serialNumber;
+			config._multidropID = id;
 			config.SaveConfigToFile(file);
+			_files.Add(file);
 			return file;
+		}
+
+		/// <summary>
+		/// A sensor of that serial number and ID on a line: behind a free local TCP port, dialled
+		/// first when a modem, and on COM9 when a pseudo-terminal is linked to it.
+		/// </summary>
+		private SensorStandIn Sensor(string serialNumber, string id = "0000", bool modem = false, bool com9 = false)
+		{
+			SensorStandIn sensor = new SensorStandIn(VirtualSensorFile(serialNumber, id), 0, modem);
+			new BaseRegistry(BaseGlobals.FullFramework).SetString(BaseRegistry.HKEY_CURRENT_USER, COMM + "\\Network", "PortNumber", sensor.Port.ToString());
+			if (com9)
+				Environment.SetEnvironmentVariable("WXCOMM_COM9", sensor.LinkPseudoTerminal());
+			return sensor;
 		}
 
 		private static CommunicationForm _screen;
@@ -46,11 +72,11 @@ namespace QUATEVOTests
 		/// <summary>
 		/// The one Communication screen, shown again with the settings read anew, as CommJob does.
 		/// </summary>
-		private static CommunicationForm OpenScreen(string connectionType, string key, string name, string value)
+		private static CommunicationForm OpenScreen(string connectionType, string key, string name, string value, string sensorConfig = "Isolated")
 		{
 			BaseRegistry registry = new BaseRegistry(BaseGlobals.FullFramework);
 			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, COMM, "ConnectionType", connectionType);
-			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, COMM, "SensorConfig", "Isolated");
+			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, COMM, "SensorConfig", sensorConfig);
 			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, key, name, value);
 			if (_screen == null || _screen.IsDisposed)
 			{
@@ -65,7 +91,14 @@ namespace QUATEVOTests
 			}
 			_screen.Show();
 			_screen.UpdateSettings();
+			// Its tabs, once drawn, set the line's type.
+			_screen.Refresh();
 			return _screen;
+		}
+
+		private static CommunicationForm OnTheInternet(string sensorConfig = "Isolated")
+		{
+			return OpenScreen("Internet", COMM + "\\Network", "IPAddress", "127.0.0.1", sensorConfig);
 		}
 
 		/// <summary>
@@ -73,55 +106,133 @@ namespace QUATEVOTests
 		/// </summary>
 		private static void Settle(CommunicationForm form)
 		{
-			for (DateTime end = DateTime.Now.AddSeconds(40); form.CommState == CommStatus.Connecting && DateTime.Now < end; )
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
+			User.Until(() => form.CommState != CommStatus.Connecting);
+		}
+
+		private static void Connected(CommunicationForm form, string serialNumber, CommType type)
+		{
+			Assert.Equal(CommStatus.Connected, form.CommState);
+			Assert.Equal(serialNumber, QUATEVODriver.Serial.Trim());
+			Assert.Equal(type, QUATEVODriver.SettingsStruct._portType);
+		}
+
+		/// <summary>
+		/// Connect, as its button, answering each message box Yes (OK); gives their texts.
+		/// </summary>
+		private static List<string> Connect(CommunicationForm form)
+		{
+			List<string> said = new List<string>();
+			User.Operating(f => { if (f is MessageDlg) said.Add(User.Answer((MessageDlg)f, true)); }, () => form.ConnectBtnClick(null, EventArgs.Empty));
+			Settle(form);
+			return said;
 		}
 
 		[Fact]
-		public void VirtualSensorFileConnectsGivesItsSerialNumberAndDisconnects()
+		public void VirtualSensorFileConnectsGivesItsSerialNumberShowsTheConnectionAndDisconnects()
 		{
-			string file = VirtualSensorFile("VIRT-0001");
+			CommunicationForm form = OpenScreen("Simulator", "Software\\OBDELIN\\SSMAdvance\\Simulator", "RecentSimulation", VirtualSensorFile("VIRT-0001"));
+			form.ConnectBtnClick(null, EventArgs.Empty);
+			Connected(form, "VIRT-0001", CommType.Virtual);
+
+			// The shortcut icon opens the connection info; the error log icon writes the log.
+			CommStatusDlg info = null;
+			Rectangle shortcut = BaseGlobals.MultiAdjust(new Rectangle(210, 272, 20, 22));
+			User.Operating(f => { if (f is PopupForm) { info = (CommStatusDlg)((PopupForm)f)._control; f.Close(); } }, () => User.Tap(form, shortcut.X + 5, shortcut.Y + 5));
+			Assert.Equal("connected", User.Get(info, "_statusStr"));
+			_files.Add("ss200errors.log");
+			info.BuildErrorLog();
+			Assert.Contains("CONNECTION ESTABLISHED", File.ReadAllText("ss200errors.log"));
+
+			form.ConnectBtnClick(null, EventArgs.Empty);
+			Assert.Equal(CommStatus.Disconnected, form.CommState);
+			Assert.False(QUATEVODriver.IsOpen);
+		}
+
+		[Fact]
+		public void MissingVirtualSensorFileIsMadeExtendedOnAskingThenConnects()
+		{
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".vsf");
+			_files.Add(file);
+			string firmware = QUATEVODriver._firmwareVersion;
 			CommunicationForm form = OpenScreen("Simulator", "Software\\OBDELIN\\SSMAdvance\\Simulator", "RecentSimulation", file);
-			try
-			{
-				form.ConnectBtnClick(null, EventArgs.Empty);
-				Assert.Equal(CommStatus.Connected, form.CommState);
-				Assert.Equal("VIRT-0001", QUATEVODriver.Serial.Trim());
-
-				form.ConnectBtnClick(null, EventArgs.Empty);
-				Assert.Equal(CommStatus.Disconnected, form.CommState);
-				Assert.False(QUATEVODriver.IsOpen);
-			}
-			finally
-			{
-				File.Delete(file);
-			}
+			List<string> said = Connect(form);
+			QUATEVODriver._firmwareVersion = firmware;
+			Assert.Equal("File does not exist. Open new file?", said[0]);
+			Assert.Contains("FirmwareVersion=SimulatorEx", File.ReadAllLines(file));
+			Assert.Equal(CommStatus.Connected, form.CommState);
 		}
 
 		[Fact]
-		public void InternetConnectsToTheSensorBehindALocalTcpPort()
+		public void VirtualSensorWithoutAFileIsRefused()
 		{
-			string file = VirtualSensorFile("NET-0002");
-			SensorStandIn sensor = new SensorStandIn(file, 0, false);
-			new BaseRegistry(BaseGlobals.FullFramework).SetString(BaseRegistry.HKEY_CURRENT_USER, COMM + "\\Network", "PortNumber", sensor.Port.ToString());
-			CommunicationForm form = OpenScreen("Internet", COMM + "\\Network", "IPAddress", "127.0.0.1");
-			try
+			CommunicationForm form = OpenScreen("Simulator", "Software\\OBDELIN\\SSMAdvance\\Simulator", "RecentSimulation", "");
+			Assert.Equal(new[] { "Please provide a virtual sensor file." }, Connect(form));
+			Assert.Equal(CommStatus.Disconnected, form.CommState);
+		}
+
+		[Fact]
+		public void SimulatorOptionsKeepATrackerLogInTheFileAndRefuseOneWithoutItsHeader()
+		{
+			string vsf = VirtualSensorFile("VIRT-0004");
+			string bad = Path.ChangeExtension(vsf, ".bad.txt"), log = Path.ChangeExtension(vsf, ".txt");
+			_files.AddRange(new[] { bad, log });
+			File.WriteAllText(bad, "no header\n");
+			File.WriteAllText(log, "----------\n\nSerial Number\nLocation\nDescription\n\n----------\n\n\n----------\n");
+			CommunicationForm form = OpenScreen("Simulator", "Software\\OBDELIN\\SSMAdvance\\Simulator", "RecentSimulation", vsf);
+			int lines = File.ReadAllLines(vsf).Length;
+			List<string> said = new List<string>();
+			string title = null;
+			// Options... (its file): a file without a tracker log header, then one with it.
+			User.Operating(delegate (Form f)
 			{
-				form.ConnectBtnClick(null, EventArgs.Empty);
-				Settle(form);
-				Assert.Equal(CommStatus.Connected, form.CommState);
-				Assert.Equal("NET-0002", QUATEVODriver.Serial.Trim());
-				Assert.Equal(CommType.Network, QUATEVODriver.SettingsStruct._portType);
-			}
-			finally
-			{
-				if (form.CommState != CommStatus.Disconnected)
-					form.ConnectBtnClick(null, EventArgs.Empty);
-				File.Delete(file);
-			}
+				if (f is MessageDlg)
+					said.Add(User.Answer((MessageDlg)f, true));
+				else if (f is SimulatorOptionsForm)
+					foreach (string file in new[] { bad, log })
+					{
+						title = f.Text;
+						((BrowseCtrl)User.Get(f, "_fileBrowser")).FilePath = file;
+						User.Click(f, "_okBtn");
+					}
+			}, () => User.Call(form, "AdvancedBtnClick", null, EventArgs.Empty));
+			Assert.Equal("Options... (" + Path.GetFileName(vsf) + ")", title);
+			Assert.Equal(new[] { "Invalid tracker file!" }, said);
+			Assert.Equal(lines, File.ReadAllLines(vsf).Length);
+			Assert.Equal("Simulator.TrackerLogFile=" + log, File.ReadAllLines(vsf).Last());
+		}
+
+		[Fact]
+		public void SerialConnectsOverAPseudoTerminalToTheSensor()
+		{
+			Sensor("SER-0005", com9: true);
+			CommunicationForm form = OpenScreen("Serial", COMM + "\\Serial", "Baud", "AutoDetect");
+			((Control)User.Get(form, "_portCombo")).Text = "COM9";
+			Connect(form);
+			Connected(form, "SER-0005", CommType.Serial);
+		}
+
+		[Fact]
+		public void SerialPortNotNamedComIsRefused()
+		{
+			CommunicationForm form = OpenScreen("Serial", COMM + "\\Serial", "Baud", "AutoDetect");
+			((Control)User.Get(form, "_portCombo")).Text = "ttyS0";
+			Assert.Equal(new[] { "Invalid COM port!" }, Connect(form));
+			Assert.Equal(CommStatus.Disconnected, form.CommState);
+			Assert.False(QUATEVODriver.IsOpen);
+		}
+
+		[Fact]
+		public void InternetConnectsToTheSensorBehindALocalTcpPortWhoseFirmwareTheCheckAccepts()
+		{
+			Sensor("NET-0002");
+			CommunicationForm form = OnTheInternet();
+			// With nothing to install, an upgrade asked for on the command line is done.
+			QUATEVODriver.AutoUpgrade = 1;
+			Connect(form);
+			int upgrade = QUATEVODriver.AutoUpgrade;
+			QUATEVODriver.AutoUpgrade = 0;
+			Connected(form, "NET-0002", CommType.Network);
+			Assert.Equal(3, upgrade);
 		}
 
 		[Fact]
@@ -133,6 +244,187 @@ namespace QUATEVOTests
 			Assert.Equal(CommStatus.Disconnected, form.CommState);
 			Assert.Equal((int)WxError.NETWORKPORT_ERROR, QUATEVODriver.LastError);
 			Assert.False(QUATEVODriver.IsOpen);
+		}
+
+		[Fact]
+		public void MultidropByIdConnectsToTheSensorOfThatId()
+		{
+			Sensor("MD-0006", "0042");
+			new BaseRegistry(BaseGlobals.FullFramework).SetString(BaseRegistry.HKEY_CURRENT_USER, COMM, "DeviceID", "0042");
+			CommunicationForm form = OnTheInternet("UseID");
+			Connect(form);
+			Connected(form, "MD-0006", CommType.Network);
+			Assert.Equal(TargetNetwork.Multidrop, QUATEVODriver.SettingsStruct._targetNet);
+		}
+
+		[Fact]
+		public void MultidropAutoDetectListsTheSensorsAndConnectsToThePickedOneButNotToNone()
+		{
+			Sensor("MD-0007", "0043");
+			CommunicationForm form = OnTheInternet("AutoDetect");
+			List<string> said = new List<string>();
+			User.Operating(delegate (Form f)
+			{
+				if (f is MessageDlg)
+					said.Add(User.Answer((MessageDlg)f, true));
+				else if (f is PopupForm)
+				{
+					AutoDiscoveryDlg found = (AutoDiscoveryDlg)((PopupForm)f)._control;
+					ListView list = (ListView)User.Get(found, "_sensorList");
+					User.Click(found, "_okButton");
+					User.Until(() => list.Items.Count > 0);
+					list.Items[0].Selected = true;
+					User.Click(found, "_okButton");
+				}
+			}, () => form.ConnectBtnClick(null, EventArgs.Empty));
+			Settle(form);
+			Assert.Equal(new[] { "Select a sensor" }, said);
+			Connected(form, "MD-0007", CommType.Network);
+			Assert.True(form.Enabled);
+			Assert.Equal("0043", QUATEVODriver.MultidropID);
+		}
+
+		[Fact]
+		public void ModemDialsTheSensorOnAPseudoTerminalAndConnects()
+		{
+			Sensor("MDM-0008", modem: true, com9: true);
+			CommunicationForm form = OpenScreen("Modem", COMM + "\\Modem", "PhoneNumber", "5551234");
+			((Control)User.Get(form, "_phonePortCombo")).Text = "COM9";
+			Connect(form);
+			Connected(form, "MDM-0008", CommType.Modem);
+		}
+
+		[Fact]
+		public void AdvancedSettingsOkAreKeptAndUsedForTheirOwnLineOnly()
+		{
+			CommunicationForm form = OnTheInternet();
+			User.Call(form, "AdvancedBtnClick", null, EventArgs.Empty);
+			SerialSettingsForm advanced = (SerialSettingsForm)User.Get(form, "_advancedSettingsForm");
+			try
+			{
+				((IncDecBox)User.Get(advanced, "_delayTextBoxNetwork")).InputString = "2500";
+				User.Call(advanced, "ButtonsClick", OKUndoCancel.OKUndoCancelResult.OK);
+				Assert.False(advanced.Visible);
+				Assert.Equal("2500", new BaseRegistry(BaseGlobals.FullFramework).GetString(BaseRegistry.HKEY_CURRENT_USER, COMM + "\\Network", "AddedDelay"));
+				Assert.True(form.GetCommFormSettings());
+				Assert.Equal(2500, ((WxCommPort.WxCommSettingsStruct)User.Get(form, "_settings"))._rxUserTimeout);
+
+				// The serial line keeps its own settings.
+				new BaseRegistry(BaseGlobals.FullFramework).SetString(BaseRegistry.HKEY_CURRENT_USER, COMM + "\\Serial", "Parity", "Even");
+				User.Call(form, "ChangeConnectionType", "Serial");
+				Assert.True(form.GetCommFormSettings());
+				Assert.Equal(SerialComm.Parity.Even, ((WxCommPort.WxCommSettingsStruct)User.Get(form, "_settings"))._portParity);
+			}
+			finally
+			{
+				advanced.Dispose();
+				typeof(CommunicationForm).GetField("_advancedSettingsForm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(form, null);
+			}
+		}
+
+		/// <summary>
+		/// The address book, from its icon, once it has loaded its books.
+		/// </summary>
+		private static AddressBookForm AddressBook(CommunicationForm form)
+		{
+			Rectangle icon = BaseGlobals.MultiAdjust(new Rectangle(29, 271, 35, 23));
+			User.Tap(form, icon.X + 5, icon.Y + 5);
+			AddressBookForm book = (AddressBookForm)User.Get(form, "_addressBookForm");
+			User.Until(() => ((ComboBox)User.Get(book, "_bookCombo")).Items.Count > 1);
+			return book;
+		}
+
+		/// <summary>
+		/// Does what opens an address book dialog, fills it, presses OK, and Cancel when a message
+		/// box answered that; gives the messages' texts.
+		/// </summary>
+		private static List<string> InAddressDlg(Action<AddressDlg> fill, Action action)
+		{
+			List<string> said = new List<string>();
+			User.Operating(delegate (Form f)
+			{
+				if (f is MessageDlg)
+					said.Add(User.Answer((MessageDlg)f, true));
+				else if (f is PopupForm && ((PopupForm)f)._control is AddressDlg)
+				{
+					fill((AddressDlg)((PopupForm)f)._control);
+					User.Click(((PopupForm)f)._control, "_okButton");
+					if (said.Count > 0)
+						User.Click(((PopupForm)f)._control, "_cancelButton");
+				}
+			}, action);
+			return said;
+		}
+
+		private static void Id(AddressDlg dlg, string id)
+		{
+			((IncDecBox)User.Get(dlg, "_sensorId")).InputString = id;
+		}
+
+		private static CALDAVIOBaseListView Entries(AddressBookForm book, string id)
+		{
+			CALDAVIOBaseListView entries = (CALDAVIOBaseListView)User.Get(book, "_addressView");
+			entries.RowSelected = Enumerable.Range(0, entries.NumRows).FirstOrDefault(i => (string)entries.GetRow(i)[0] == id);
+			return entries;
+		}
+
+		[Fact]
+		public void AddressBookKeepsANewBooksEntriesAndThePickedOneConnects()
+		{
+			Sensor("AB-0009", "0044");
+			CommunicationForm form = OnTheInternet();
+			AddressBookForm book = AddressBook(form);
+			ComboBox books = (ComboBox)User.Get(book, "_bookCombo");
+			InAddressDlg(d => d.Description = "Field", () => books.SelectedIndex = 0);
+			InAddressDlg(d => { Id(d, "0044"); d.Description = "North"; }, () => User.Call(book, "NewBtnClick"));
+			InAddressDlg(d => { Id(d, "0045"); d.Description = "South"; }, () => User.Call(book, "NewBtnClick"));
+			Entries(book, "0045");
+			User.Call(book, "RemoveBtnClick");
+			Entries(book, "0044");
+			InAddressDlg(d => d.Description = "North Gate", () => User.Call(book, "EditBtnClick"));
+			CALDAVIOBaseListView entries = Entries(book, "0044");
+			Assert.Equal("Field", books.Text);
+			Assert.Equal(1, entries.NumRows);
+			Assert.Equal("North Gate", entries.GetRow(0)[1]);
+
+			// Picked, it sets the screen for that sensor, which then connects to it.
+			User.Call(book, "SelectBtnClick", null, EventArgs.Empty);
+			Assert.Equal("Field", new BaseRegistry(BaseGlobals.FullFramework).GetString(BaseRegistry.HKEY_CURRENT_USER, "Software\\OBDELIN\\SSMAdvance\\AddressBooks", "Book2"));
+			Connect(form);
+			Connected(form, "AB-0009", CommType.Network);
+			Assert.Equal("0044", QUATEVODriver.MultidropID);
+		}
+
+		[Fact]
+		public void AddressEntryWithSensorIdZeroIsRefused()
+		{
+			AddressBookForm book = AddressBook(OnTheInternet());
+			Assert.Equal(new[] { "ID must be greater than 0" }, InAddressDlg(d => Id(d, "0000"), () => User.Call(book, "NewBtnClick")));
+			Assert.Equal(0, Entries(book, "0000").NumRows);
+			book.Close();
+		}
+
+		[Fact]
+		public void AddressBookExportedToAFileImportsAsABookOfTheFilesName()
+		{
+			AddressBookForm book = AddressBook(OnTheInternet());
+			InAddressDlg(d => { Id(d, "0046"); d.Description = "East"; }, () => User.Call(book, "NewBtnClick"));
+			string file = Path.Combine(Path.GetTempPath(), "East" + Guid.NewGuid().ToString("N") + ".abf");
+			_files.Add(file);
+			string directory = BaseGlobals.CurrentDirectory;
+			// Each file dialog is given the file's path.
+			User.Operating(delegate (Form f)
+			{
+				if (f is OpenSaveDialog)
+				{
+					((OpenSaveDialog)f).FileName = file;
+					User.Click(f, "_okBtn");
+				}
+			}, () => { User.Call(book, "ExportBook"); User.Call(book, "ImportBook"); });
+			BaseGlobals.CurrentDirectory = directory;
+			Assert.Equal(Path.GetFileNameWithoutExtension(file), ((ComboBox)User.Get(book, "_bookCombo")).Text);
+			Assert.Equal("East", Entries(book, "0046").GetRow(0)[1]);
+			book.Close();
 		}
 	}
 }

@@ -78,16 +78,25 @@ namespace StandIns
 			Console.WriteLine("TCP 127.0.0.1:" + standIn.Port);
 			if (Array.IndexOf(args, "pty") >= 0)
 			{
-				Process socat = Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 tcp:127.0.0.1:" + standIn.Port) { UseShellExecute = false, RedirectStandardError = true });
-				AppDomain.CurrentDomain.ProcessExit += delegate { socat.Kill(); };
-				string line;
-				while ((line = socat.StandardError.ReadLine()) != null && line.IndexOf("PTY is ") < 0)
-				{
-				}
-				Console.WriteLine("PTY " + (line == null ? "(socat failed)" : line.Substring(line.IndexOf("PTY is ") + 7)));
+				Console.WriteLine("PTY " + (standIn.LinkPseudoTerminal() ?? "(socat failed)"));
 			}
 			Thread.Sleep(Timeout.Infinite);
 			return 0;
+		}
+
+		/// <summary>
+		/// Has socat link a pseudo-terminal to the TCP port; gives its device, or null when socat
+		/// fails. socat ends with this process.
+		/// </summary>
+		public string LinkPseudoTerminal()
+		{
+			Process socat = Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 tcp:127.0.0.1:" + Port) { UseShellExecute = false, RedirectStandardError = true });
+			AppDomain.CurrentDomain.ProcessExit += delegate { socat.Kill(); };
+			string line;
+			while ((line = socat.StandardError.ReadLine()) != null && line.IndexOf("PTY is ") < 0)
+			{
+			}
+			return line == null ? null : line.Substring(line.IndexOf("PTY is ") + 7);
 		}
 
 		private void Accept()
