@@ -134,7 +134,8 @@ namespace QUATEVOTests
 			form.ConnectBtnClick(null, EventArgs.Empty);
 			Connected(form, "VIRT-0001", CommType.Virtual);
 
-			// The shortcut icon opens the connection info; the error log icon writes the log.
+			// The shortcut icon opens the connection info; the log is written as the error log
+			// icon writes it before it calls for Notepad.
 			CommStatusDlg info = null;
 			Rectangle shortcut = BaseGlobals.MultiAdjust(new Rectangle(210, 272, 20, 22));
 			User.Operating(f => { if (f is PopupForm) { info = (CommStatusDlg)((PopupForm)f)._control; f.Close(); } }, () => User.Tap(form, shortcut.X + 5, shortcut.Y + 5));
