@@ -9,7 +9,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using LorvoRa;
 using QUATEVOJobs;
@@ -25,7 +24,6 @@ namespace QUATEVOTests
 	/// </summary>
 	public class ToolsJobsTests : IDisposable
 	{
-		private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
 		private readonly string _store = Path.Combine(Path.GetTempPath(), "tools-" + Guid.NewGuid().ToString("N"));
 		private readonly string _before = Environment.GetEnvironmentVariable("WIN32STUB_REGISTRY");
 		private readonly List<string> _files = new List<string>();
@@ -46,16 +44,6 @@ namespace QUATEVOTests
 				File.Delete(file);
 		}
 
-		private static object Get(object owner, string name)
-		{
-			return owner.GetType().GetField(name, Private).GetValue(owner);
-		}
-
-		private static object Call(object owner, string name, params object[] args)
-		{
-			return owner.GetType().GetMethod(name, Private).Invoke(owner, args);
-		}
-
 		/// <summary>
 		/// Starts the Tools job and runs the tool of box <paramref name="selection"/> as a click on it does.
 		/// </summary>
@@ -64,49 +52,21 @@ namespace QUATEVOTests
 			Form parent = new Form();
 			_job = new ToolsJob(ref parent);
 			_job.StartJob(Point.Empty);
-			object tools = Get(_job, "_toolsForm");
-			tools.GetType().GetField("_selection", Private).SetValue(tools, selection);
-			Call(tools, "RunFeature");
-			return (T)Get(tools, field);
+			object tools = User.Get(_job, "_toolsForm");
+			typeof(ToolsForm).GetField("_selection", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tools, selection);
+			User.Call(tools, "RunFeature");
+			return (T)User.Get(tools, field);
 		}
 
 		/// <summary>
-		/// Runs <paramref name="action"/>, closing every message box it shows (a question so closed
-		/// is answered No), and returns their texts.
+		/// Runs <paramref name="action"/>, answering every message box it shows (Yes or No), and
+		/// returns their texts.
 		/// </summary>
-		private static List<string> Answering(Action action)
+		private static List<string> Answering(bool yes, Action action)
 		{
 			List<string> seen = new List<string>();
-			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate
-			{
-				foreach (MessageDlg dlg in Application.OpenForms.OfType<MessageDlg>().ToArray())
-				{
-					seen.Add(string.Join(" ", dlg.Message));
-					dlg.Close();
-				}
-			};
-			timer.Start();
-			try
-			{
-				action();
-			}
-			finally
-			{
-				timer.Dispose();
-			}
+			User.Operating(form => { if (form is MessageDlg) seen.Add(User.Answer((MessageDlg)form, yes)); }, action);
 			return seen;
-		}
-
-		private static bool Until(Func<bool> done, int seconds)
-		{
-			for (DateTime end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end; )
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
-			return done();
 		}
 
 		private string TempFile(string extension)
@@ -144,12 +104,12 @@ namespace QUATEVOTests
 		/// </summary>
 		private static List<string> BackupOrRestore(BackupRestoreForm form, string button, bool[] categories)
 		{
-			return Answering(delegate
+			return Answering(false, delegate
 			{
-				Call(form, button, null, null);
+				User.Call(form, button, null, null);
 				BackupRestorePopup popup = form.Controls.OfType<BackupRestorePopup>().Single();
 				popup.Categories = categories;
-				Call(popup, "OkButtonClick", null, null);
+				User.Call(popup, "OkButtonClick", null, null);
 			});
 		}
 
@@ -159,13 +119,13 @@ namespace QUATEVOTests
 			VirtualSensor();
 			BackupRestoreForm form = Tool<BackupRestoreForm>(0, "_backupRestoreForm");
 			string backup = TempFile(".ssc");
-			((BrowseCtrl)Get(form, "_browseBackup")).FilePath = backup;
+			((BrowseCtrl)User.Get(form, "_browseBackup")).FilePath = backup;
 			Assert.Contains("Backup successful!", BackupOrRestore(form, "BackupBtnClick", new[] { true, true, true, true, true }));
 			Assert.Contains("General.Location=Main St", File.ReadAllText(backup));
 
 			string restore = TempFile(".ssc");
 			File.WriteAllText(restore, File.ReadAllText(backup).Replace("Main St", "Elm St").Replace("=NORTH", "=SOUTH"));
-			((BrowseCtrl)Get(form, "_browseRestore")).FilePath = restore;
+			((BrowseCtrl)User.Get(form, "_browseRestore")).FilePath = restore;
 			Assert.Contains("Restore successful!", BackupOrRestore(form, "RestoreBtnClick", new[] { true, false, false, false, false }));
 			Assert.Equal("Elm St", SensorLocation());
 			SR1_GetChannelConfigMsg channel = new SR1_GetChannelConfigMsg(0);
@@ -179,7 +139,7 @@ namespace QUATEVOTests
 			VirtualSensor();
 			BackupRestoreForm form = Tool<BackupRestoreForm>(0, "_backupRestoreForm");
 			Assert.Equal(new[] { "Select a file to save the configuration to." },
-				Answering(() => Call(form, "BackupBtnClick", null, null)));
+				Answering(false, () => User.Call(form, "BackupBtnClick", null, null)));
 
 			SS200SensorConfig config = new SS200SensorConfig();
 			config._location = "Elm St";
@@ -187,7 +147,7 @@ namespace QUATEVOTests
 			config._channels[0].Alert1.Zone1.FarRange = 200;
 			string restore = TempFile(".ssc");
 			config.SaveConfigToFile(restore);
-			((BrowseCtrl)Get(form, "_browseRestore")).FilePath = restore;
+			((BrowseCtrl)User.Get(form, "_browseRestore")).FilePath = restore;
 			List<string> seen = BackupOrRestore(form, "RestoreBtnClick", new[] { true, true, true, true, true });
 			Assert.Contains("1 of 1 zones in the backup file are out of the sensor's range, restore anyway?", seen);
 			Assert.Equal("Main St", SensorLocation());
@@ -199,7 +159,7 @@ namespace QUATEVOTests
 			VirtualSensor();
 			QUATEVODriver._channelCfg[0] = new Channel();
 			BackupRestoreForm form = Tool<BackupRestoreForm>(0, "_backupRestoreForm");
-			Assert.Contains("Restored defaults successfully!", Answering(() => Call(form, "FactoryBtnClick", null, null)));
+			Assert.Contains("Restored defaults successfully!", Answering(true, () => User.Call(form, "FactoryBtnClick", null, null)));
 			Assert.Equal("", SensorLocation());
 			Assert.All(QUATEVODriver._channelCfg, Assert.Null);
 		}
@@ -214,9 +174,9 @@ namespace QUATEVOTests
 			try
 			{
 				CustomAlignment form = Tool<CustomAlignment>(2, "_alignmentForm");
-				IncDecResBox roll = (IncDecResBox)Get(form, "_idrbRoll");
-				IncDecResBox x = (IncDecResBox)Get(form, "_idrbPan");
-				IncDecResBox y = (IncDecResBox)Get(form, "_idrbTilt");
+				IncDecResBox roll = (IncDecResBox)User.Get(form, "_idrbRoll");
+				IncDecResBox x = (IncDecResBox)User.Get(form, "_idrbPan");
+				IncDecResBox y = (IncDecResBox)User.Get(form, "_idrbTilt");
 				Assert.Equal(new[] { 31.0, -10, 50 }, new[] { roll, x, y }.Select(b => b.FieldFloatValues[0]));
 
 				x.InputString = "-020";
@@ -252,20 +212,20 @@ namespace QUATEVOTests
 				NetworkStream device = peer.AcceptTcpClient().GetStream();
 				device.ReadTimeout = 5000;
 				TerminalForm form = Tool<TerminalForm>(1, "_terminalForm");
-				Call(form, "OpenCloseBtnClick", null, null);
-				TextBox input = (TextBox)Get(form, "_input");
+				User.Call(form, "OpenCloseBtnClick", null, null);
+				TextBox input = (TextBox)User.Get(form, "_input");
 				input.Text = "S0";
-				Call(form, "InputKeyPress", input, new KeyPressEventArgs('\r'));
+				User.Call(form, "InputKeyPress", input, new KeyPressEventArgs('\r'));
 				byte[] sent = new byte[3];
-				Assert.True(Until(() => device.DataAvailable, 5));
+				Assert.True(User.Until(() => device.DataAvailable));
 				Assert.Equal(3, device.Read(sent, 0, 3));
 				Assert.Equal("S0\r", Encoding.ASCII.GetString(sent));
 
 				device.Write(Encoding.ASCII.GetBytes("OK\r"), 0, 3);
-				TextBox terminal = (TextBox)Get(form, "_terminal");
-				Assert.True(Until(() => terminal.Text.Contains("<-OK"), 5));
+				TextBox terminal = (TextBox)User.Get(form, "_terminal");
+				Assert.True(User.Until(() => terminal.Text.Contains("<-OK")));
 				Assert.StartsWith("->S0", terminal.Text);
-				Call(form, "OpenCloseBtnClick", null, null);
+				User.Call(form, "OpenCloseBtnClick", null, null);
 			}
 			finally
 			{
@@ -280,7 +240,7 @@ namespace QUATEVOTests
 		{
 			new BaseRegistry(true).SetString(BaseRegistry.HKEY_CURRENT_USER, "Software\\OBDELIN\\SS200\\Serial", "Port", "COM97");
 			TerminalForm form = Tool<TerminalForm>(1, "_terminalForm");
-			Assert.Equal(new[] { "COM97 not available!" }, Answering(() => Call(form, "OpenCloseBtnClick", null, null)));
+			Assert.Equal(new[] { "COM97 not available!" }, Answering(false, () => User.Call(form, "OpenCloseBtnClick", null, null)));
 		}
 
 		private const string RACK = "Software\\OBDELIN\\SSMAdvance\\Tools\\RackCard";
@@ -294,31 +254,31 @@ namespace QUATEVOTests
 			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "IP_Address", "127.0.0.1");
 			registry.SetInt(BaseRegistry.HKEY_CURRENT_USER, RACK, "IP_Port", bus.Port);
 			RackCardForm form = Tool<RackCardForm>(3, "_rackCardForm");
-			Call(form, "OpenCloseBtnClick", null, null);
+			User.Call(form, "OpenCloseBtnClick", null, null);
 			Assert.True(SSXDriver.IsOpen);
 			Assert.All(bus.Cards, c => Assert.Equal(60, c.PushStopSeconds));
 
-			Call(form, "SearchBtnClick", null, null);
-			Assert.True(Until(() => Get(form, "_searchThread") == null, 60));
-			Assert.Equal(new object[] { 0xFFFFFF, 101, 102 }, ((ArrayList)Get(form, "_idList")).ToArray());
-			Assert.Equal("V1.0.2", ((ArrayList)Get(form, "_versionList"))[2]);
-			Assert.Equal("Timeout (No data)", ((ArrayList)Get(form, "_failsafeList"))[1]);
+			User.Call(form, "SearchBtnClick", null, null);
+			Assert.True(User.Until(() => User.Get(form, "_searchThread") == null));
+			Assert.Equal(new object[] { 0xFFFFFF, 101, 102 }, ((ArrayList)User.Get(form, "_idList")).ToArray());
+			Assert.Equal("V1.0.2", ((ArrayList)User.Get(form, "_versionList"))[2]);
+			Assert.Equal("Timeout (No data)", ((ArrayList)User.Get(form, "_failsafeList"))[1]);
 
-			DeviceView view = (DeviceView)Get(form, "_deviceView");
+			DeviceView view = (DeviceView)User.Get(form, "_deviceView");
 			view.RowSelected = 1;
-			Call(form, "DeviceViewRowSelectedChange", view, 0, 1, null);
-			((OnOffSwitch)Get(form, "_outputSwitch")).SwitchState = true;
+			User.Call(form, "DeviceViewRowSelectedChange", view, 0, 1, null);
+			((OnOffSwitch)User.Get(form, "_outputSwitch")).SwitchState = true;
 			form.OutputSwitchedOn();
-			((CALDAVIOBaseCheckBox)Get(form, "_chan1Checkbox")).Checked = true;
-			((CALDAVIOBaseCheckBox)Get(form, "_chan9Checkbox")).Checked = true;
+			((CALDAVIOBaseCheckBox)User.Get(form, "_chan1Checkbox")).Checked = true;
+			((CALDAVIOBaseCheckBox)User.Get(form, "_chan9Checkbox")).Checked = true;
 			// The outputs go out every second, and the failsafe is read again after each.
-			Assert.True(Until(() => "OK".Equals(((ArrayList)Get(form, "_failsafeList"))[1]), 5));
+			Assert.True(User.Until(() => "OK".Equals(((ArrayList)User.Get(form, "_failsafeList"))[1])));
 			Assert.Equal(0x0101, bus.Cards[0].Outputs);
 			Assert.Equal(0, bus.Cards[1].Outputs);
 
-			((OnOffSwitch)Get(form, "_signalSwitch")).SwitchState = true;
+			((OnOffSwitch)User.Get(form, "_signalSwitch")).SwitchState = true;
 			form.SignalSwitchedOn();
-			Assert.True(Until(() => bus.Cards[0].IdentifySeconds == 16, 5));
+			Assert.True(User.Until(() => bus.Cards[0].IdentifySeconds == 16));
 			form.Close();
 			Assert.False(SSXDriver.IsOpen);
 			Assert.Equal(0, bus.Cards[0].IdentifySeconds);
@@ -330,7 +290,7 @@ namespace QUATEVOTests
 		{
 			new BaseRegistry(true).SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "Port", "ttyS0");
 			RackCardForm form = Tool<RackCardForm>(3, "_rackCardForm");
-			Assert.Equal(new[] { "Invalid COM port!" }, Answering(() => Call(form, "OpenCloseBtnClick", null, null)));
+			Assert.Equal(new[] { "Invalid COM port!" }, Answering(false, () => User.Call(form, "OpenCloseBtnClick", null, null)));
 			Assert.False(SSXDriver.IsOpen);
 		}
 	}
