@@ -202,8 +202,10 @@ namespace QUATEVOProtocol
 					return -1;
 				}
 			}
-			// The file tells the edition of the virtual sensor.
+			// The file tells the edition of the virtual sensor, and so the firmware it reports, under
+			// the names the Communication screen gives a new file.
 			QUATEVODriver._sensorEdition = _sensorConfig._loadedVersion;
+			QUATEVODriver._firmwareVersion = _sensorConfig._loadedVersion == "Extended" ? "SimulatorEx" : "Simulator";
 
 
 			_modeTimer					= new System.Windows.Forms.Timer();
