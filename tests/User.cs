@@ -56,7 +56,8 @@ namespace QUATEVOTests
 		/// <summary>
 		/// Runs the action while the user looks at the screen: each window shown is handed once to
 		/// <paramref name="user"/>, also while the action or the user waits in a modal one (on
-		/// idle: Mono runs no timer's tick inside its own).
+		/// idle: Mono runs no timer's tick inside its own; and on the timer: Mono raises no idle
+		/// in a window shown while Until runs the messages).
 		/// </summary>
 		public static void Operating(Action<Form> user, Action action)
 		{
@@ -69,6 +70,7 @@ namespace QUATEVOTests
 			// Its ticks wake the idle screens.
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 50;
+			timer.Tick += look;
 			timer.Start();
 			Application.Idle += look;
 			try

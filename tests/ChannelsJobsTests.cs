@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using LorvoRa;
+using QUATEVOJobs;
+using QUATEVOProtocol;
+using WxCommunication;
+using Xunit;
+
+namespace QUATEVOTests
+{
+	/// <summary>
+	/// The Channels-Alerts-Zones job from its hub, as the homepage opens it, on the virtual sensor.
+	/// </summary>
+	public class ChannelsJobsTests : IDisposable
+	{
+		private readonly string _vsf = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".vsf");
+		private readonly string _template = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ss200");
+		private readonly string _store = Path.Combine(Path.GetTempPath(), "channels-" + Guid.NewGuid().ToString("N"));
+		private readonly string _before = Environment.GetEnvironmentVariable("WIN32STUB_REGISTRY");
+		private readonly SensorSetupInfo _setup = QUATEVODriver._sensorSetupInfo;
+		private WxCommPort.WxCommSettingsStruct _settings = new WxCommPort.WxCommSettingsStruct(CommType.Virtual);
+		private ChannelsAlertsZonesForm _hub;
+
+		public ChannelsJobsTests()
+		{
+			// The screens keep their selections in the registry.
+			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _store);
+		}
+
+		public void Dispose()
+		{
+			if (_hub != null)
+				_hub.Dispose();
+			QUATEVODriver.ClosePort();
+			Array.Clear(QUATEVODriver._channelCfg, 0, QUATEVODriver._channelCfg.Length);
+			QUATEVODriver._sensorSetupInfo = _setup;
+			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _before);
+			foreach (string file in new[] { _vsf, _template, _store })
+				File.Delete(file);
+		}
+
+		/// <summary>
+		/// Connects to a virtual sensor whose channel 1 is a simple channel with one zone, bins 20
+		/// to 30, changed by the caller, and opens the hub, which loads the configuration.
+		/// </summary>
+		private ChannelsAlertsZonesForm Hub(Action<SS200SensorConfig> setup)
+		{
+			SS200SensorConfig config = new SS200SensorConfig();
+			SS200SensorConfig.Channel channel = config._channels[0];
+			channel.Enabled = true;
+			channel.Type = SS200SensorConfig.ChannelType.simple;
+			channel.Delay = channel.Extend = 0;
+			channel.Alerts[0].Enabled = channel.Alerts[0].Zones[0].Enabled = true;
+			channel.Alerts[0].Zones[0].NearRange = 20;
+			channel.Alerts[0].Zones[0].FarRange = 30;
+			setup?.Invoke(config);
+			config.SaveConfigToFile(_vsf);
+			_settings._portName = _vsf;
+			Assert.Equal(1, QUATEVODriver.OpenPort(_settings));
+			// As the connection does once the sensor answers.
+			Array.Clear(QUATEVODriver._channelCfg, 0, QUATEVODriver._channelCfg.Length);
+			SN0_GetADAlgorithmParametersMsg sn0 = new SN0_GetADAlgorithmParametersMsg();
+			Assert.True(sn0.Communicate());
+			QUATEVODriver._sensorSetupInfo = sn0.GetSensorSetupInfo();
+			Form parent = new Form();
+			_hub = new ChannelsAlertsZonesForm(ref parent, Point.Empty, false, false, false);
+			Assert.False(_hub.LoadFailure);
+			_hub.Show();
+			return _hub;
+		}
+
+		/// <summary>
+		/// Runs the action, answering each message box it shows with OK (Yes); gives their texts.
+		/// </summary>
+		private static List<string> Answering(Action action)
+		{
+			List<string> said = new List<string>();
+			User.Operating(f => { if (f is MessageDlg) said.Add(User.Answer((MessageDlg)f, true)); }, action);
+			return said;
+		}
+
+		private static SP1_GetZoneConfigMsg SensorZone(int channel)
+		{
+			SP1_GetZoneConfigMsg zone = new SP1_GetZoneConfigMsg(channel, 0, 0);
+			Assert.True(zone.Communicate());
+			return zone;
+		}
+
+		private static string SensorChannelName(int channel)
+		{
+			SR1_GetChannelConfigMsg msg = new SR1_GetChannelConfigMsg(channel);
+			Assert.True(msg.Communicate());
+			return msg.ChannelName.Trim();
+		}
+
+		[Fact]
+		public void SetupSavesARangeFromItsPopupAndAPastedChannelAndFlashKeepsThem()
+		{
+			ChannelsAlertsZonesForm hub = Hub(c => c._channels[0].Type = SS200SensorConfig.ChannelType.delayActOnly);
+			User.Call(hub, "SetupBtnClick", null, null);
+			SetupChannelsForm setup = (SetupChannelsForm)User.Get(hub, "_setupChannelsForm");
+			// Shown, as before the user taps its range.
+			setup.Refresh();
+
+			// The far edge pushed past the sensor's reach stops at its last bin; the popup's close
+			// box keeps the range.
+			User.Operating(delegate (Form f)
+			{
+				RangeFilterPopup popup = (f is PopupForm) ? ((PopupForm)f)._control as RangeFilterPopup : null;
+				if (popup == null)
+					return;
+				for (int i = 0; i < 300; i++)
+					User.Call(popup, "MoveFarUp");
+				User.Tap(popup, popup.XRect.X + 2, popup.XRect.Y + 2);
+			}, () => User.Call(setup, "ShowRangePopup"));
+			Assert.True(User.Until(() => User.Get(setup, "_rangePopup") == null));
+			Assert.Equal(119, setup.CurrentAlert.Zones[0].FarRange);
+
+			// Copy channel 1 and paste it on channel 2, as the tab's menu does.
+			FieldInfo rightClicked = typeof(SetupChannelsForm).GetField("_rightClickChannel", BindingFlags.NonPublic | BindingFlags.Instance);
+			rightClicked.SetValue(setup, 0);
+			User.Call(setup, "PopupMenuCopyClick", new MenuItem("&Copy Channel"), EventArgs.Empty);
+			rightClicked.SetValue(setup, 1);
+			User.Call(setup, "PopupMenuPasteClick", new MenuItem("&Paste Channel"), EventArgs.Empty);
+
+			User.Call(setup, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.ok);
+			Assert.True(User.Until(() => setup.IsDisposed));
+			Assert.Equal(119, SensorZone(0).RangeMax);
+			Assert.Equal(119, SensorZone(1).RangeMax);
+			Assert.Equal("CHANNEL1", SensorChannelName(1));
+
+			Assert.True(hub.ChangesMade);
+			Assert.Equal(new[] { "Saving changes to flash\nmemory, please wait..." }, Answering(() => Assert.True((bool)User.Call(hub, "SaveToFlash"))));
+			SS200SensorConfig flashed = new SS200SensorConfig(_vsf);
+			Assert.Equal(119, flashed._channels[1].Alerts[0].Zones[0].FarRange);
+			Assert.True(flashed._channels[1].Enabled);
+		}
+
+		[Fact]
+		public void AnItemTheSensorFailsToTakeIsAskedAboutAndRetried()
+		{
+			ChannelsAlertsZonesForm hub = Hub(null);
+			User.Call(hub, "SetupBtnClick", null, null);
+			SetupChannelsForm setup = (SetupChannelsForm)User.Get(hub, "_setupChannelsForm");
+			((Channel[])User.Get(setup, "_workingChannels"))[0].Name = "RETRIED";
+
+			// The sensor stops answering: after three tries the save asks what to do.
+			QUATEVODriver.ClosePort();
+			QUATEVODriver.OpenPort(new WxCommPort.WxCommSettingsStruct(CommType.Network));
+			User.Call(setup, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.ok);
+			SaveCfgDlg ask = null;
+			Assert.True(User.Until(() => (ask = Application.OpenForms.OfType<SaveCfgDlg>().FirstOrDefault()) != null && ask.Visible));
+
+			// It answers again and the user picks Retry.
+			Assert.Equal(1, QUATEVODriver.OpenPort(_settings));
+			object msg = User.Get(ask, "_msgDlg");
+			ask.Invoke((MethodInvoker)delegate { User.Call(msg, "ButtonClick", User.Get(msg, "_retryBtn"), EventArgs.Empty); });
+			Assert.True(User.Until(() => setup.IsDisposed));
+			Assert.Equal(DialogResult.Retry, ask.Result);
+			Assert.Equal("RETRIED", SensorChannelName(0));
+		}
+
+		[Fact]
+		public void VerifyLightsTheZoneCountsTheChannelAndColoursTheTrackersInTheZone()
+		{
+			ChannelsAlertsZonesForm hub = Hub(c => c._channels[0].Alerts[0].Zones[0].FarRange = 119);
+			User.Call(hub, "VerifyBtnClick", null, EventArgs.Empty);
+			VerifyChannelsForm verify = (VerifyChannelsForm)User.Get(hub, "_verifyChannelsForm");
+			VerificationSidebar right = (VerificationSidebar)User.Get(verify, "_rightSidebar");
+			RoadwayCtrl roadway = (RoadwayCtrl)User.Get(verify, "_roadway");
+
+			// The user opens the right sidebar with its arrow box, goes on to the Ch1 window with its
+			// selector, then taps the channel, its alert 1 and zone 1.
+			User.Tap(right, 28, 8);
+			User.Tap(right, 28, right.SideBarHeight + 8);
+			Assert.Equal(2, right.CurrentWindow);
+			User.Tap(right, 20, 10);
+			User.Tap(right, 20, 26);
+			User.Tap(right, 20, 42);
+			Assert.Equal(new[] { 0, 0, 0 }, new[] { verify.ChannelSelected, verify.AlertSelected, verify.ZoneSelected });
+
+			Color zone1 = roadway.ZoneBorderHighlightColors[0];
+			Assert.True(User.Until(() => (right.ZonesSignaled & 1) == 1 && right._channelCount[0] > 0 && roadway.TrackerColors != null &&
+				Enumerable.Range(0, roadway.TrackerColors.GetLength(0)).Any(i => roadway.TrackerColors[i, 0] == zone1)));
+		}
+
+		[Fact]
+		public void OutputCommunicationSendsThePortDurationAndFrequency()
+		{
+			ChannelsAlertsZonesForm hub = Hub(null);
+			User.Call(hub, "OutputBtnClick", null, EventArgs.Empty);
+			OutputCommunicationForm output = (OutputCommunicationForm)User.Get(hub, "_outputForm");
+			((CheckBox)User.Get(output, "_pushCheckbox")).Checked = true;
+			((ComboBox)User.Get(output, "_portCombo")).SelectedIndex = 1;
+			((IncDecBox)User.Get(output, "_durationBox")).InputString = "00050";
+			((IncDecBox)User.Get(output, "_frequencyBox")).InputString = "00007";
+			User.Call(output, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.OK);
+
+			Assert.True(output.ChangesMade);
+			S01_GetConfigSettingsMsg s01 = new S01_GetConfigSettingsMsg();
+			SN0_GetADAlgorithmParametersMsg sn0 = new SN0_GetADAlgorithmParametersMsg();
+			Assert.True(s01.Communicate() && sn0.Communicate());
+			PushSettings push = s01.PushSettingsControl.Single(p => p.MessageType == 'X' && p.MessageIndex == 'A');
+			Assert.True(push.Enabled);
+			Assert.Equal(PushSettings.PushPort.port2, push.OutputPort);
+			Assert.Equal(new[] { 50, 7 }, new[] { sn0.ActuationMinDuration, sn0.ActuationPushFrequency });
+
+			// A sensor that no longer answers: the screen says so and does not open.
+			Assert.Null(User.Get(hub, "_outputForm"));
+			QUATEVODriver.ClosePort();
+			QUATEVODriver.OpenPort(new WxCommPort.WxCommSettingsStruct(CommType.Network));
+			Assert.Equal(new[] { "Failed to retrieve output communication settings!" }, Answering(() => User.Call(hub, "OutputBtnClick", null, EventArgs.Empty)));
+			Assert.Null(User.Get(hub, "_outputForm"));
+		}
+
+		[Fact]
+		public void ATemplateCreatedFromAChannelImportsIntoAnother()
+		{
+			ChannelsAlertsZonesForm hub = Hub(null);
+			User.Call(hub, "TemplateBtnClick", null, EventArgs.Empty);
+			ChannelTemplatesForm templates = (ChannelTemplatesForm)User.Get(hub, "_templatesForm");
+			((BrowseCtrl)User.Get(templates, "_createBrowser")).FilePath = _template;
+			((BrowseCtrl)User.Get(templates, "_importBrowser")).FilePath = _template;
+			((ComboBox)User.Get(templates, "_importCombo")).SelectedIndex = 3;
+
+			Assert.Equal(new[] { "New template created." }, Answering(() => User.Call(templates, "CreateBtnClick", null, EventArgs.Empty)));
+			Assert.Equal(new[] { "Successfully imported template file." }, Answering(delegate
+			{
+				User.Call(templates, "ImportBtnClick", null, EventArgs.Empty);
+				User.Until(() => templates.ChangesMade && ((Button)User.Get(templates, "_importBtn")).Enabled);
+			}));
+			Assert.Equal("CHANNEL1", SensorChannelName(3));
+			Assert.Equal(new[] { 20, 30 }, new[] { SensorZone(3).RangeMin, SensorZone(3).RangeMax });
+		}
+
+		[Fact]
+		public void ATemplateWithNoFileNameOrThatDoesNotParseChangesNothing()
+		{
+			ChannelsAlertsZonesForm hub = Hub(null);
+			User.Call(hub, "TemplateBtnClick", null, EventArgs.Empty);
+			ChannelTemplatesForm templates = (ChannelTemplatesForm)User.Get(hub, "_templatesForm");
+			((BrowseCtrl)User.Get(templates, "_createBrowser")).FilePath = "";
+			File.WriteAllText(_template, "not a template\n");
+			((BrowseCtrl)User.Get(templates, "_importBrowser")).FilePath = _template;
+
+			Assert.Equal(new[] { "Failed to create selected template file." }, Answering(() => User.Call(templates, "CreateBtnClick", null, EventArgs.Empty)));
+			// The lines that do not parse are reported, then the file is refused.
+			List<string> said = Answering(() => User.Call(templates, "ImportBtnClick", null, EventArgs.Empty));
+			Assert.StartsWith("Error Reading File:", said[0]);
+			Assert.Equal("Invalid File Version", said[1]);
+			Assert.False(templates.ChangesMade);
+			Assert.Equal("CHANNEL1", SensorChannelName(0));
+		}
+	}
+}
