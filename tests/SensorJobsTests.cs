@@ -27,6 +27,7 @@ namespace QUATEVOTests
 		private readonly bool _backdoor = QUATEVODriver.BackdoorEnabled;
 		private readonly bool _metric = QUATEVODriver.MetricUnits;
 		private readonly string _edition = QUATEVODriver._sensorEdition;
+		private readonly string _firmware = QUATEVODriver._firmwareVersion;
 		private readonly string _id = QUATEVODriver.MultidropID;
 		private string _file;
 		private Form _parent = new Form();
@@ -46,6 +47,7 @@ namespace QUATEVOTests
 			QUATEVODriver.BackdoorEnabled = _backdoor;
 			QUATEVODriver.MetricUnits = _metric;
 			QUATEVODriver._sensorEdition = _edition;
+			QUATEVODriver._firmwareVersion = _firmware;
 			if (_id != null)
 				QUATEVODriver.MultidropID = _id;
 			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _registry);
