@@ -14,13 +14,10 @@ namespace QUATEVOJobs
 	public class QCountFilterPopup : BaseDlgBox
 	{
 		private Zone _zone;
-		private int _zoneNumber;
 		private IncDecBox _qCountBox;
 
 		public QCountFilterPopup (Zone zone, int zonenumber)
 		{
-			_zoneNumber = zonenumber;
-
 			// zonenumber counts from zero, so the title shows it plus one.
 			Title = QUATEVOStrings.STR ("Edit Qualified Count - Zone") + (zonenumber + 1).ToString();
 			ShowTitleBar = true;
@@ -36,7 +33,7 @@ namespace QUATEVOJobs
 			Height = BaseGlobals.MultiAdjust (70, true, true);
 
 			// The zone must be set before PopulateInputBoxes, because that method reads from it.
-			CurrentZone = zone;
+			_zone = zone;
 
 			PopulateInputBoxes ();
 		}
@@ -44,12 +41,6 @@ namespace QUATEVOJobs
 		public Zone CurrentZone
 		{
 			get { return _zone; }
-			set { _zone = value; }
-		}
-
-		public int ZoneNumber
-		{
-			get { return _zoneNumber; }
 		}
 
 		protected override void OnPaintBackground(PaintEventArgs e)
