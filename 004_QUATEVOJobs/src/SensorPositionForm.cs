@@ -1224,7 +1224,7 @@ namespace QUATEVOJobs
 		{
             if (result == OKUndoCancel.OKUndoCancelResult.Cancel)
             {
-                if (ChangesMade && result == OKUndoCancel.OKUndoCancelResult.Cancel)
+                if (ChangesMade)
                 {
                     MessageDlg messageDlg = new MessageDlg(QUATEVOLanguage.QUATEVOStrings.STR("Close without saving changes?"), 
                                                                 MessageDlg.Button.YesNo, true, ActualBounds);
