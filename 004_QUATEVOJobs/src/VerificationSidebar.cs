@@ -99,7 +99,7 @@ namespace QUATEVOJobs
 		public RightSidebarState[] RightSidebarStates
 		{
 			get { return _states; }
-			set { if (value != null && value.Length >= 8) _states = value; }
+			set { _states = value; }
 		}
 
 		/// <summary>
@@ -108,7 +108,7 @@ namespace QUATEVOJobs
 		public int[,] WindowObjectsSelected
 		{
 			get { return _windowObjects; }
-			set { if (value != null && value.GetLength(0) >= 10 && value.GetLength(1) >= 3) _windowObjects = value; }
+			set { _windowObjects = value; }
 		}
 
 		public byte ChannelsSignaled
