@@ -75,7 +75,6 @@ namespace BrabeRex
 			_okButton = AddButton(QUATEVOStrings.STR("OK"), 40, font);
 			_cancelButton = AddButton(QUATEVOStrings.STR("Cancel"), 122, font);
 
-			_bitmap = new Bitmap(Width, Height);
 			_searchThread = new Thread(new ThreadStart(SearchThread));
 			_searchThread.IsBackground = true;
 			_searchThread.Start();
