@@ -29,31 +29,18 @@ namespace WxCommunication
 	}
 
 	/// <summary>
-	/// Error codes. The data-link codes equal the WXERR_ constants of QUATEVOProtocol's
-	/// CommErrors, so that ErrorToString finds their text; the names after them reuse a code
-	/// with the matching text.
+	/// The error codes the callers and this library use. The data-link codes equal the WXERR_
+	/// constants of QUATEVOProtocol's CommErrors, so that ErrorToString finds their text; the
+	/// names after them reuse a code with the matching text.
 	/// </summary>
 	public enum WxError
 	{
 		NO_ERROR = 0,
 		SERIALPORT_CLOSED = 1000,
-		RXBUFFER_TOOSMALL = 1001,
 		SERIALPORT_TIMEOUT = 1002,
-		BUFFER_DATA_OVERWRITE = 1003,
 		NO_RESPONSE = 1004,
-		PARTIAL_HEADER = 1005,
-		UNEXPECTED_HEADER = 1006,
-		CHECKSUM_ERROR = 1007,
 		PARTIAL_PAYLOAD = 1008,
-		PAYLOAD_ERROR = 1009,
-		RECONNECT_FAILURE = 1010,
-		REDETECT_FAILURE = 1011,
-		UPLOAD_FAILURE = 1012,
-		COMMAND_INIT_FAILURE = 1013,
-		COMMAND_NOT_PUSHED = 1014,
 		FAILURE = 1015,
-		INVALID = 1016,
-		PROTECTED_ERROR = 1017,
 		NETWORKPORT_CLOSED = 1018,
 		NETWORKPORT_TIMEOUT = 1019,
 		MODEMPORT_CLOSED = 1020,
@@ -62,14 +49,13 @@ namespace WxCommunication
 		MODEMPORT_NO_CARRIER = 1023,
 		MODEMPORT_NO_DIALTONE = 1024,
 		MODEMPORT_UNKNOWN = 1025,
-		MODEMPORT_NODATA = 1026,
 		NETWORKPORT_ERROR = 1027,
 		SERIALPORT_UNAVAILABLE = 1028,
 
 		CONNECTION_CLOSED = NETWORKPORT_CLOSED,
 		UNEXPECTED_CONNECTION_CLOSING = NETWORKPORT_ERROR,
 		UNAVAILABLE = NO_RESPONSE,
-		BAD_PACKET = PAYLOAD_ERROR,
+		BAD_PACKET = 1009,			// payload error
 		INVALID_SENSOR_STATE = FAILURE,
 		FILE_VERSION_NOT_SUPPORTED = 1104
 	}

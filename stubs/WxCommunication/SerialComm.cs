@@ -44,20 +44,18 @@ namespace WxCommunication
 			Two
 		}
 
+		/// <summary>
+		/// The flow controls the settings screens offer; the port maps them by name.
+		/// </summary>
 		public enum Handshake
 		{
 			None = 0,
-			XOnXOff,
-			RequestToSend,
-			RequestToSendXOnXOff
+			RequestToSend
 		}
 
 		public enum ByteSize
 		{
-			SIZE5 = 5,
-			SIZE6,
-			SIZE7,
-			SIZE8
+			SIZE8 = 8
 		}
 	}
 
