@@ -1,7 +1,7 @@
 /*
  * libwin32stub.so: a stand-in, on Mono on Linux, for the Win32 calls the project makes through
  * P/Invoke: the registry of Advapi32.dll (RegCreateKeyEx, RegOpenKeyEx, RegCloseKey,
- * RegQueryValueEx, RegSetValueEx, RegDeleteKey, RegDeleteValue, RegEnumKeyEx, RegEnumValue) and
+ * RegQueryValueEx, RegSetValueEx, RegDeleteKey, RegDeleteValue, RegEnumKeyEx) and
  * the performance counter of kernel32.dll (QueryPerformanceCounter, QueryPerformanceFrequency).
  * The .dll.config files beside the assemblies map those library names here (Win32.targets).
  *
@@ -443,21 +443,6 @@ int RegEnumKeyEx(int hKey, int dwIndex, char *lpName, int *lpcName, int lpReserv
 	if (!k)
 		return end(&s, path, ERROR_NO_MORE_ITEMS);
 	return end(&s, path, copy_name(strrchr(k->path, '\\') + 1, lpName, lpcName));
-}
-
-int RegEnumValue(int hKey, int dwIndex, char *lpValueName, int *lpcbValueName, int lpReserved,
-	int *lpType, unsigned char lpData, int lpcbData)
-{
-	Store s;
-	char *path = begin((uint32_t)hKey, NULL, &s);
-	if (!path)
-		return ERROR_INVALID_HANDLE;
-	Key *k = find_key(&s, path);
-	if (!k || dwIndex < 0 || dwIndex >= k->nvals)
-		return end(&s, path, ERROR_NO_MORE_ITEMS);
-	if (lpType)
-		*lpType = (int)k->vals[dwIndex].type;
-	return end(&s, path, copy_name(k->vals[dwIndex].name, lpValueName, lpcbValueName));
 }
 
 /* ---- kernel32: the monotonic clock in 100 ns ticks ---- */
