@@ -5,8 +5,8 @@
 // messages of ClickMsgs.cs, StopAllPushMsg and Z4IdentifyRackCardsMsg. A card takes a packet sent
 // to its ID or to the broadcast ID 0xFFFFFF; a reply goes back to the sender with the sequence
 // plus one. Held per card: ID, module type, description, location, firmware version, failsafe
-// (2, "Timeout (No data)", until outputs arrive, then 0, "OK"), broadcast on/off, identify
-// seconds, the 16 channel outputs and the seconds pushes are stopped for.
+// (2, "Timeout (No data)", until outputs arrive, then 0, "OK"), identify seconds, the 16 channel
+// outputs and the seconds pushes are stopped for.
 //   Z2 0x20/0x21 broadcast on/off, 0x22 request ID (each card answers), 'R' config, 0x04 version;
 //   Z4 0x00 outputs, 0x01 identify, 0x03 tidy up, 0x04 failsafe, 0x05 stop pushes.
 // Messages the form only sends (outputs, stop pushes, broadcast on/off) get no reply.
@@ -32,7 +32,6 @@ namespace StandIns
 			public string Location;
 			public string Version;
 			public byte Failsafe = 2;
-			public bool Broadcast = true;
 			public int IdentifySeconds;
 			public int Outputs;			// bit n: channel n+1
 			public int PushStopSeconds;
@@ -142,8 +141,6 @@ namespace StandIns
 			{
 				switch (id)
 				{
-					case 0x20: card.Broadcast = true; return null;
-					case 0x21: card.Broadcast = false; return null;
 					case 0x22: return new byte[0];
 					case (byte)'R':
 						byte[] config = new byte[128];
