@@ -24,7 +24,6 @@ namespace LorvoRa
       cancelNo,
       // Results of the owner's own handlers; the buttons never raise them.
       close,
-      Layout,
       UpdateUpgradeOS,
       OK = ok,
       Undo = undo,
