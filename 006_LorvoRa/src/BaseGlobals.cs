@@ -999,7 +999,7 @@ namespace LorvoRa
 		/// <param name="color">Color of rectangle.</param>
 		/// <param name="rect">Rectangle to draw.</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void DrawRectangle(Graphics g, Color color, Rectangle rect, Boolean useRefPt = true)
+		public static void DrawRectangle(Graphics g, Color color, Rectangle rect, Boolean useRefPt)
 		{
 			int x = rect.X;
 			int y = rect.Y;
@@ -1130,7 +1130,7 @@ namespace LorvoRa
 		/// <param name="color">Color of rectangle.</param>
 		/// <param name="rect">Rectangle to draw.</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void FillRectangle(Graphics g, Color color, Rectangle rect, Boolean useRefPt = true)
+		public static void FillRectangle(Graphics g, Color color, Rectangle rect, Boolean useRefPt)
 		{
 			int x = rect.X;
 			int y = rect.Y;
@@ -1179,7 +1179,7 @@ namespace LorvoRa
 		/// <param name="color">Color of ellipse.</param>
 		/// <param name="points">Vertices of the polygon</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void FillPolygon(Graphics g, Color color, Point[] points, Boolean useRefPt = true)
+		public static void FillPolygon(Graphics g, Color color, Point[] points, Boolean useRefPt)
 		{
 			Point[] newP = new Point[points.Length];
 			for (int i = 0; i < newP.Length; i++)
