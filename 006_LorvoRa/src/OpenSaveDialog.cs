@@ -243,7 +243,7 @@ namespace LorvoRa
                 {
                     if (_fileName.Text.Trim() != "")
                     {
-                        // In folder mode, the chosen subfolder name is joined with one backslash
+                        // In folder mode, the chosen subfolder name is joined with one separator
                         // whether or not the folder text already ends in one. For example, "C:\"
                         // plus "Data" gives "C:\\Data".
                         return _folderCombo.Text + Path.DirectorySeparatorChar.ToString() + _fileName.Text;
