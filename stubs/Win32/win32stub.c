@@ -6,7 +6,7 @@
  * The .dll.config files beside the assemblies map those library names here (Win32.targets).
  *
  * Each function has the signature of its DllImport (LorvoRa BaseRegistry and Time.Ticker,
- * QUATEVOJobs WxRegistry, QUATEVOProtocol QueryPerfCounter): strings arrive as UTF-8 char*
+ * QUATEVOJobs WxRegistry): strings arrive as UTF-8 char*
  * (lengths count bytes, as the ANSI calls do), a key handle is 32 bits, the predefined roots are
  * 0x80000000..0x80000006 and an opened key is a small number from 1 up.
  *

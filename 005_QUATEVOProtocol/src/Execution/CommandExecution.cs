@@ -10,7 +10,9 @@ namespace QUATEVOProtocol.Execution
 	/// every command except the B broadcasts.
 	/// Read: everything up to the port's terminator; with no terminator (XU0 binary replies) until
 	/// the line stays quiet. An echoed address and header are dropped, so the caller gets exactly
-	/// the reply payload, escape flags included.
+	/// the reply payload, escape flags included. detectLatency, showInfo and description go unused:
+	/// no packet asks for a latency measurement (Z0Packet.DetectLatency stays false), and the
+	/// driver shows nothing.
 	/// </summary>
 	public class CommandExecution
 	{
@@ -21,8 +23,6 @@ namespace QUATEVOProtocol.Execution
 		private const int	QUIET_TIME		= 100;	// ms of silence that ends a reply without terminator
 		private const int	MAX_REPLY		= 512;
 		private const char	TX_TERMINATOR	= '\r';
-
-		private QueryPerfCounter _latencyCounter;
 
 		/// <summary>
 		/// Called from the driver's static constructor: it opens nothing and never throws.
@@ -43,10 +43,8 @@ namespace QUATEVOProtocol.Execution
 			cmd.header			= header;
 			cmd.responseHdr		= header;
 			cmd.payload			= payload == null ? new byte[0] : payload;
-			cmd.description		= description;
 			cmd.addedDelay		= addedDelay;
 			cmd.retries			= retries;
-			cmd.showInfo		= showInfo;
 			cmd.txTerminator	= TX_TERMINATOR;
 			cmd.access			= access;
 
@@ -58,26 +56,10 @@ namespace QUATEVOProtocol.Execution
 				txBuf[i] = (byte)frame[i];
 			}
 
-			if (detectLatency && _latencyCounter == null)
-			{
-				try
-				{
-					_latencyCounter = new QueryPerfCounter();
-				}
-				catch
-				{
-					detectLatency = false;
-				}
-			}
-
 			WxError err = WxError.NO_RESPONSE;
 			byte[] rxBuf = new byte[0];
 			for (int attempt = 0; attempt <= cmd.retries; attempt++)
 			{
-				if (detectLatency)
-				{
-					_latencyCounter.Start();
-				}
 				_wxComm.FlushRxBuffer();
 				// A listen command only waits for what the sensor pushes.
 				if (cmd.access != SS200Msg.AccessType.listen && _wxComm.Send(txBuf, txBuf.Length) <= 0)
@@ -88,11 +70,6 @@ namespace QUATEVOProtocol.Execution
 				{
 					err = ReadReply(BASE_TIMEOUT + Math.Max(cmd.addedDelay, 0), out rxBuf);
 				}
-				if (err == WxError.NO_ERROR && detectLatency)
-				{
-					_latencyCounter.Stop();
-					QUATEVODriver.DriverErrorLog.AddEntry(0, header, "Latency " + (_latencyCounter.Duration(1) / 1000000.0).ToString("0.0") + " ms", null);
-				}
 				if (err != WxError.NO_RESPONSE && err != WxError.PARTIAL_PAYLOAD && !IsTimeout(err))
 				{
 					break;
@@ -100,7 +77,7 @@ namespace QUATEVOProtocol.Execution
 			}
 
 			int start = 0;
-			if (address != "" && StartsWith(rxBuf, start, address))
+			if (StartsWith(rxBuf, start, address))
 			{
 				start += address.Length;
 			}
