@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using LorvoRa;
 using QUATEVOJobs;
@@ -16,32 +15,23 @@ namespace QUATEVOTests
 	/// <summary>
 	/// The Channels-Alerts-Zones job from its hub, as the homepage opens it, on the virtual sensor.
 	/// </summary>
-	public class ChannelsJobsTests : IDisposable
+	public class ChannelsJobsTests : ProgramTest
 	{
-		private readonly string _vsf = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".vsf");
-		private readonly string _template = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ss200");
-		private readonly string _store = Path.Combine(Path.GetTempPath(), "channels-" + Guid.NewGuid().ToString("N"));
-		private readonly string _before = Environment.GetEnvironmentVariable("WIN32STUB_REGISTRY");
-		private readonly SensorSetupInfo _setup = QUATEVODriver._sensorSetupInfo;
+		private readonly string _vsf, _template;
 		private WxCommPort.WxCommSettingsStruct _settings = new WxCommPort.WxCommSettingsStruct(CommType.Virtual);
 		private ChannelsAlertsZonesForm _hub;
 
 		public ChannelsJobsTests()
 		{
-			// The screens keep their selections in the registry.
-			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _store);
+			_vsf = TempFile(".vsf");
+			_template = TempFile(".ss200");
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			if (_hub != null)
 				_hub.Dispose();
-			QUATEVODriver.ClosePort();
-			Array.Clear(QUATEVODriver._channelCfg, 0, QUATEVODriver._channelCfg.Length);
-			QUATEVODriver._sensorSetupInfo = _setup;
-			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _before);
-			foreach (string file in new[] { _vsf, _template, _store })
-				File.Delete(file);
+			base.Dispose();
 		}
 
 		/// <summary>
@@ -72,16 +62,6 @@ namespace QUATEVOTests
 			Assert.False(_hub.LoadFailure);
 			_hub.Show();
 			return _hub;
-		}
-
-		/// <summary>
-		/// Runs the action, answering each message box it shows with OK (Yes); gives their texts.
-		/// </summary>
-		private static List<string> Answering(Action action)
-		{
-			List<string> said = new List<string>();
-			User.Operating(f => { if (f is MessageDlg) said.Add(User.Answer((MessageDlg)f, true)); }, action);
-			return said;
 		}
 
 		private static SP1_GetZoneConfigMsg SensorZone(int channel)
@@ -122,10 +102,9 @@ namespace QUATEVOTests
 			Assert.Equal(119, setup.CurrentAlert.Zones[0].FarRange);
 
 			// Copy channel 1 and paste it on channel 2, as the tab's menu does.
-			FieldInfo rightClicked = typeof(SetupChannelsForm).GetField("_rightClickChannel", BindingFlags.NonPublic | BindingFlags.Instance);
-			rightClicked.SetValue(setup, 0);
+			User.Set(setup, "_rightClickChannel", 0);
 			User.Call(setup, "PopupMenuCopyClick", new MenuItem("&Copy Channel"), EventArgs.Empty);
-			rightClicked.SetValue(setup, 1);
+			User.Set(setup, "_rightClickChannel", 1);
 			User.Call(setup, "PopupMenuPasteClick", new MenuItem("&Paste Channel"), EventArgs.Empty);
 
 			User.Call(setup, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.ok);
@@ -135,7 +114,7 @@ namespace QUATEVOTests
 			Assert.Equal("CHANNEL1", SensorChannelName(1));
 
 			Assert.True(hub.ChangesMade);
-			Assert.Equal(new[] { "Saving changes to flash\nmemory, please wait..." }, Answering(() => Assert.True((bool)User.Call(hub, "SaveToFlash"))));
+			Assert.Equal(new[] { "Saving changes to flash\nmemory, please wait..." }, User.Answering(true, () => Assert.True((bool)User.Call(hub, "SaveToFlash"))));
 			SS200SensorConfig flashed = new SS200SensorConfig(_vsf);
 			Assert.Equal(119, flashed._channels[1].Alerts[0].Zones[0].FarRange);
 			Assert.True(flashed._channels[1].Enabled);
@@ -214,22 +193,31 @@ namespace QUATEVOTests
 			Assert.Null(User.Get(hub, "_outputForm"));
 			QUATEVODriver.ClosePort();
 			QUATEVODriver.OpenPort(new WxCommPort.WxCommSettingsStruct(CommType.Network));
-			Assert.Equal(new[] { "Failed to retrieve output communication settings!" }, Answering(() => User.Call(hub, "OutputBtnClick", null, EventArgs.Empty)));
+			Assert.Equal(new[] { "Failed to retrieve output communication settings!" }, User.Answering(true, () => User.Call(hub, "OutputBtnClick", null, EventArgs.Empty)));
 			Assert.Null(User.Get(hub, "_outputForm"));
+		}
+
+		/// <summary>
+		/// The templates screen from the hub, to create a template at the given path and to import
+		/// the test's template file.
+		/// </summary>
+		private ChannelTemplatesForm Templates(string create)
+		{
+			User.Call(Hub(null), "TemplateBtnClick", null, EventArgs.Empty);
+			ChannelTemplatesForm templates = (ChannelTemplatesForm)User.Get(_hub, "_templatesForm");
+			((BrowseCtrl)User.Get(templates, "_createBrowser")).FilePath = create;
+			((BrowseCtrl)User.Get(templates, "_importBrowser")).FilePath = _template;
+			return templates;
 		}
 
 		[Fact]
 		public void ATemplateCreatedFromAChannelImportsIntoAnother()
 		{
-			ChannelsAlertsZonesForm hub = Hub(null);
-			User.Call(hub, "TemplateBtnClick", null, EventArgs.Empty);
-			ChannelTemplatesForm templates = (ChannelTemplatesForm)User.Get(hub, "_templatesForm");
-			((BrowseCtrl)User.Get(templates, "_createBrowser")).FilePath = _template;
-			((BrowseCtrl)User.Get(templates, "_importBrowser")).FilePath = _template;
+			ChannelTemplatesForm templates = Templates(_template);
 			((ComboBox)User.Get(templates, "_importCombo")).SelectedIndex = 3;
 
-			Assert.Equal(new[] { "New template created." }, Answering(() => User.Call(templates, "CreateBtnClick", null, EventArgs.Empty)));
-			Assert.Equal(new[] { "Successfully imported template file." }, Answering(delegate
+			Assert.Equal(new[] { "New template created." }, User.Answering(true, () => User.Call(templates, "CreateBtnClick", null, EventArgs.Empty)));
+			Assert.Equal(new[] { "Successfully imported template file." }, User.Answering(true, delegate
 			{
 				User.Call(templates, "ImportBtnClick", null, EventArgs.Empty);
 				User.Until(() => templates.ChangesMade && ((Button)User.Get(templates, "_importBtn")).Enabled);
@@ -241,16 +229,12 @@ namespace QUATEVOTests
 		[Fact]
 		public void ATemplateWithNoFileNameOrThatDoesNotParseChangesNothing()
 		{
-			ChannelsAlertsZonesForm hub = Hub(null);
-			User.Call(hub, "TemplateBtnClick", null, EventArgs.Empty);
-			ChannelTemplatesForm templates = (ChannelTemplatesForm)User.Get(hub, "_templatesForm");
-			((BrowseCtrl)User.Get(templates, "_createBrowser")).FilePath = "";
 			File.WriteAllText(_template, "not a template\n");
-			((BrowseCtrl)User.Get(templates, "_importBrowser")).FilePath = _template;
+			ChannelTemplatesForm templates = Templates("");
 
-			Assert.Equal(new[] { "Failed to create selected template file." }, Answering(() => User.Call(templates, "CreateBtnClick", null, EventArgs.Empty)));
+			Assert.Equal(new[] { "Failed to create selected template file." }, User.Answering(true, () => User.Call(templates, "CreateBtnClick", null, EventArgs.Empty)));
 			// The lines that do not parse are reported, then the file is refused.
-			List<string> said = Answering(() => User.Call(templates, "ImportBtnClick", null, EventArgs.Empty));
+			List<string> said = User.Answering(true, () => User.Call(templates, "ImportBtnClick", null, EventArgs.Empty));
 			Assert.StartsWith("Error Reading File:", said[0]);
 			Assert.Equal("Invalid File Version", said[1]);
 			Assert.False(templates.ChangesMade);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using BrabeRex;
 using LorvoRa;
@@ -11,6 +10,7 @@ using QUATEVOProtocol;
 using StandIns;
 using WxCommunication;
 using Xunit;
+using Timer = System.Windows.Forms.Timer;
 
 namespace QUATEVOTests
 {
@@ -18,39 +18,35 @@ namespace QUATEVOTests
 	/// Connecting from the Communication screen as its Connect button does, with the settings the
 	/// screen reads from the registry.
 	/// </summary>
-	public class CommunicationTests : IDisposable
+	public class CommunicationTests : ProgramTest
 	{
 		private const string COMM = "Software\\OBDELIN\\SSMAdvance\\COMM";
-		private readonly string _store = Path.Combine(Path.GetTempPath(), "comm-" + Guid.NewGuid().ToString("N"));
-		private readonly string _before = Environment.GetEnvironmentVariable("WIN32STUB_REGISTRY");
-		private readonly string _multidropID = QUATEVODriver.MultidropID;
-		private readonly List<string> _files = new List<string>();
+		private readonly List<SensorStandIn> _sensors = new List<SensorStandIn>();
+		private CommunicationForm _screen;
 
-		public CommunicationTests()
+		public override void Dispose()
 		{
-			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _store);
-		}
-
-		public void Dispose()
-		{
-			if (_screen != null && _screen.CommState != CommStatus.Disconnected)
-				_screen.ConnectBtnClick(null, EventArgs.Empty);
-			if (_multidropID != null)
-				QUATEVODriver.MultidropID = _multidropID;
+			if (_screen != null)
+			{
+				if (_screen.CommState != CommStatus.Disconnected)
+					_screen.ConnectBtnClick(null, EventArgs.Empty);
+				((Timer)User.Get(_screen, "_statusTimer")).Dispose();
+				_screen.Dispose();
+			}
+			// The stand-ins' sensors stop (their ports stay open, with no one calling).
+			foreach (SensorStandIn sensor in _sensors)
+				((QUATEVOSimulator)User.Get(sensor, "_sensor")).Stop();
 			Environment.SetEnvironmentVariable("WXCOMM_COM9", null);
-			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _before);
-			foreach (string file in _files.Concat(new[] { _store }))
-				File.Delete(file);
+			base.Dispose();
 		}
 
 		private string VirtualSensorFile(string serialNumber, string id = "0000")
 		{
-			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".vsf");
+			string file = TempFile(".vsf");
 			SS200SensorConfig config = new SS200SensorConfig();
 			config._serialNum = serialNumber;
 			config._multidropID = id;
 			config.SaveConfigToFile(file);
-			_files.Add(file);
 			return file;
 		}
 
@@ -61,18 +57,17 @@ namespace QUATEVOTests
 		private SensorStandIn Sensor(string serialNumber, string id = "0000", bool modem = false, bool com9 = false)
 		{
 			SensorStandIn sensor = new SensorStandIn(VirtualSensorFile(serialNumber, id), 0, modem);
+			_sensors.Add(sensor);
 			new BaseRegistry(BaseGlobals.FullFramework).SetString(BaseRegistry.HKEY_CURRENT_USER, COMM + "\\Network", "PortNumber", sensor.Port.ToString());
 			if (com9)
 				Environment.SetEnvironmentVariable("WXCOMM_COM9", sensor.LinkPseudoTerminal());
 			return sensor;
 		}
 
-		private static CommunicationForm _screen;
-
 		/// <summary>
-		/// The one Communication screen, shown again with the settings read anew, as CommJob does.
+		/// The test's Communication screen, shown again with the settings read anew, as CommJob does.
 		/// </summary>
-		private static CommunicationForm OpenScreen(string connectionType, string key, string name, string value, string sensorConfig = "Isolated")
+		private CommunicationForm OpenScreen(string connectionType, string key, string name, string value, string sensorConfig = "Isolated")
 		{
 			BaseRegistry registry = new BaseRegistry(BaseGlobals.FullFramework);
 			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, COMM, "ConnectionType", connectionType);
@@ -83,11 +78,7 @@ namespace QUATEVOTests
 				Form parent = new Form();
 				_screen = new CommunicationForm(ref parent, new System.Drawing.Point(0, 0), false, false, false);
 				// CommJob builds it at start; its status timer sets the status icon before it shows.
-				for (int i = 0; i < 40 && QUATEVODriver._commInfoStruct._statusIcon == null; i++)
-				{
-					Application.DoEvents();
-					Thread.Sleep(20);
-				}
+				User.Until(() => QUATEVODriver._commInfoStruct._statusIcon != null);
 			}
 			_screen.Show();
 			_screen.UpdateSettings();
@@ -96,7 +87,7 @@ namespace QUATEVOTests
 			return _screen;
 		}
 
-		private static CommunicationForm OnTheInternet(string sensorConfig = "Isolated")
+		private CommunicationForm OnTheInternet(string sensorConfig = "Isolated")
 		{
 			return OpenScreen("Internet", COMM + "\\Network", "IPAddress", "127.0.0.1", sensorConfig);
 		}
@@ -121,8 +112,7 @@ namespace QUATEVOTests
 		/// </summary>
 		private static List<string> Connect(CommunicationForm form)
 		{
-			List<string> said = new List<string>();
-			User.Operating(f => { if (f is MessageDlg) said.Add(User.Answer((MessageDlg)f, true)); }, () => form.ConnectBtnClick(null, EventArgs.Empty));
+			List<string> said = User.Answering(true, () => form.ConnectBtnClick(null, EventArgs.Empty));
 			Settle(form);
 			return said;
 		}
@@ -137,8 +127,7 @@ namespace QUATEVOTests
 			// The shortcut icon opens the connection info; the log is written as the error log
 			// icon writes it before it calls for Notepad.
 			CommStatusDlg info = null;
-			Rectangle shortcut = BaseGlobals.MultiAdjust(new Rectangle(210, 272, 20, 22));
-			User.Operating(f => { if (f is PopupForm) { info = (CommStatusDlg)((PopupForm)f)._control; f.Close(); } }, () => User.Tap(form, shortcut.X + 5, shortcut.Y + 5));
+			User.Operating(f => { if (f is PopupForm) { info = (CommStatusDlg)((PopupForm)f)._control; f.Close(); } }, () => User.Tap(form, new Rectangle(210, 272, 20, 22)));
 			Assert.Equal("connected", User.Get(info, "_statusStr"));
 			_files.Add("ss200errors.log");
 			info.BuildErrorLog();
@@ -152,12 +141,9 @@ namespace QUATEVOTests
 		[Fact]
 		public void MissingVirtualSensorFileIsMadeExtendedOnAskingThenConnects()
 		{
-			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".vsf");
-			_files.Add(file);
-			string firmware = QUATEVODriver._firmwareVersion;
+			string file = TempFile(".vsf");
 			CommunicationForm form = OpenScreen("Simulator", "Software\\OBDELIN\\SSMAdvance\\Simulator", "RecentSimulation", file);
 			List<string> said = Connect(form);
-			QUATEVODriver._firmwareVersion = firmware;
 			Assert.Equal("File does not exist. Open new file?", said[0]);
 			Assert.Contains("FirmwareVersion=SimulatorEx", File.ReadAllLines(file));
 			Assert.Equal(CommStatus.Connected, form.CommState);
@@ -175,27 +161,23 @@ namespace QUATEVOTests
 		public void SimulatorOptionsKeepATrackerLogInTheFileAndRefuseOneWithoutItsHeader()
 		{
 			string vsf = VirtualSensorFile("VIRT-0004");
-			string bad = Path.ChangeExtension(vsf, ".bad.txt"), log = Path.ChangeExtension(vsf, ".txt");
-			_files.AddRange(new[] { bad, log });
+			string bad = TempFile(".txt"), log = TempFile(".txt");
 			File.WriteAllText(bad, "no header\n");
 			File.WriteAllText(log, "----------\n\nSerial Number\nLocation\nDescription\n\n----------\n\n\n----------\n");
 			CommunicationForm form = OpenScreen("Simulator", "Software\\OBDELIN\\SSMAdvance\\Simulator", "RecentSimulation", vsf);
 			int lines = File.ReadAllLines(vsf).Length;
-			List<string> said = new List<string>();
 			string title = null;
 			// Options... (its file): a file without a tracker log header, then one with it.
-			User.Operating(delegate (Form f)
+			List<string> said = User.Answering(true, () => User.Call(form, "AdvancedBtnClick", null, EventArgs.Empty), delegate (Form f)
 			{
-				if (f is MessageDlg)
-					said.Add(User.Answer((MessageDlg)f, true));
-				else if (f is SimulatorOptionsForm)
+				if (f is SimulatorOptionsForm)
 					foreach (string file in new[] { bad, log })
 					{
 						title = f.Text;
 						((BrowseCtrl)User.Get(f, "_fileBrowser")).FilePath = file;
 						User.Click(f, "_okBtn");
 					}
-			}, () => User.Call(form, "AdvancedBtnClick", null, EventArgs.Empty));
+			});
 			Assert.Equal("Options... (" + Path.GetFileName(vsf) + ")", title);
 			Assert.Equal(new[] { "Invalid tracker file!" }, said);
 			Assert.Equal(lines, File.ReadAllLines(vsf).Length);
@@ -230,10 +212,8 @@ namespace QUATEVOTests
 			// With nothing to install, an upgrade asked for on the command line is done.
 			QUATEVODriver.AutoUpgrade = 1;
 			Connect(form);
-			int upgrade = QUATEVODriver.AutoUpgrade;
-			QUATEVODriver.AutoUpgrade = 0;
 			Connected(form, "NET-0002", CommType.Network);
-			Assert.Equal(3, upgrade);
+			Assert.Equal(3, QUATEVODriver.AutoUpgrade);
 		}
 
 		[Fact]
@@ -263,12 +243,9 @@ namespace QUATEVOTests
 		{
 			Sensor("MD-0007", "0043");
 			CommunicationForm form = OnTheInternet("AutoDetect");
-			List<string> said = new List<string>();
-			User.Operating(delegate (Form f)
+			List<string> said = User.Answering(true, () => form.ConnectBtnClick(null, EventArgs.Empty), delegate (Form f)
 			{
-				if (f is MessageDlg)
-					said.Add(User.Answer((MessageDlg)f, true));
-				else if (f is PopupForm)
+				if (f is PopupForm)
 				{
 					AutoDiscoveryDlg found = (AutoDiscoveryDlg)((PopupForm)f)._control;
 					ListView list = (ListView)User.Get(found, "_sensorList");
@@ -277,7 +254,7 @@ namespace QUATEVOTests
 					list.Items[0].Selected = true;
 					User.Click(found, "_okButton");
 				}
-			}, () => form.ConnectBtnClick(null, EventArgs.Empty));
+			});
 			Settle(form);
 			Assert.Equal(new[] { "Select a sensor" }, said);
 			Connected(form, "MD-0007", CommType.Network);
@@ -319,7 +296,7 @@ namespace QUATEVOTests
 			finally
 			{
 				advanced.Dispose();
-				typeof(CommunicationForm).GetField("_advancedSettingsForm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(form, null);
+				User.Set(form, "_advancedSettingsForm", null);
 			}
 		}
 
@@ -328,8 +305,7 @@ namespace QUATEVOTests
 		/// </summary>
 		private static AddressBookForm AddressBook(CommunicationForm form)
 		{
-			Rectangle icon = BaseGlobals.MultiAdjust(new Rectangle(29, 271, 35, 23));
-			User.Tap(form, icon.X + 5, icon.Y + 5);
+			User.Tap(form, new Rectangle(29, 271, 35, 23));
 			AddressBookForm book = (AddressBookForm)User.Get(form, "_addressBookForm");
 			User.Until(() => ((ComboBox)User.Get(book, "_bookCombo")).Items.Count > 1);
 			return book;
@@ -342,19 +318,16 @@ namespace QUATEVOTests
 		private static List<string> InAddressDlg(Action<AddressDlg> fill, Action action)
 		{
 			List<string> said = new List<string>();
-			User.Operating(delegate (Form f)
+			return User.Answering(true, action, delegate (Form f)
 			{
-				if (f is MessageDlg)
-					said.Add(User.Answer((MessageDlg)f, true));
-				else if (f is PopupForm && ((PopupForm)f)._control is AddressDlg)
+				if (f is PopupForm && ((PopupForm)f)._control is AddressDlg)
 				{
 					fill((AddressDlg)((PopupForm)f)._control);
 					User.Click(((PopupForm)f)._control, "_okButton");
 					if (said.Count > 0)
 						User.Click(((PopupForm)f)._control, "_cancelButton");
 				}
-			}, action);
-			return said;
+			}, said);
 		}
 
 		private static void Id(AddressDlg dlg, string id)
@@ -410,9 +383,7 @@ namespace QUATEVOTests
 		{
 			AddressBookForm book = AddressBook(OnTheInternet());
 			InAddressDlg(d => { Id(d, "0046"); d.Description = "East"; }, () => User.Call(book, "NewBtnClick"));
-			string file = Path.Combine(Path.GetTempPath(), "East" + Guid.NewGuid().ToString("N") + ".abf");
-			_files.Add(file);
-			string directory = BaseGlobals.CurrentDirectory;
+			string file = TempFile(".abf");
 			// Each file dialog is given the file's path.
 			User.Operating(delegate (Form f)
 			{
@@ -422,7 +393,6 @@ namespace QUATEVOTests
 					User.Click(f, "_okBtn");
 				}
 			}, () => { User.Call(book, "ExportBook"); User.Call(book, "ImportBook"); });
-			BaseGlobals.CurrentDirectory = directory;
 			Assert.Equal(Path.GetFileNameWithoutExtension(file), ((ComboBox)User.Get(book, "_bookCombo")).Text);
 			Assert.Equal("East", Entries(book, "0046").GetRow(0)[1]);
 			book.Close();

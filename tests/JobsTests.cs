@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using LorvoRa;
 using QUATEVOJobs;
@@ -8,15 +5,12 @@ using QUATEVOProtocol;
 using WxCommunication;
 using Xunit;
 
-// The driver, its virtual sensor and the zoom are process-wide, so the test classes run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace QUATEVOTests
 {
 	/// <summary>
 	/// The rules the job screens of QUATEVOJobs add.
 	/// </summary>
-	public class JobsTests
+	public class JobsTests : ProgramTest
 	{
 		[Fact]
 		public void LoadCfgDlgFillsEveryChannelAlertAndZoneFromTheSensor()
@@ -36,44 +30,36 @@ namespace QUATEVOTests
 				}
 			config._channels[2].Alert1.Zone1.DiscoveryRange = 300;
 			config._comboChannels = 1;
-			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".vsf");
+			string file = TempFile(".vsf");
 			config.SaveConfigToFile(file);
 			WxCommPort.WxCommSettingsStruct settings = new WxCommPort.WxCommSettingsStruct(CommType.Virtual);
 			settings._portName = file;
 			Assert.Equal(1, QUATEVODriver.OpenPort(settings));
-			try
-			{
-				// As ChannelsAlertsZonesForm shows it: the dialog loads once its window runs.
-				LoadCfgDlg dlg = new LoadCfgDlg();
-				Form host = new Form();
-				host.Controls.Add(dlg);
-				dlg.DlgClosed += delegate { host.Close(); };
-				Application.Run(host);
+			// As ChannelsAlertsZonesForm shows it: the dialog loads once its window runs.
+			LoadCfgDlg dlg = new LoadCfgDlg();
+			Form host = new Form();
+			host.Controls.Add(dlg);
+			dlg.DlgClosed += delegate { host.Close(); };
+			Application.Run(host);
 
-				Assert.True(dlg.DlgResult);
-				Assert.Same(dlg.ChannelCfg, QUATEVODriver._channelCfg);
-				for (int i = 0; i < 8; i++)
+			Assert.True(dlg.DlgResult);
+			Assert.Same(dlg.ChannelCfg, QUATEVODriver._channelCfg);
+			for (int i = 0; i < 8; i++)
+			{
+				Assert.Equal("CHANNEL" + (i + 1), dlg.ChannelCfg[i].Name.Trim());
+				for (int j = 0; j < 4; j++)
 				{
-					Assert.Equal("CHANNEL" + (i + 1), dlg.ChannelCfg[i].Name.Trim());
-					for (int j = 0; j < 4; j++)
+					Assert.Equal((i + j) % 2 == 0, dlg.ChannelCfg[i].Alerts[j].Enabled);
+					for (int k = 0; k < 4; k++)
 					{
-						Assert.Equal((i + j) % 2 == 0, dlg.ChannelCfg[i].Alerts[j].Enabled);
-						for (int k = 0; k < 4; k++)
-						{
-							Assert.Equal(20 + i, dlg.ChannelCfg[i].Alerts[j].Zones[k].FarRange);
-							Assert.Equal(1 + j * 4 + k, dlg.ChannelCfg[i].Alerts[j].Zones[k].MinSpeed);
-						}
+						Assert.Equal(20 + i, dlg.ChannelCfg[i].Alerts[j].Zones[k].FarRange);
+						Assert.Equal(1 + j * 4 + k, dlg.ChannelCfg[i].Alerts[j].Zones[k].MinSpeed);
 					}
 				}
-				Assert.Equal(300, dlg.ChannelCfg[2].Alert1.Zone1.DiscoveryRange);
-				Assert.Equal(300, QUATEVODriver._chDiscoveryRanges[2]);
-				Assert.True(dlg.ChannelCfg[0].ComboChannel);
 			}
-			finally
-			{
-				QUATEVODriver.ClosePort();
-				File.Delete(file);
-			}
+			Assert.Equal(300, dlg.ChannelCfg[2].Alert1.Zone1.DiscoveryRange);
+			Assert.Equal(300, QUATEVODriver._chDiscoveryRanges[2]);
+			Assert.True(dlg.ChannelCfg[0].ComboChannel);
 		}
 
 		[Fact]
@@ -81,19 +67,18 @@ namespace QUATEVOTests
 		{
 			Zone zone = new Zone();
 			QCountFilterPopup popup = new QCountFilterPopup(zone, 0);
-			IncDecBox box = (IncDecBox)typeof(QCountFilterPopup).GetField("_qCountBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup);
-			MethodInfo changed = typeof(QCountFilterPopup).GetMethod("QCountBoxChanged", BindingFlags.NonPublic | BindingFlags.Instance);
+			IncDecBox box = (IncDecBox)User.Get(popup, "_qCountBox");
 
 			// A minimum raised above the maximum takes the maximum with it.
 			box.InputString = "2010";
-			changed.Invoke(popup, new object[] { 0, 20, 20.0 });
+			User.Call(popup, "QCountBoxChanged", 0, 20, 20.0);
 			Assert.Equal(20, zone.MinQualifiedCount);
 			Assert.Equal(20, zone.MaxQualifiedCount);
 
 			// Counts outside 1..25 come back to the limits, and a maximum below the minimum takes
 			// the minimum with it.
 			box.InputString = "3000";
-			changed.Invoke(popup, new object[] { 1, 1, 1.0 });
+			User.Call(popup, "QCountBoxChanged", 1, 1, 1.0);
 			Assert.Equal(1, zone.MinQualifiedCount);
 			Assert.Equal(1, zone.MaxQualifiedCount);
 		}

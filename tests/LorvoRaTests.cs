@@ -6,9 +6,9 @@ using Xunit;
 namespace QUATEVOTests
 {
 	/// <summary>
-	/// LorvoRa rules the jobs rest on. One class, so these run one after another: zoom is global.
+	/// LorvoRa rules the jobs rest on.
 	/// </summary>
-	public class LorvoRaTests
+	public class LorvoRaTests : ProgramTest
 	{
 		[Fact]
 		public void LanguageLoadsEnglishAndFallsBackToTheKey()
@@ -20,17 +20,10 @@ namespace QUATEVOTests
 		[Fact]
 		public void MultiAdjustAddsTheReferencePointThenScalesByZoom()
 		{
-			try
-			{
-				BaseGlobals.ZoomFactor = 1.0;
-				Assert.Equal(new Rectangle(13, 42, 30, 40), BaseGlobals.MultiAdjust(new Rectangle(10, 20, 30, 40), true, true, true));
-				BaseGlobals.ZoomFactor = 2.0;
-				Assert.Equal(new Rectangle(26, 84, 60, 80), BaseGlobals.MultiAdjust(new Rectangle(10, 20, 30, 40), true, true, true));
-			}
-			finally
-			{
-				BaseGlobals.ZoomFactor = 1.0;
-			}
+			BaseGlobals.ZoomFactor = 1.0;
+			Assert.Equal(new Rectangle(13, 42, 30, 40), BaseGlobals.MultiAdjust(new Rectangle(10, 20, 30, 40), true, true, true));
+			BaseGlobals.ZoomFactor = 2.0;
+			Assert.Equal(new Rectangle(26, 84, 60, 80), BaseGlobals.MultiAdjust(new Rectangle(10, 20, 30, 40), true, true, true));
 		}
 
 		[Fact]

@@ -1,43 +1,30 @@
-using System;
-using System.IO;
 using LorvoRa;
 using Xunit;
 
 namespace QUATEVOTests
 {
     // The program's settings (zoom, connection, language) go through BaseRegistry; on Linux its
-    // Advapi32 calls reach the stand-in in stubs/Win32, here kept in a temporary store.
-    public class RegistryTests
+    // Advapi32 calls reach the stand-in in stubs/Win32, here kept in the test's own store.
+    public class RegistryTests : ProgramTest
     {
         [Fact]
         public void BaseRegistryKeepsWhatItWrites()
         {
-            string store = Path.Combine(Path.GetTempPath(), "registry-" + Guid.NewGuid().ToString("N"));
-            string before = Environment.GetEnvironmentVariable("WIN32STUB_REGISTRY");
-            Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", store);
-            try
-            {
-                BaseRegistry reg = new BaseRegistry(BaseGlobals.FullFramework);
-                uint hkcu = BaseRegistry.HKEY_CURRENT_USER;
-                reg.SetString(hkcu, @"Software\Test\Comm", "Port", "COM3");
-                reg.SetInt(hkcu, @"Software\Test\Homepage", "Zoom", 2);
+            BaseRegistry reg = new BaseRegistry(BaseGlobals.FullFramework);
+            uint hkcu = BaseRegistry.HKEY_CURRENT_USER;
+            reg.SetString(hkcu, @"Software\Test\Comm", "Port", "COM3");
+            reg.SetInt(hkcu, @"Software\Test\Homepage", "Zoom", 2);
 
-                Assert.Equal("COM3", reg.GetString(hkcu, @"Software\Test\Comm", "Port"));
-                Assert.Equal(2, reg.GetInt(hkcu, @"Software\Test\Homepage", "Zoom"));
-                Assert.Equal(-1, reg.GetInt(hkcu, @"Software\Test\Homepage", "Missing"));
+            Assert.Equal("COM3", reg.GetString(hkcu, @"Software\Test\Comm", "Port"));
+            Assert.Equal(2, reg.GetInt(hkcu, @"Software\Test\Homepage", "Zoom"));
+            Assert.Equal(-1, reg.GetInt(hkcu, @"Software\Test\Homepage", "Missing"));
 
-                Assert.Equal(0, reg.DeleteValue(hkcu, @"Software\Test\Comm", "Port"));
-                Assert.Equal("", reg.GetString(hkcu, @"Software\Test\Comm", "Port"));
+            Assert.Equal(0, reg.DeleteValue(hkcu, @"Software\Test\Comm", "Port"));
+            Assert.Equal("", reg.GetString(hkcu, @"Software\Test\Comm", "Port"));
 
-                uint key = reg.OpenKey(hkcu, @"Software\Test");
-                Assert.Equal(new object[] { "Comm", "Homepage" }, reg.GetSubKeyNames((int)key).ToArray());
-                reg.CloseKey(key);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", before);
-                File.Delete(store);
-            }
+            uint key = reg.OpenKey(hkcu, @"Software\Test");
+            Assert.Equal(new object[] { "Comm", "Homepage" }, reg.GetSubKeyNames((int)key).ToArray());
+            reg.CloseKey(key);
         }
     }
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using LorvoRa;
 using QUATEVOJobs;
@@ -19,16 +17,9 @@ namespace QUATEVOTests
 	/// Sensor Settings (S1) and Sensor Configuration (K1 to K4), opened as the homepage opens their
 	/// jobs, on the virtual sensor. Its .vsf file is the sensor's flash.
 	/// </summary>
-	public class SensorJobsTests : IDisposable
+	public class SensorJobsTests : ProgramTest
 	{
-		private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 		private readonly string _dir = Path.Combine(Path.GetTempPath(), "sensorjobs-" + Guid.NewGuid().ToString("N"));
-		private readonly string _registry = Environment.GetEnvironmentVariable("WIN32STUB_REGISTRY");
-		private readonly bool _backdoor = QUATEVODriver.BackdoorEnabled;
-		private readonly bool _metric = QUATEVODriver.MetricUnits;
-		private readonly string _edition = QUATEVODriver._sensorEdition;
-		private readonly string _firmware = QUATEVODriver._firmwareVersion;
-		private readonly string _id = QUATEVODriver.MultidropID;
 		private string _file;
 		private Form _parent = new Form();
 		private SensorConfigForm _menu;
@@ -36,21 +27,14 @@ namespace QUATEVOTests
 		public SensorJobsTests()
 		{
 			Directory.CreateDirectory(_dir);
-			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", Path.Combine(_dir, "registry"));
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			if (_menu != null)
 				_menu.Dispose();
-			QUATEVODriver.ClosePort();
-			QUATEVODriver.BackdoorEnabled = _backdoor;
-			QUATEVODriver.MetricUnits = _metric;
-			QUATEVODriver._sensorEdition = _edition;
-			QUATEVODriver._firmwareVersion = _firmware;
-			if (_id != null)
-				QUATEVODriver.MultidropID = _id;
-			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _registry);
+			_parent.Dispose();
+			base.Dispose();
 			if (Directory.Exists(_dir))
 				Directory.Delete(_dir, true);
 		}
@@ -80,38 +64,6 @@ namespace QUATEVOTests
 			return new SS200SensorConfig(_file);
 		}
 
-		private static object Get(object owner, string name)
-		{
-			return owner.GetType().GetField(name, Any).GetValue(owner);
-		}
-
-		private static object Call(object owner, string name, params object[] args)
-		{
-			return owner.GetType().GetMethod(name, Any).Invoke(owner, args);
-		}
-
-		/// <summary>
-		/// A left click in the middle of a rectangle given in the form's layout coordinates.
-		/// </summary>
-		private static void Click(Form form, int x, int y, int width, int height)
-		{
-			Rectangle r = BaseGlobals.MultiAdjust(new Rectangle(x, y, width, height), true, true, true);
-			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0);
-			Call(form, "OnMouseDown", e);
-			Call(form, "OnMouseUp", e);
-		}
-
-		private static bool Until(Func<bool> done)
-		{
-			for (DateTime end = DateTime.Now.AddSeconds(30); !done(); Thread.Sleep(20))
-			{
-				if (DateTime.Now > end)
-					return false;
-				Application.DoEvents();
-			}
-			return true;
-		}
-
 		private static int SensorMode()
 		{
 			S6_GetModeMsg mode = new S6_GetModeMsg();
@@ -119,50 +71,10 @@ namespace QUATEVOTests
 			return (int)mode.Mode;
 		}
 
-		/// <summary>
-		/// The technician, while it lives: answers each message box the jobs open (Yes, or No when
-		/// Yes is false) and keeps its text; hands each popup to Popup.
-		/// </summary>
-		private sealed class Operator : IDisposable
-		{
-			public bool Yes = true;
-			public Action<BaseDlgBox> Popup;
-			public readonly List<string> Messages = new List<string>();
-			private readonly HashSet<Form> _seen = new HashSet<Form>();
-			private readonly Timer _timer = new Timer();
-
-			public Operator()
-			{
-				_timer.Interval = 50;
-				_timer.Tick += Tick;
-				_timer.Start();
-			}
-
-			private void Tick(object sender, EventArgs e)
-			{
-				foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && _seen.Add(f)).ToArray())
-				{
-					if (form is MessageDlg)
-					{
-						Messages.Add(string.Join(" ", ((MessageDlg)form).Message));
-						object box = Get(form, "_control");
-						Call(box, "YesNoBtnClick", Get(box, Yes ? "_yesBtn" : "_noBtn"), EventArgs.Empty);
-					}
-					else if (form is PopupForm && Popup != null)
-						Popup(((PopupForm)form)._control);
-				}
-			}
-
-			public void Dispose()
-			{
-				_timer.Dispose();
-			}
-		}
-
 		private SettingsForm StartSettings(SettingsJob job)
 		{
 			Assert.Equal(1, job.StartJob(Point.Empty));
-			return (SettingsForm)Get(job, "_settingsForm");
+			return (SettingsForm)User.Get(job, "_settingsForm");
 		}
 
 		[Fact]
@@ -178,18 +90,17 @@ namespace QUATEVOTests
 			SettingsForm form = StartSettings(new SettingsJob(ref _parent));
 
 			Assert.Equal(new[] { "General", "Communication", "Advanced", "Tracking" },
-				((TabControl)Get(form, "_settingsTabCtrl")).TabPages.Cast<TabPage>().Select(t => t.Text));
-			Assert.Equal("S1-0001", ((TextBox)Get(form, "_serNumBox")).Text);
-			Assert.Equal("RS-232", Get(form, "_curPort"));
-			Assert.Equal(40, ((IncDecBox)Get(form, "_passingBox")).FieldValues[0]);
-			Assert.Equal(30, ((IncDecBox)Get(form, "_virtualLengthBox")).FieldValues[0]);
+				((TabControl)User.Get(form, "_settingsTabCtrl")).TabPages.Cast<TabPage>().Select(t => t.Text));
+			Assert.Equal("S1-0001", ((TextBox)User.Get(form, "_serNumBox")).Text);
+			Assert.Equal("RS-232", User.Get(form, "_curPort"));
+			Assert.Equal(40, ((IncDecBox)User.Get(form, "_passingBox")).FieldValues[0]);
+			Assert.Equal(30, ((IncDecBox)User.Get(form, "_virtualLengthBox")).FieldValues[0]);
 
-			((TextBox)Get(form, "_descriptionBox")).Text = "North approach";
-			((IncDecBox)Get(form, "_rs485DelayBox")).InputString = "0010";
-			((IncDecBox)Get(form, "_passingBox")).InputString = "45";
-			((IncDecBox)Get(form, "_WWDITimerBox")).InputString = "120";
-			using (Operator op = new Operator())
-				Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.OK);
+			((TextBox)User.Get(form, "_descriptionBox")).Text = "North approach";
+			((IncDecBox)User.Get(form, "_rs485DelayBox")).InputString = "0010";
+			((IncDecBox)User.Get(form, "_passingBox")).InputString = "45";
+			((IncDecBox)User.Get(form, "_WWDITimerBox")).InputString = "120";
+			User.Answering(true, () => User.Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.OK));
 
 			Assert.True(form.IsDisposed || !form.Visible);
 			SS200SensorConfig flash = Flash();
@@ -206,25 +117,25 @@ namespace QUATEVOTests
 			Connect(c => { });
 			SettingsJob job = new SettingsJob(ref _parent);
 			SettingsForm form = StartSettings(job);
-			TextBox location = (TextBox)Get(form, "_locationBox");
-			using (Operator op = new Operator())
+			TextBox location = (TextBox)User.Get(form, "_locationBox");
+			Assert.Equal(new[] { "Close without saving changes?" }, User.Answering(false, delegate
 			{
 				location.Text = "Main St";
-				Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.Undo);
+				User.Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.Undo);
 				Assert.Equal("", location.Text);
 				Assert.False(form.ChangesMade);
 
 				location.Text = "Main St";
-				op.Yes = false;
-				Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.Cancel);
-				Assert.Equal(new[] { "Close without saving changes?" }, op.Messages);
-				Assert.True(form.Visible);
+				User.Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.Cancel);
+			}));
+			Assert.True(form.Visible);
 
-				Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.Undo);
-				Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.Cancel);
-				Assert.Single(op.Messages);
-				Assert.False(form.Visible);
-			}
+			Assert.Empty(User.Answering(false, delegate
+			{
+				User.Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.Undo);
+				User.Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.Cancel);
+			}));
+			Assert.False(form.Visible);
 			Assert.Equal("", Flash()._location);
 		}
 
@@ -235,11 +146,8 @@ namespace QUATEVOTests
 			WxCommPort.WxCommSettingsStruct settings = new WxCommPort.WxCommSettingsStruct(CommType.Serial);
 			settings._portName = "COM99";
 			Assert.Equal(0, QUATEVODriver.OpenPort(settings));
-			using (Operator op = new Operator())
-			{
-				Assert.Equal(0, new SettingsJob(ref _parent).StartJob(Point.Empty));
-				Assert.Equal(new[] { "Failed to retrieve current sensor settings!" }, op.Messages);
-			}
+			Assert.Equal(new[] { "Failed to retrieve current sensor settings!" },
+				User.Answering(true, () => Assert.Equal(0, new SettingsJob(ref _parent).StartJob(Point.Empty))));
 		}
 
 		/// <summary>
@@ -249,9 +157,9 @@ namespace QUATEVOTests
 		private T OpenConfig<T>(SensorConfigJob job, string button, string screen)
 		{
 			Assert.Equal(1, job.StartJob(Point.Empty));
-			_menu = (SensorConfigForm)Get(job, "_sensorConfigForm");
-			Call(_menu, button, null, EventArgs.Empty);
-			return (T)Get(_menu, screen);
+			_menu = (SensorConfigForm)User.Get(job, "_sensorConfigForm");
+			User.Call(_menu, button, null, EventArgs.Empty);
+			return (T)User.Get(_menu, screen);
 		}
 
 		[Fact]
@@ -262,22 +170,18 @@ namespace QUATEVOTests
 			SensorPositionForm form = OpenConfig<SensorPositionForm>(job, "PositionBtnClick", "_positionForm");
 
 			for (int i = 0; i < 4; i++)
-				Click(form, 197, 78, 17, 17);		// stop bar up: 5 ft nearer each
-			Click(form, 184, 160, 17, 17);			// sensor left: 1 ft
-			Click(form, 188, 23, 36, 24);			// traffic the other way
-			using (Operator op = new Operator())
-			{
-				Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.OK);
-				Assert.Equal(new[] { "New sensor location may affect channel configuration." }, op.Messages);
-				SN0_GetADAlgorithmParametersMsg sn0 = new SN0_GetADAlgorithmParametersMsg();
-				Assert.True(sn0.Communicate());
-				Assert.Equal(new[] { 80, 9, 2 }, new[] { sn0.StopbarRange, sn0.SensorOffset, sn0.TrafficDirection });
-				Assert.Equal(100, Flash()._distanceToStopbar);
+				User.Tap(form, new Rectangle(197, 78, 17, 17));	// stop bar up: 5 ft nearer each
+			User.Tap(form, new Rectangle(184, 160, 17, 17));	// sensor left: 1 ft
+			User.Tap(form, new Rectangle(188, 23, 36, 24));	// traffic the other way
+			Assert.Equal(new[] { "New sensor location may affect channel configuration." },
+				User.Answering(true, () => User.Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.OK)));
+			SN0_GetADAlgorithmParametersMsg sn0 = new SN0_GetADAlgorithmParametersMsg();
+			Assert.True(sn0.Communicate());
+			Assert.Equal(new[] { 80, 9, 2 }, new[] { sn0.StopbarRange, sn0.SensorOffset, sn0.TrafficDirection });
+			Assert.Equal(100, Flash()._distanceToStopbar);
 
-				job.QuitJob();
-				Assert.Contains(op.Messages, m => m.StartsWith("The changes you have made"));
-			}
-			((Timer)Get(form, "_trafficTimer")).Dispose();	// its Dispose leaves it running
+			Assert.Contains(User.Answering(true, job.QuitJob), m => m.StartsWith("The changes you have made"));
+			((Timer)User.Get(form, "_trafficTimer")).Dispose();	// its Dispose leaves it running
 			SS200SensorConfig flash = Flash();
 			Assert.Equal(new[] { 80, 9, 2 }, new[] { flash._distanceToStopbar, flash._sensorOffset, flash._trafficDirection });
 		}
@@ -287,8 +191,8 @@ namespace QUATEVOTests
 		{
 			Connect(c => c._sensorHeight = 50);
 			SensorPositionForm form = OpenConfig<SensorPositionForm>(new SensorConfigJob(ref _parent), "PositionBtnClick", "_positionForm");
-			((Timer)Get(form, "_trafficTimer")).Dispose();
-			Assert.Equal(17, ((IncDecBox)Get(form, "_heightBox")).FieldValues[0]);
+			((Timer)User.Get(form, "_trafficTimer")).Dispose();
+			Assert.Equal(17, ((IncDecBox)User.Get(form, "_heightBox")).FieldValues[0]);
 			Assert.False(form.ChangesMade);
 		}
 
@@ -299,17 +203,17 @@ namespace QUATEVOTests
 			AutoRadarCfgForm form = OpenConfig<AutoRadarCfgForm>(new SensorConfigJob(ref _parent), "AutoCfgBtnClick", "_autoCfgForm");
 			// Settled as a person sees it: shown, read back by the form's data thread and by us (a
 			// resume pressed before that read is taken back by it).
-			Func<int, bool> mode = m => (int)Get(form, "_userMode") == m && (int)Get(form, "_newUserMode") == m && SensorMode() == m;
-			Assert.True(Until(() => mode((int)S6_GetModeMsg.SensorMode.Idle)));
-			Click(form, 136, 271, 23, 23);		// play
-			Assert.True(Until(() => mode((int)S6_GetModeMsg.SensorMode.Calibrating_Phase1)));
-			Click(form, 167, 271, 23, 23);		// pause
-			Assert.True(Until(() => mode((int)S6_GetModeMsg.SensorMode.Pause)));
-			Click(form, 136, 271, 23, 23);		// play again: resume
-			Assert.True(Until(() => mode((int)S6_GetModeMsg.SensorMode.Calibrating_Phase1)));
+			Func<int, bool> mode = m => (int)User.Get(form, "_userMode") == m && (int)User.Get(form, "_newUserMode") == m && SensorMode() == m;
+			Assert.True(User.Until(() => mode((int)S6_GetModeMsg.SensorMode.Idle)));
+			User.Tap(form, new Rectangle(136, 271, 23, 23));	// play
+			Assert.True(User.Until(() => mode((int)S6_GetModeMsg.SensorMode.Calibrating_Phase1)));
+			User.Tap(form, new Rectangle(167, 271, 23, 23));	// pause
+			Assert.True(User.Until(() => mode((int)S6_GetModeMsg.SensorMode.Pause)));
+			User.Tap(form, new Rectangle(136, 271, 23, 23));	// play again: resume
+			Assert.True(User.Until(() => mode((int)S6_GetModeMsg.SensorMode.Calibrating_Phase1)));
 			Assert.False(form.ChangesMade);
-			Click(form, 198, 271, 23, 23);		// stop
-			Assert.True(Until(() => mode((int)S6_GetModeMsg.SensorMode.Idle)));
+			User.Tap(form, new Rectangle(198, 271, 23, 23));	// stop
+			Assert.True(User.Until(() => mode((int)S6_GetModeMsg.SensorMode.Idle)));
 			Assert.True(form.ChangesMade);
 		}
 
@@ -318,23 +222,32 @@ namespace QUATEVOTests
 		{
 			Connect(c => c._rfChannel = 24);
 			AutoRadarCfgForm form = OpenConfig<AutoRadarCfgForm>(new SensorConfigJob(ref _parent), "AutoCfgBtnClick", "_autoCfgForm");
-			using (Operator op = new Operator())
+			List<string> said = new List<string>();
+			User.Answering(true, delegate
 			{
-				Click(form, 136, 271, 23, 23);
-				Assert.True(Until(() => op.Messages.Count > 0));
-				Assert.Equal(new[] { "Unable to restart auto configuration." }, op.Messages);
-			}
+				User.Tap(form, new Rectangle(136, 271, 23, 23));
+				Assert.True(User.Until(() => said.Count > 0));
+			}, null, said);
+			Assert.Equal(new[] { "Unable to restart auto configuration." }, said);
 			Assert.Equal((int)S6_GetModeMsg.SensorMode.Idle, SensorMode());
+		}
+
+		/// <summary>
+		/// Runs the action, handing each popup it shows to <paramref name="user"/> (and answering Yes).
+		/// </summary>
+		private static void Popups(Action<BaseDlgBox> user, Action action)
+		{
+			User.Answering(true, action, f => { if (f is PopupForm) user(((PopupForm)f)._control); });
 		}
 
 		private static void Thresholds(BaseDlgBox popup, string mode, string value)
 		{
-			Call(popup, "SelectBtnClick", null, EventArgs.Empty);
-			((CALDAVIOBaseRadioButton)Get(popup, "_plusminusRdo")).Checked = mode == "_plusminus";
-			((CALDAVIOBaseRadioButton)Get(popup, "_valueRdo")).Checked = mode == "_value";
-			((IncDecBox)Get(popup, mode + "Box")).InputString = value;
-			Call(popup, "EnterBtnClick", null, EventArgs.Empty);
-			Call(popup, "OkBtnClick", null, EventArgs.Empty);
+			User.Call(popup, "SelectBtnClick", null, EventArgs.Empty);
+			((CALDAVIOBaseRadioButton)User.Get(popup, "_plusminusRdo")).Checked = mode == "_plusminus";
+			((CALDAVIOBaseRadioButton)User.Get(popup, "_valueRdo")).Checked = mode == "_value";
+			((IncDecBox)User.Get(popup, mode + "Box")).InputString = value;
+			User.Call(popup, "EnterBtnClick", null, EventArgs.Empty);
+			User.Call(popup, "OkBtnClick", null, EventArgs.Empty);
 		}
 
 		[Fact]
@@ -342,21 +255,20 @@ namespace QUATEVOTests
 		{
 			Connect(c => { });
 			ManualRadarCfgForm form = OpenConfig<ManualRadarCfgForm>(new SensorConfigJob(ref _parent), "ManualCfgBtnClick", "_manualCfgForm");
-			using (Operator op = new Operator())
+			Popups(delegate (BaseDlgBox popup)
 			{
-				op.Popup = delegate (BaseDlgBox popup)
+				if (popup is PGAPopup)
 				{
-					if (popup is PGAPopup)
-					{
-						((IncDecBox)Get(popup, "_pgaBox")).InputString = "5";
-						Call(popup, "OkBtnClick", null, EventArgs.Empty);
-					}
-					else
-						Thresholds(popup, "_value", "00150");
-				};
-				Call(form, "PGABtnClick", null, EventArgs.Empty);
-				Call(form, "SensitivityBtnClick", null, EventArgs.Empty);
-			}
+					((IncDecBox)User.Get(popup, "_pgaBox")).InputString = "5";
+					User.Call(popup, "OkBtnClick", null, EventArgs.Empty);
+				}
+				else
+					Thresholds(popup, "_value", "00150");
+			}, delegate
+			{
+				User.Call(form, "PGABtnClick", null, EventArgs.Empty);
+				User.Call(form, "SensitivityBtnClick", null, EventArgs.Empty);
+			});
 			Assert.True(form.ChangesMade);
 			S01_GetConfigSettingsMsg s01 = new S01_GetConfigSettingsMsg();
 			SN1_GetADMotionThresholdsMsg sn1 = new SN1_GetADMotionThresholdsMsg();
@@ -371,11 +283,7 @@ namespace QUATEVOTests
 		{
 			Connect(c => { });
 			ManualRadarCfgForm form = OpenConfig<ManualRadarCfgForm>(new SensorConfigJob(ref _parent), "ManualCfgBtnClick", "_manualCfgForm");
-			using (Operator op = new Operator())
-			{
-				op.Popup = p => Thresholds(p, "_plusminus", "-65535");
-				Call(form, "SensitivityBtnClick", null, EventArgs.Empty);
-			}
+			Popups(p => Thresholds(p, "_plusminus", "-65535"), () => User.Call(form, "SensitivityBtnClick", null, EventArgs.Empty));
 			SN1_GetADMotionThresholdsMsg sn1 = new SN1_GetADMotionThresholdsMsg();
 			Assert.True(sn1.Communicate());
 			Assert.All(sn1.Thresholds1to60, t => Assert.Equal(0, t));
@@ -387,18 +295,13 @@ namespace QUATEVOTests
 			Connect(c => { });
 			SensorConfigJob job = new SensorConfigJob(ref _parent);
 			Assert.Equal(1, job.StartJob(Point.Empty));
-			_menu = (SensorConfigForm)Get(job, "_sensorConfigForm");
+			_menu = (SensorConfigForm)User.Get(job, "_sensorConfigForm");
 			new SD_SetModeMsg { Mode = SD_SetModeMsg.SensorMode.Pause }.Communicate();
-			using (Operator op = new Operator())
-			{
-				Click(_menu, 200, 267, 28, 28);
-				Assert.Equal(8, Flash()._currentMode);
+			User.Answering(true, () => User.Tap(_menu, new Rectangle(200, 267, 28, 28)));
+			Assert.Equal(8, Flash()._currentMode);
 
-				op.Yes = false;
-				Directory.Delete(_dir, true);
-				Click(_menu, 200, 267, 28, 28);
-				Assert.Equal("Failed to save changes to flash memory!", op.Messages.Last());
-			}
+			Directory.Delete(_dir, true);
+			Assert.Equal("Failed to save changes to flash memory!", User.Answering(false, () => User.Tap(_menu, new Rectangle(200, 267, 28, 28))).Last());
 		}
 	}
 }

@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using LorvoRa;
@@ -22,26 +21,17 @@ namespace QUATEVOTests
 	/// <summary>
 	/// The Tools job: each tool opened from the Tools screen as its job opens it.
 	/// </summary>
-	public class ToolsJobsTests : IDisposable
+	public class ToolsJobsTests : ProgramTest
 	{
-		private readonly string _store = Path.Combine(Path.GetTempPath(), "tools-" + Guid.NewGuid().ToString("N"));
-		private readonly string _before = Environment.GetEnvironmentVariable("WIN32STUB_REGISTRY");
-		private readonly List<string> _files = new List<string>();
+		private Form _parent = new Form();
 		private ToolsJob _job;
 
-		public ToolsJobsTests()
-		{
-			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _store);
-		}
-
-		public void Dispose()
+		public override void Dispose()
 		{
 			if (_job != null)
 				_job.QuitJob();
-			QUATEVODriver.ClosePort();
-			Environment.SetEnvironmentVariable("WIN32STUB_REGISTRY", _before);
-			foreach (string file in _files.Concat(new[] { _store }))
-				File.Delete(file);
+			_parent.Dispose();
+			base.Dispose();
 		}
 
 		/// <summary>
@@ -49,31 +39,12 @@ namespace QUATEVOTests
 		/// </summary>
 		private T Tool<T>(int selection, string field)
 		{
-			Form parent = new Form();
-			_job = new ToolsJob(ref parent);
+			_job = new ToolsJob(ref _parent);
 			_job.StartJob(Point.Empty);
 			object tools = User.Get(_job, "_toolsForm");
-			typeof(ToolsForm).GetField("_selection", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tools, selection);
+			User.Set(tools, "_selection", selection);
 			User.Call(tools, "RunFeature");
 			return (T)User.Get(tools, field);
-		}
-
-		/// <summary>
-		/// Runs <paramref name="action"/>, answering every message box it shows (Yes or No), and
-		/// returns their texts.
-		/// </summary>
-		private static List<string> Answering(bool yes, Action action)
-		{
-			List<string> seen = new List<string>();
-			User.Operating(form => { if (form is MessageDlg) seen.Add(User.Answer((MessageDlg)form, yes)); }, action);
-			return seen;
-		}
-
-		private string TempFile(string extension)
-		{
-			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
-			_files.Add(file);
-			return file;
 		}
 
 		/// <summary>
@@ -104,7 +75,7 @@ namespace QUATEVOTests
 		/// </summary>
 		private static List<string> BackupOrRestore(BackupRestoreForm form, string button, bool[] categories)
 		{
-			return Answering(false, delegate
+			return User.Answering(false, delegate
 			{
 				User.Call(form, button, null, null);
 				BackupRestorePopup popup = form.Controls.OfType<BackupRestorePopup>().Single();
@@ -139,7 +110,7 @@ namespace QUATEVOTests
 			VirtualSensor();
 			BackupRestoreForm form = Tool<BackupRestoreForm>(0, "_backupRestoreForm");
 			Assert.Equal(new[] { "Select a file to save the configuration to." },
-				Answering(false, () => User.Call(form, "BackupBtnClick", null, null)));
+				User.Answering(false, () => User.Call(form, "BackupBtnClick", null, null)));
 
 			SS200SensorConfig config = new SS200SensorConfig();
 			config._location = "Elm St";
@@ -159,7 +130,7 @@ namespace QUATEVOTests
 			VirtualSensor();
 			QUATEVODriver._channelCfg[0] = new Channel();
 			BackupRestoreForm form = Tool<BackupRestoreForm>(0, "_backupRestoreForm");
-			Assert.Contains("Restored defaults successfully!", Answering(true, () => User.Call(form, "FactoryBtnClick", null, null)));
+			Assert.Contains("Restored defaults successfully!", User.Answering(true, () => User.Call(form, "FactoryBtnClick", null, null)));
 			Assert.Equal("", SensorLocation());
 			Assert.All(QUATEVODriver._channelCfg, Assert.Null);
 		}
@@ -167,33 +138,25 @@ namespace QUATEVOTests
 		[Fact]
 		public void AlignmentStartsFromTheMountingTableAndAimsAtTheTarget()
 		{
-			SensorSetupInfo before = QUATEVODriver._sensorSetupInfo;
 			QUATEVODriver._sensorSetupInfo = new SensorSetupInfo();
 			QUATEVODriver._sensorSetupInfo._distanceAboveRoad = 20;
 			QUATEVODriver._sensorSetupInfo._distanceToLaneCenter = 10;
-			try
-			{
-				CustomAlignment form = Tool<CustomAlignment>(2, "_alignmentForm");
-				IncDecResBox roll = (IncDecResBox)User.Get(form, "_idrbRoll");
-				IncDecResBox x = (IncDecResBox)User.Get(form, "_idrbPan");
-				IncDecResBox y = (IncDecResBox)User.Get(form, "_idrbTilt");
-				Assert.Equal(new[] { 31.0, -10, 50 }, new[] { roll, x, y }.Select(b => b.FieldFloatValues[0]));
+			CustomAlignment form = Tool<CustomAlignment>(2, "_alignmentForm");
+			IncDecResBox roll = (IncDecResBox)User.Get(form, "_idrbRoll");
+			IncDecResBox x = (IncDecResBox)User.Get(form, "_idrbPan");
+			IncDecResBox y = (IncDecResBox)User.Get(form, "_idrbTilt");
+			Assert.Equal(new[] { 31.0, -10, 50 }, new[] { roll, x, y }.Select(b => b.FieldFloatValues[0]));
 
-				x.InputString = "-020";
-				form.DrawFootprint(Graphics.FromImage(new Bitmap(240, 320)));
-				Assert.Equal("Pan:\n-21.8°", form._lblCenterlineXValue.Text);
-				Assert.Equal("Tilt:\n-20.4°", form._lblCenterlineYValue.Text);
+			x.InputString = "-020";
+			form.DrawFootprint(Graphics.FromImage(new Bitmap(240, 320)));
+			Assert.Equal("Pan:\n-21.8°", form._lblCenterlineXValue.Text);
+			Assert.Equal("Tilt:\n-20.4°", form._lblCenterlineYValue.Text);
 
-				// A target beyond the box's reach is held at 2000 ft, where no angle is given.
-				y.InputString = "2500";
-				form.DrawFootprint(Graphics.FromImage(new Bitmap(240, 320)));
-				Assert.Equal(2000, y.FieldFloatValues[0]);
-				Assert.Equal("Inf", form._lblCenterlineXValue.Text);
-			}
-			finally
-			{
-				QUATEVODriver._sensorSetupInfo = before;
-			}
+			// A target beyond the box's reach is held at 2000 ft, where no angle is given.
+			y.InputString = "2500";
+			form.DrawFootprint(Graphics.FromImage(new Bitmap(240, 320)));
+			Assert.Equal(2000, y.FieldFloatValues[0]);
+			Assert.Equal("Inf", form._lblCenterlineXValue.Text);
 		}
 
 		[Fact]
@@ -240,7 +203,7 @@ namespace QUATEVOTests
 		{
 			new BaseRegistry(true).SetString(BaseRegistry.HKEY_CURRENT_USER, "Software\\OBDELIN\\SS200\\Serial", "Port", "COM97");
 			TerminalForm form = Tool<TerminalForm>(1, "_terminalForm");
-			Assert.Equal(new[] { "COM97 not available!" }, Answering(false, () => User.Call(form, "OpenCloseBtnClick", null, null)));
+			Assert.Equal(new[] { "COM97 not available!" }, User.Answering(false, () => User.Call(form, "OpenCloseBtnClick", null, null)));
 		}
 
 		private const string RACK = "Software\\OBDELIN\\SSMAdvance\\Tools\\RackCard";
@@ -290,7 +253,7 @@ namespace QUATEVOTests
 		{
 			new BaseRegistry(true).SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "Port", "ttyS0");
 			RackCardForm form = Tool<RackCardForm>(3, "_rackCardForm");
-			Assert.Equal(new[] { "Invalid COM port!" }, Answering(false, () => User.Call(form, "OpenCloseBtnClick", null, null)));
+			Assert.Equal(new[] { "Invalid COM port!" }, User.Answering(false, () => User.Call(form, "OpenCloseBtnClick", null, null)));
 			Assert.False(SSXDriver.IsOpen);
 		}
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -16,11 +17,21 @@ namespace QUATEVOTests
 	{
 		private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 
-		public static object Get(object owner, string field)
+		private static FieldInfo Field(object owner, string field)
 		{
 			for (Type type = owner.GetType(); ; type = type.BaseType)
 				if (type.GetField(field, Any) != null)
-					return type.GetField(field, Any).GetValue(owner);
+					return type.GetField(field, Any);
+		}
+
+		public static object Get(object owner, string field)
+		{
+			return Field(owner, field).GetValue(owner);
+		}
+
+		public static void Set(object owner, string field, object value)
+		{
+			Field(owner, field).SetValue(owner, value);
 		}
 
 		public static object Call(object owner, string method, params object[] args)
@@ -38,6 +49,15 @@ namespace QUATEVOTests
 			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
 			typeof(Control).GetMethod("OnMouseDown", Any).Invoke(control, new object[] { e });
 			typeof(Control).GetMethod("OnMouseUp", Any).Invoke(control, new object[] { e });
+		}
+
+		/// <summary>
+		/// A tap in the middle of a rectangle given in the screen's layout (before zoom).
+		/// </summary>
+		public static void Tap(Control control, Rectangle layout)
+		{
+			Rectangle r = BaseGlobals.MultiAdjust(layout);
+			Tap(control, r.X + r.Width / 2, r.Y + r.Height / 2);
 		}
 
 		/// <summary>
@@ -96,6 +116,24 @@ namespace QUATEVOTests
 			else
 				dlg.Close();
 			return text;
+		}
+
+		/// <summary>
+		/// Runs the action, answering each message box it shows, Yes (OK) or No, and handing each
+		/// other window to <paramref name="others"/>; gives the boxes' texts, in <paramref name="said"/>
+		/// when given (so that the action can wait for them).
+		/// </summary>
+		public static List<string> Answering(bool yes, Action action, Action<Form> others = null, List<string> said = null)
+		{
+			said = said ?? new List<string>();
+			Operating(delegate (Form f)
+			{
+				if (f is MessageDlg)
+					said.Add(Answer((MessageDlg)f, yes));
+				else if (others != null)
+					others(f);
+			}, action);
+			return said;
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BrabeRex;
@@ -15,7 +14,7 @@ namespace QUATEVOTests
 	/// <summary>
 	/// Verify Channels-Alerts-Zones: the tracker log of the left sidebar (Z2b).
 	/// </summary>
-	public class VerifyTests
+	public class VerifyTests : ProgramTest
 	{
 		[Fact]
 		public void TrackerLogIsAcceptedBySimulatorOptionsAndReplaysTheTracker()
@@ -33,28 +32,19 @@ namespace QUATEVOTests
 			left.LogTrackerData(new Tracker[] { tracker });
 			left.LoggingOn = false;
 			string[] written = Directory.GetFiles(dir, "TrackerLog*").Except(before).ToArray();
+			_files.AddRange(written);
 			string log = written.Single(f => f.EndsWith(".txt"));
-			string vsf = Path.Combine(dir, "VerifyTests.vsf");
+			string vsf = TempFile(".vsf");
 			File.WriteAllText(vsf, "Simulator.TrackerLogFile=" + log + "\n");
-			try
-			{
-				Form parent = new Form();
-				SimulatorOptionsForm options = new SimulatorOptionsForm(ref parent, Point.Empty, false, false, false, vsf);
-				MethodInfo valid = typeof(SimulatorOptionsForm).GetMethod("ValidTrackerLogFile", BindingFlags.NonPublic | BindingFlags.Instance);
-				// A rejected file stops in a message box, hence the time limit.
-				Task<object> check = Task.Run(() => valid.Invoke(options, null));
-				Assert.True(check.Wait(10000) && (bool)check.Result);
+			Form parent = new Form();
+			SimulatorOptionsForm options = new SimulatorOptionsForm(ref parent, Point.Empty, false, false, false, vsf);
+			// A rejected file stops in a message box, hence the time limit.
+			Task<object> check = Task.Run(() => User.Call(options, "ValidTrackerLogFile"));
+			Assert.True(check.Wait(10000) && (bool)check.Result);
 
-				FileTracker replayed = new FileTracker(File.ReadAllLines(log).Last(), SensorSetupInfo.BeamDirection.up, 40, false);
-				Assert.Equal(7, replayed.ID);
-				Assert.Equal(200f, replayed.Distance);
-			}
-			finally
-			{
-				foreach (string f in written)
-					File.Delete(f);
-				File.Delete(vsf);
-			}
+			FileTracker replayed = new FileTracker(File.ReadAllLines(log).Last(), SensorSetupInfo.BeamDirection.up, 40, false);
+			Assert.Equal(7, replayed.ID);
+			Assert.Equal(200f, replayed.Distance);
 		}
 	}
 }
