@@ -14,7 +14,6 @@ namespace QUATEVOProtocol
 			auto_config_resume		= 9,
 			// The names the auto-configuration and channel screens use.
 			Calibrating_Phase1		= auto_configuring,
-			Calibrating_Phase2		= auto_config_thresholds,
 			Idle					= auto_config_complete,
 			OFF_LINE_CONFIG			= auto_config_complete,
 			Pause					= auto_config_paused,
