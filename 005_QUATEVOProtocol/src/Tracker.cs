@@ -29,7 +29,7 @@ namespace QUATEVOProtocol
 		/// priority (ap), per zone 0-3 by filter, violations, wrong way, and the tracker points.
 		///</summary>
 		none = off,
-		a, ap,
+		a = latch + 1, ap,
 		azone0, azone1, azone2, azone3,
 		apZone0, apZone1, apZone2, apZone3,
 		allZone0, allZone1, allZone2, allZone3,
