@@ -1,10 +1,24 @@
+using System.Drawing;
+
 namespace LorvoRa
 {
 	/// <summary>
-	/// The interface BaseContent declares. The homepage reads its content through BaseContent
-	/// itself, so the interface names no members.
+	/// What the homepage reads from its content: colours, title, the job rows, and starting and quitting a job.
 	/// </summary>
 	public interface ContentInterface
 	{
+		Image BackgroundImage { get; }
+		string Title { get; set; }
+		Color BackColor { get; }
+		Color TextColor { get; set; }
+		Color LinkColor { get; set; }
+		Color DividerColor { get; set; }
+		string[] JobStrings { get; }
+		Icon[] JobIcons { get; }
+		Icon[] JobIconsDisabled { get; }
+		BaseJob[] Jobs { get; }
+		int StartJob(int job, Point pos);
+		void QuitJob(int job);
+		void UpdateContent();
 	}
 }
