@@ -169,6 +169,18 @@ namespace QUATEVOTests
 		}
 
 		[Fact]
+		public void VerifyAsksBeforeItStopsTheAutoConfigurationAndOnNoLeavesItRunning()
+		{
+			ChannelsAlertsZonesForm hub = Hub(c => c._currentMode = (int)S6_GetModeMsg.SensorMode.auto_config_paused);
+			List<string> said = User.Answering(false, () => User.Call(hub, "VerifyBtnClick", null, EventArgs.Empty));
+			Assert.EndsWith("Stop auto-configuration?", said.Single());
+			Assert.Null(User.Get(hub, "_verifyChannelsForm"));
+			S6_GetModeMsg s6 = new S6_GetModeMsg();
+			Assert.True(s6.Communicate());
+			Assert.Equal(S6_GetModeMsg.SensorMode.auto_config_paused, s6.Mode);
+		}
+
+		[Fact]
 		public void OutputCommunicationSendsThePortDurationAndFrequency()
 		{
 			ChannelsAlertsZonesForm hub = Hub(null);

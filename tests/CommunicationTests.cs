@@ -31,6 +31,7 @@ namespace QUATEVOTests
 				if (_screen.CommState != CommStatus.Disconnected)
 					_screen.ConnectBtnClick(null, EventArgs.Empty);
 				((Timer)User.Get(_screen, "_statusTimer")).Dispose();
+				((Form)User.Get(_screen, "_advancedSettingsForm"))?.Dispose();
 				_screen.Dispose();
 			}
 			// The stand-ins' sensors stop (their ports stay open, with no one calling).
@@ -117,6 +118,19 @@ namespace QUATEVOTests
 			return said;
 		}
 
+		/// <summary>
+		/// Connect, as its button, where it fails: the screen ends disconnected; gives the last
+		/// status its connection popup showed.
+		/// </summary>
+		private static object FailingConnect(CommunicationForm form, string popup)
+		{
+			form.ConnectBtnClick(null, EventArgs.Empty);
+			object shown = User.Get(form, popup);
+			Settle(form);
+			Assert.Equal(CommStatus.Disconnected, form.CommState);
+			return User.Get(shown, "_statusStr");
+		}
+
 		[Fact]
 		public void VirtualSensorFileConnectsGivesItsSerialNumberShowsTheConnectionAndDisconnects()
 		{
@@ -136,6 +150,14 @@ namespace QUATEVOTests
 			form.ConnectBtnClick(null, EventArgs.Empty);
 			Assert.Equal(CommStatus.Disconnected, form.CommState);
 			Assert.False(QUATEVODriver.IsOpen);
+		}
+
+		[Fact]
+		public void ConnectionInfoWhileDisconnectedSaysSoAndOpensNothing()
+		{
+			CommunicationForm form = OnTheInternet();
+			Assert.Equal(new[] { "You are disconnected" }, User.Answering(true, () => User.Tap(form, new Rectangle(210, 272, 20, 22))));
+			Assert.Null(User.Get(form, "_commStatusDlg"));
 		}
 
 		[Fact]
@@ -239,6 +261,16 @@ namespace QUATEVOTests
 		}
 
 		[Fact]
+		public void MultidropByAnIdNoSensorHasFailsToConnect()
+		{
+			Sensor("MD-0010", "0042");
+			new BaseRegistry(BaseGlobals.FullFramework).SetString(BaseRegistry.HKEY_CURRENT_USER, COMM, "DeviceID", "0041");
+			CommunicationForm form = OnTheInternet("UseID");
+			Assert.Equal("Connection failed!", FailingConnect(form, "_internetPopup"));
+			Assert.False(QUATEVODriver.IsOpen);
+		}
+
+		[Fact]
 		public void MultidropAutoDetectListsTheSensorsAndConnectsToThePickedOneButNotToNone()
 		{
 			Sensor("MD-0007", "0043");
@@ -273,31 +305,50 @@ namespace QUATEVOTests
 		}
 
 		[Fact]
+		public void ModemOnAPortThatIsNotThereSaysSo()
+		{
+			CommunicationForm form = OpenScreen("Modem", COMM + "\\Modem", "PhoneNumber", "5551234");
+			((Control)User.Get(form, "_phonePortCombo")).Text = "COM98";
+			Assert.Equal("Port: COM98 not available", FailingConnect(form, "_modemPopup"));
+		}
+
+		/// <summary>
+		/// The Internet line's advanced settings, from its button, with 2500 ms typed as the added delay.
+		/// </summary>
+		private SerialSettingsForm AdvancedWithADelayTyped()
+		{
+			User.Call(OnTheInternet(), "AdvancedBtnClick", null, EventArgs.Empty);
+			SerialSettingsForm advanced = (SerialSettingsForm)User.Get(_screen, "_advancedSettingsForm");
+			((IncDecBox)User.Get(advanced, "_delayTextBoxNetwork")).InputString = "2500";
+			return advanced;
+		}
+
+		[Fact]
 		public void AdvancedSettingsOkAreKeptAndUsedForTheirOwnLineOnly()
 		{
-			CommunicationForm form = OnTheInternet();
-			User.Call(form, "AdvancedBtnClick", null, EventArgs.Empty);
-			SerialSettingsForm advanced = (SerialSettingsForm)User.Get(form, "_advancedSettingsForm");
-			try
-			{
-				((IncDecBox)User.Get(advanced, "_delayTextBoxNetwork")).InputString = "2500";
-				User.Call(advanced, "ButtonsClick", OKUndoCancel.OKUndoCancelResult.OK);
-				Assert.False(advanced.Visible);
-				Assert.Equal("2500", new BaseRegistry(BaseGlobals.FullFramework).GetString(BaseRegistry.HKEY_CURRENT_USER, COMM + "\\Network", "AddedDelay"));
-				Assert.True(form.GetCommFormSettings());
-				Assert.Equal(2500, ((WxCommPort.WxCommSettingsStruct)User.Get(form, "_settings"))._rxUserTimeout);
+			SerialSettingsForm advanced = AdvancedWithADelayTyped();
+			CommunicationForm form = _screen;
+			User.Call(advanced, "ButtonsClick", OKUndoCancel.OKUndoCancelResult.OK);
+			Assert.False(advanced.Visible);
+			Assert.Equal("2500", new BaseRegistry(BaseGlobals.FullFramework).GetString(BaseRegistry.HKEY_CURRENT_USER, COMM + "\\Network", "AddedDelay"));
+			Assert.True(form.GetCommFormSettings());
+			Assert.Equal(2500, ((WxCommPort.WxCommSettingsStruct)User.Get(form, "_settings"))._rxUserTimeout);
 
-				// The serial line keeps its own settings.
-				new BaseRegistry(BaseGlobals.FullFramework).SetString(BaseRegistry.HKEY_CURRENT_USER, COMM + "\\Serial", "Parity", "Even");
-				User.Call(form, "ChangeConnectionType", "Serial");
-				Assert.True(form.GetCommFormSettings());
-				Assert.Equal(SerialComm.Parity.Even, ((WxCommPort.WxCommSettingsStruct)User.Get(form, "_settings"))._portParity);
-			}
-			finally
-			{
-				advanced.Dispose();
-				User.Set(form, "_advancedSettingsForm", null);
-			}
+			// The serial line keeps its own settings.
+			new BaseRegistry(BaseGlobals.FullFramework).SetString(BaseRegistry.HKEY_CURRENT_USER, COMM + "\\Serial", "Parity", "Even");
+			User.Call(form, "ChangeConnectionType", "Serial");
+			Assert.True(form.GetCommFormSettings());
+			Assert.Equal(SerialComm.Parity.Even, ((WxCommPort.WxCommSettingsStruct)User.Get(form, "_settings"))._portParity);
+		}
+
+		[Fact]
+		public void AdvancedSettingsChangedAndClosedAskFirstAndStayOnNo()
+		{
+			SerialSettingsForm advanced = AdvancedWithADelayTyped();
+			Assert.Equal(new[] { "Close without saving changes?" }, User.Answering(false, advanced.Close));
+			Assert.True(advanced.Visible);
+			Assert.Equal(2500, advanced.AddedDelay);
+			Assert.Equal("", new BaseRegistry(BaseGlobals.FullFramework).GetString(BaseRegistry.HKEY_CURRENT_USER, COMM + "\\Network", "AddedDelay"));
 		}
 
 		/// <summary>

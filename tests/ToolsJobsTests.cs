@@ -136,6 +136,15 @@ namespace QUATEVOTests
 		}
 
 		[Fact]
+		public void FactoryDefaultsAnsweredNoLeaveTheSensorAsItWas()
+		{
+			VirtualSensor();
+			BackupRestoreForm form = Tool<BackupRestoreForm>(0, "_backupRestoreForm");
+			Assert.Equal(new[] { "Restore sensor to factory defaults?" }, User.Answering(false, () => User.Call(form, "FactoryBtnClick", null, null)));
+			Assert.Equal("Main St", SensorLocation());
+		}
+
+		[Fact]
 		public void AlignmentStartsFromTheMountingTableAndAimsAtTheTarget()
 		{
 			QUATEVODriver._sensorSetupInfo = new SensorSetupInfo();
