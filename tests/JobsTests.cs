@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using System.Windows.Forms;
 using LorvoRa;
 using QUATEVOJobs;
@@ -81,6 +83,43 @@ namespace QUATEVOTests
 			User.Call(popup, "QCountBoxChanged", 1, 1, 1.0);
 			Assert.Equal(1, zone.MinQualifiedCount);
 			Assert.Equal(1, zone.MaxQualifiedCount);
+		}
+
+		[Fact]
+		public void SpinnerArrowStepsTheDigitTheUserSelected()
+		{
+			// A zone's count is 01 - 25; the arrow must step the digit clicked, not the first field.
+			Zone zone = new Zone();
+			QCountFilterPopup popup = new QCountFilterPopup(zone, 0);
+			PopupForm form = new PopupForm(popup);
+			form.Show();
+			try
+			{
+				IncDecBox box = (IncDecBox)User.Get(popup, "_qCountBox");
+				Control input = (Control)User.Get(box, "_numInput"), spinner = (Control)User.Get(box, "_spinner");
+				// The max's last digit, then the down arrow, pressed as the mouse does.
+				Press(input, input.Width - 4, input.Height / 2);
+				Press(spinner, spinner.Width / 2, spinner.Height * 3 / 4);
+				Assert.Equal(1, zone.MinQualifiedCount);
+				Assert.Equal(24, zone.MaxQualifiedCount);
+			}
+			finally
+			{
+				form.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// A left-button press and release reaching the control as window messages.
+		/// </summary>
+		private static void Press(Control control, int x, int y)
+		{
+			foreach (int msg in new[] { 0x0201, 0x0202 })
+			{
+				Message m = Message.Create(control.Handle, msg, (IntPtr)(msg == 0x0201 ? 1 : 0), (IntPtr)((y << 16) | x));
+				typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { m });
+				Application.DoEvents();
+			}
 		}
 	}
 }

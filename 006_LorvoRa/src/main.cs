@@ -833,6 +833,7 @@ public class SpinCtrl : Control
 	{
 		_upPressed = false;
 		_downPressed = false;
+		SetStyle(ControlStyles.Selectable, false);
 		base.Visible = true;
 		base.MouseDown += SpinMouseDown;
 		base.MouseUp += SpinMouseUp;
