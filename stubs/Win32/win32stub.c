@@ -2,11 +2,13 @@
  * libwin32stub.so: a stand-in, on Mono on Linux, for the Win32 calls the project makes through
  * P/Invoke: the registry of Advapi32.dll (RegCreateKeyEx, RegOpenKeyEx, RegCloseKey,
  * RegQueryValueEx, RegSetValueEx, RegDeleteKey, RegDeleteValue, RegEnumKeyEx) and
- * the performance counter of kernel32.dll (QueryPerformanceCounter, QueryPerformanceFrequency).
+ * the performance counter of kernel32.dll (QueryPerformanceCounter, QueryPerformanceFrequency),
+ * and, to open the communication error log, kernel32's GetWindowsDirectory (the folder of this
+ * library, where Win32.targets puts the Notepad.exe stand-in) and msvcrt's _spawnl.
  * The .dll.config files beside the assemblies map those library names here (Win32.targets).
  *
  * Each function has the signature of its DllImport (LorvoRa BaseRegistry and Time.Ticker,
- * QUATEVOJobs WxRegistry): strings arrive as UTF-8 char*
+ * QUATEVOJobs WxRegistry, BrabeRex CommStatusDlg): strings arrive as UTF-8 char*
  * (lengths count bytes, as the ANSI calls do), a key handle is 32 bits, the predefined roots are
  * 0x80000000..0x80000006 and an opened key is a small number from 1 up.
  *
@@ -15,13 +17,18 @@
  * then one line "name=type:hexdata" per value of that key; names escape %, =, [ and control
  * characters as %XX.
  */
+#define _GNU_SOURCE
 #include <ctype.h>
+#include <dlfcn.h>
+#include <libgen.h>
 #include <pthread.h>
+#include <spawn.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <sys/wait.h>
 #include <time.h>
 #include <unistd.h>
 
@@ -462,4 +469,51 @@ int QueryPerformanceCounter(int64_t *lpPerformanceCount)
 		return 0;
 	*lpPerformanceCount = (int64_t)ts.tv_sec * 10000000 + ts.tv_nsec / 100;
 	return 1;
+}
+
+/* ---- kernel32 and msvcrt: the Windows folder and starting a program ---- */
+
+/* The folder of this library, where the Notepad.exe stand-in lies. Returns its length, or the size
+ * the buffer needs (with the terminating NUL) when uSize is too small; 0 on failure. */
+int GetWindowsDirectory(char *lpBuffer, int uSize)
+{
+	Dl_info info;
+	char path[4096];
+	if (!dladdr((void *)GetWindowsDirectory, &info) || !info.dli_fname)
+		return 0;
+	snprintf(path, sizeof path, "%s", info.dli_fname);
+	char *dir = dirname(path);
+	int len = (int)strlen(dir);
+	if (!lpBuffer || uSize <= len)
+		return len + 1;
+	memcpy(lpBuffer, dir, (size_t)len + 1);
+	return len;
+}
+
+/* Waits for a started program, so that none is left a zombie once it ends. */
+static void *reap(void *pid)
+{
+	waitpid((pid_t)(intptr_t)pid, NULL, 0);
+	return NULL;
+}
+
+/* _spawnl(mode, cmdname, arg0, arg1, NULL), as BrabeRex calls it: starts cmdname, a '\' read as
+ * '/', with the arguments up to the first NULL, and does not wait (_P_NOWAIT). Returns the process
+ * id, or -1 when the program cannot be started. */
+int _spawnl(int mode, const char *cmdname, const char *arg0, const char *arg1, const char *arg2)
+{
+	char *argv[] = { (char *)arg0, (char *)arg1, (char *)arg2, NULL };
+	char *cmd = strdup(cmdname ? cmdname : "");
+	pid_t pid;
+	for (char *c = cmd; *c; c++)
+		if (*c == '\\')
+			*c = '/';
+	pthread_t reaper;
+	int ret = posix_spawn(&pid, cmd, NULL, NULL, argv, environ);
+	free(cmd);
+	if (ret != 0)
+		return -1;
+	if (pthread_create(&reaper, NULL, reap, (void *)(intptr_t)pid) == 0)
+		pthread_detach(reaper);
+	return (int)pid;
 }
