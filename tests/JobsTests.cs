@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Windows.Forms;
 using LorvoRa;
 using QUATEVOJobs;
@@ -117,7 +116,7 @@ namespace QUATEVOTests
 			foreach (int msg in new[] { 0x0201, 0x0202 })
 			{
 				Message m = Message.Create(control.Handle, msg, (IntPtr)(msg == 0x0201 ? 1 : 0), (IntPtr)((y << 16) | x));
-				typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { m });
+				User.Call(control, "WndProc", m);
 				Application.DoEvents();
 			}
 		}
