@@ -197,6 +197,18 @@ namespace QUATEVOTests
 		}
 
 		[Fact]
+		public void InstallationHeightInFeetStepsDownOneFoot()
+		{
+			Connect(c => c._sensorHeight = 21);
+			SensorPositionForm form = OpenConfig<SensorPositionForm>(new SensorConfigJob(ref _parent), "PositionBtnClick", "_positionForm");
+			((Timer)User.Get(form, "_trafficTimer")).Dispose();
+			IncDecBox box = (IncDecBox)User.Get(form, "_heightBox");
+			User.Call(box, "SpinnerDownSpinPressed");	// the down arrow, as the box steps it
+			User.Call(box, "SpinnerDownSpinReleased");
+			Assert.Equal(20, box.FieldValues[0]);
+		}
+
+		[Fact]
 		public void AutomaticConfigurationPlaysPausesResumesAndStopsTheSensor()
 		{
 			Connect(c => { });

@@ -363,6 +363,8 @@ namespace QUATEVOJobs
 				_heightBox.FieldMaxValues[0] = 12.2;
 				_heightBox.FieldMinValues[0] = 5.2;
 				_heightBox.Location = BaseGlobals.MultiAdjust(new Point(182, 220), true, true, true);
+				_heightBox.Incremented += new IncDecBox.IncDecBoxEvent(HeightIncremented);
+				_heightBox.Decremented += new IncDecBox.IncDecBoxEvent(HeightDecremented);
 			}else{
 				_heightBox.InputString = "00";
 				_heightBox.Location = BaseGlobals.MultiAdjust(new Point(187, 220), true, true, true);
@@ -370,8 +372,6 @@ namespace QUATEVOJobs
 			_heightBox.WrapFields[0] = true;
 			_heightBox.DisplaySIP = true;
 			_heightBox.IncDecBoxChanged +=new IncDecBox.IncDecBoxEvent(HeightChanged);
-			_heightBox.Incremented += new IncDecBox.IncDecBoxEvent(HeightIncremented);
-			_heightBox.Decremented += new IncDecBox.IncDecBoxEvent(HeightDecremented);
 			_buttons = new OKUndoCancel(new Point(24, 275), this);
 
 			_buttons.OKUndoCancelClick +=new OKUndoCancel.OKUndoCancelEvent(OKUndoCancelClick);
