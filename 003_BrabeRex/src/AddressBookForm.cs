@@ -1000,7 +1000,6 @@ namespace BrabeRex
 				if (bookAlreadyExists)
 				{
 					addressBook = (Hashtable)_addressBookInfo[replaceIndex];
-					addressBook.Clear();
 				}
 				else
 				{
@@ -1013,9 +1012,10 @@ namespace BrabeRex
 				StreamReader sr;
 				try
 				{
-					// The book is already cleared or added before the file is opened, so a failed
-					// open leaves it empty.
+					// A new book is already added before the file is opened, so a failed open
+					// leaves it empty. A replaced book is cleared only once the file is open.
 					sr = new StreamReader(fileDlg.FileName);
+					if (bookAlreadyExists) addressBook.Clear();
 				}
 				catch
 				{
@@ -1038,8 +1038,11 @@ namespace BrabeRex
 				}
 				sr.Close();
 				// Selecting the imported book fills the view through
-				// BookComboSelectedIndexChanged.
-				_bookCombo.SelectedIndex = replaceIndex;
+				// BookComboSelectedIndexChanged, which is called directly if already selected.
+				if (_bookCombo.SelectedIndex == replaceIndex)
+					BookComboSelectedIndexChanged(_bookCombo, EventArgs.Empty);
+				else
+					_bookCombo.SelectedIndex = replaceIndex;
 			}
 		}
 
