@@ -160,7 +160,7 @@ namespace BrabeRex
         case CommStatus.Connecting: 
           _homepageString = QUATEVOStrings.STR("Communication...connecting");
           if (RefreshJob != null)
-            RefreshJob("disconnecting");
+            RefreshJob("connecting");
           break;
 
         case CommStatus.Connected: 
