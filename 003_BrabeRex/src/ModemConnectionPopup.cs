@@ -587,10 +587,7 @@ namespace BrabeRex
 						// manual dial
 						if (_settings._dialMethod == Dial.Manual)
 						{
-                            MessageDlg dlg = new MessageDlg(QUATEVOStrings.STR("Please dial now, then click OK"), 4, true, Parent.Bounds);
-							dlg.ShowDialog();
-
-							Refresh();
+							_parentPopup.Invoke(new EventHandler(ManualDialHandler));
                         }
                         
 						// wait until we've connected
@@ -705,6 +702,17 @@ namespace BrabeRex
 
 			objArr[0] = QUATEVOStrings.STR("Failed");
 			_parentPopup.Invoke(((ModemConnectionPopup)_parentPopup)._connectionEventDelegate, objArr);
+		}
+
+		/// <summary>
+		/// Runs on the UI thread. Shows the manual dial prompt and repaints the popup.
+		/// </summary>
+		private void ManualDialHandler(object sender, EventArgs e)
+		{
+			MessageDlg dlg = new MessageDlg(QUATEVOStrings.STR("Please dial now, then click OK"), 4, true, Parent.Bounds);
+			dlg.ShowDialog();
+
+			Refresh();
 		}
 
 		/// <summary>
