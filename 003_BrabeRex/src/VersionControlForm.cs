@@ -277,7 +277,22 @@ namespace BrabeRex
 
 		protected override void Dispose(bool disposing)
 		{
+			if(disposing)
+			{
+				StopTimer(_autoUpgradeTimer);
+				StopTimer(_timer);
+				StopTimer(_resetTimer);
+			}
 			base.Dispose(disposing);
+		}
+
+		private static void StopTimer(System.Windows.Forms.Timer timer)
+		{
+			if(timer != null)
+			{
+				timer.Enabled = false;
+				timer.Dispose();
+			}
 		}
 		#endregion
 		#region Properties
@@ -578,12 +593,12 @@ namespace BrabeRex
 										_sensorConfig._channels[i].Alert2.Zones[zoneCnt].SpeedEnabled = true;
 										_sensorConfig._channels[i].Alert2.Zones[zoneCnt].MinSpeed = _groups[i]._minSpeed;
 										_sensorConfig._channels[i].Alert2.Zones[zoneCnt].MaxSpeed = _groups[i]._maxSpeed;
-										if(maxeta[i] < 25.6)
+										if(maxeta[i] < 256)
 										{
 											_sensorConfig._channels[i].Alert2.Zones[zoneCnt].ETAEnabled = true;
 										}
-										_sensorConfig._channels[i].Alert2.Zones[zoneCnt].MinETA = _groups[i]._minETA;
-										_sensorConfig._channels[i].Alert2.Zones[zoneCnt].MaxETA = _groups[i]._maxETA;
+										_sensorConfig._channels[i].Alert2.Zones[zoneCnt].MinETA = _groups[i]._minETA/10F;
+										_sensorConfig._channels[i].Alert2.Zones[zoneCnt].MaxETA = _groups[i]._maxETA/10F;
 									}
 									zoneCnt++;
 									enabledCount++;
@@ -941,8 +956,9 @@ namespace BrabeRex
 		private void CancelBtnClick(object sender, EventArgs e)
 		{
 			this.Close();
-			QUATEVOProtocol.QUATEVODriver.CancelUpload = true;
-			_timer.Enabled = false;
+			// The FormClosing confirmation sets CancelUpload on Yes; on No the upload goes on.
+			if(QUATEVOProtocol.QUATEVODriver.CancelUpload)
+				_timer.Enabled = false;
 		}
 
 
