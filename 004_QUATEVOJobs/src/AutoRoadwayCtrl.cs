@@ -105,6 +105,8 @@ namespace QUATEVOJobs
 
 			e.Graphics.DrawImage(img, 0, 0);
 			g.Dispose();
+			img.Dispose();
+			font.Dispose();
 		}
 	}
 }
