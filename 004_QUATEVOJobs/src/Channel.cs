@@ -286,9 +286,8 @@ namespace QUATEVOJobs
 			get {return _selectedAlert;}
 			set
 			{
-				// Values outside the range for the type are ignored silently; priority is not
-				// listed, so its selection cannot change from 0.
-				if (((_type == ChannelType.normal) || (_type == ChannelType.simple) || (_type == ChannelType.count)) && (value >= 0) && (value < 4))
+				// Values outside the range for the type are ignored silently.
+				if (((_type == ChannelType.normal) || (_type == ChannelType.simple) || (_type == ChannelType.priority) || (_type == ChannelType.count)) && (value >= 0) && (value < 4))
 					_selectedAlert = value;
 				else if ((_type == ChannelType.latched) && (value >= 0) && (value < 2))
 					_selectedAlert = value;
