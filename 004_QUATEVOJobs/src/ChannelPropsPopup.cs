@@ -166,6 +166,7 @@ namespace QUATEVOJobs
 						xpos += 5;
 					}
 					BaseGlobals.DrawString(g, QUATEVOStrings.STR("A4"), font, Color.Black, xpos, 110 + addition, false);
+					xpos += 15;
 				}
 
 				if (xpos == 101)
