@@ -976,9 +976,8 @@ namespace QUATEVOJobs
                 if(_changesMade)
                 {
                     // The local configuration is replaced only after the sensor accepted at least
-                    // one write. It uses the combo's current index, not the one captured when
-                    // saving started.
-                    _channelCfg[_importCombo.SelectedIndex] = _importedChannel;
+                    // one write. It uses the index captured when saving started.
+                    _channelCfg[_importCboSelectedIndex] = _importedChannel;
                     // The list is reloaded so a new channel name appears, keeping both current
                     // selections.
                     LoadComboItems(_createCombo.SelectedIndex,_importCombo.SelectedIndex);
