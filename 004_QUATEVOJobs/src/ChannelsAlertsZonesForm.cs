@@ -193,9 +193,9 @@ namespace QUATEVOJobs
 		private void VerifyBtnClick(object sender, EventArgs e)
 		{
 			bool flag = false;
-			// Loops until the sensor reports OFF_LINE_CONFIG mode. A failed query re-asks Retry?
-			// and loops again whatever the answer, so the only way out is to decline stopping
-			// auto-configuration.
+			// Loops until the sensor reports OFF_LINE_CONFIG mode. A failed query asks Retry?
+			// and loops again only on Yes; any other answer, or declining to stop
+			// auto-configuration, returns.
 			while (!flag)
 			{
 				S6_GetModeMsg s6_GetModeMsg = new S6_GetModeMsg();
@@ -248,6 +248,10 @@ namespace QUATEVOJobs
 						Icon = IconCE
 					};
 					messageDlg3.ShowDialog();
+					if (messageDlg3.DialogResult != DialogResult.Yes)
+					{
+						return;
+					}
 				}
 			}
 			// Changes in the closing forms are recorded before they are disposed, or they would
