@@ -344,6 +344,7 @@ namespace QUATEVOJobs
 			
 			thirdGraphics.Dispose();
 			secondGraphics.Dispose();
+			thirdBmp.Dispose();
 		}
 		
 		/// <summary>
@@ -647,6 +648,8 @@ namespace QUATEVOJobs
 				}
 			}
 			#endregion
+			p.Dispose();
+			drawFont.Dispose();
 		}
 
 		/// <summary>
@@ -763,6 +766,7 @@ namespace QUATEVOJobs
 				yStop_plot = activeGridY - yStop_plot;
 				BaseGlobals.DrawLine(g, color, xStart_plot, yStart_plot, xStop_plot, yStop_plot, false);
 			}
+			p.Dispose();
 		}
 
 		public void DrawPlotRectangle(Graphics g, double xStart, double yStart, double xStop, double yStop, Color color)
@@ -821,6 +825,7 @@ namespace QUATEVOJobs
 
 				BaseGlobals.FillRectangle(g, color, xFill, yFill, width, height, false);
 			}
+			p.Dispose();
 		}
         #endregion
         #region Events
