@@ -189,9 +189,9 @@ namespace QUATEVOJobs
 
 						// read the response
 						_msgResult = _msg.Communicate();
-						// Data[_numPacketIndex] holds the packet count. The check uses >= instead
-						// of >, so a length equal to the index passes and the read below throws.
-						if(_multiPart && _msgResult && _msg.ResponsePacket.Payload.Data != null && _msg.ResponsePacket.Payload.Data.Length >= _numPacketIndex)
+						// Data[_numPacketIndex] holds the packet count, so the data length must
+						// be greater than the index.
+						if(_multiPart && _msgResult && _msg.ResponsePacket.Payload.Data != null && _msg.ResponsePacket.Payload.Data.Length > _numPacketIndex)
 						{
 							_dataList.Add(_msg.ResponsePacket);
 
@@ -209,9 +209,13 @@ namespace QUATEVOJobs
 
 							_msg.Mode = SSXMsg.MsgMode.normal;
 						}
-						else
+						else if(_multiPart)
 						{
 							_msgResult = false;
+						}
+						else if(_msgResult)
+						{
+							_dataList.Add(_msg.ResponsePacket);
 						}
 
 						// release lock
