@@ -186,11 +186,12 @@ namespace QUATEVOJobs
 					int j = 0;
 					if(value.Length > _header.Length +1)
 					{
-						for(i = _header.Length+1; i < value.Length && i < _header.Length+_payload.HeaderLength; i++)
+						byte[] tempBuf = new byte[value.Length-(_header.Length+2)];
+						for(i = _header.Length+1; i < value.Length-1; i++)
 						{
-							if(_header != null && i < _header.Length)
-								_payload.Header[j++] = value[i];
+							tempBuf[j++] = value[i];
 						}
+						_payload.BufferWrite(tempBuf);
 					}
 
 					// setup data here, just a start
