@@ -34,9 +34,12 @@ namespace QUATEVOJobs
 					for(int i = 0; i < _headerLen; i++)
 						_header[i] = buffer[i];
 
-					// Only the size of _data is set here; its bytes stay zero.
+					// The bytes after the header are copied into _data.
 					if(buffer.Length > _headerLen)
+					{
 						_data = new byte[buffer.Length - _headerLen];
+						Array.Copy(buffer, _headerLen, _data, 0, _data.Length);
+					}
 				}
 				else
 				{
