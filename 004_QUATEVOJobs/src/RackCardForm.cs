@@ -875,6 +875,7 @@ namespace QUATEVOJobs
 				SearchBtnClick(null, null);//clicking does the same as closing
 				while (!_searchThreadKilled) 
 				{
+					System.Windows.Forms.Application.DoEvents();
 					Thread.Sleep(300);
 				}
 			}
@@ -1351,8 +1352,8 @@ namespace QUATEVOJobs
 			// This flag is set before the final callback so OnClosing, which spins on it, can
 			// continue even when the completion callback is skipped.
 			_searchThreadKilled = true;
-            // While closing, the UI thread is blocked waiting on _searchThreadKilled, so an Invoke
-            // here would never return.
+            // While closing, the form is being torn down after _searchThreadKilled is seen, so the
+            // completion callback is skipped.
             if (!_closing) 
 			{
 				Invoke(_searchDelegate, new object[]{true});
