@@ -584,6 +584,7 @@ namespace QUATEVOJobs
                     // delay is not added on retries.
                     _wxComm.RxTimeout = 11*3;
                     b = _wxComm.Receive(out buffer, 11);
+                    n = _wxComm.NumBytesRecvd;
                 }
 
                 // A failed realignment voids the header, so parsing below is skipped.
