@@ -459,8 +459,8 @@ namespace QUATEVOJobs
 				length = buffer.Length-bufferOffset;
 			for(int i=bufferOffset;i < (bufferOffset+length); i++)
 			{
-				if((i+stringOffset) < val.Length)
-					buffer[i] = (byte) val[(int)(i+stringOffset)];
+				if((i-bufferOffset+stringOffset) < val.Length)
+					buffer[i] = (byte) val[(int)(i-bufferOffset+stringOffset)];
 				else
 					buffer[i] = 0;
 			}
