@@ -190,6 +190,8 @@ namespace QUATEVOJobs
 			}
 			if(_manualCfgForm!=null)
 			{
+				if(_manualCfgForm.ChangesMade)
+					_changesMade = true;
 				_manualCfgForm.Dispose();
 				_manualCfgForm = null;
 			}
@@ -221,11 +223,15 @@ namespace QUATEVOJobs
 		{
 			if(_autoCfgForm!=null)
 			{
+				if(_autoCfgForm.ChangesMade)
+					_changesMade = true;
 				_autoCfgForm.Dispose();
 				_autoCfgForm = null;
 			}
 			if(_manualCfgForm!=null)
 			{
+				if(_manualCfgForm.ChangesMade)
+					_changesMade = true;
 				_manualCfgForm.Dispose();
 				_manualCfgForm = null;
 			}
@@ -256,6 +262,8 @@ namespace QUATEVOJobs
 		{
 			if(_autoCfgForm!=null)
 			{
+				if(_autoCfgForm.ChangesMade)
+					_changesMade = true;
 				_autoCfgForm.Dispose();
 				_autoCfgForm = null;
 			}
@@ -293,6 +301,8 @@ namespace QUATEVOJobs
 		{
 			if(_autoCfgForm!=null)
 			{
+				if(_autoCfgForm.ChangesMade)
+					_changesMade = true;
 				_autoCfgForm.Dispose();
 				_autoCfgForm = null;
 			}
@@ -303,6 +313,8 @@ namespace QUATEVOJobs
 			}
 			if(_manualCfgForm!=null)
 			{
+				if(_manualCfgForm.ChangesMade)
+					_changesMade = true;
 				_manualCfgForm.Dispose();
 				_manualCfgForm = null;
 			}
