@@ -181,7 +181,6 @@ namespace QUATEVOTests
 			Assert.Equal(100, Flash()._distanceToStopbar);
 
 			Assert.Contains(User.Answering(true, job.QuitJob), m => m.StartsWith("The changes you have made"));
-			((Timer)User.Get(form, "_trafficTimer")).Dispose();	// its Dispose leaves it running
 			SS200SensorConfig flash = Flash();
 			Assert.Equal(new[] { 80, 9, 2 }, new[] { flash._distanceToStopbar, flash._sensorOffset, flash._trafficDirection });
 		}

@@ -421,6 +421,19 @@ namespace QUATEVOJobs
 
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing)
+			{
+				if (_timer != null)
+				{
+					_timer.Enabled = false;
+					_timer.Dispose();
+				}
+				if (_trafficTimer != null)
+				{
+					_trafficTimer.Enabled = false;
+					_trafficTimer.Dispose();
+				}
+			}
 			base.Dispose(disposing);
 		}
 
