@@ -831,10 +831,10 @@ namespace QUATEVOJobs
                     {
                         int nearRange = this._workingChannels[this._selectedChannel].Alerts[this._selectedAlert].Zones[a].NearRange;
                         int farRange = this._workingChannels[this._selectedChannel].Alerts[this._selectedAlert].Zones[a].FarRange;
-                        Rectangle tempRec = new Rectangle(0, farRange, 1, farRange - nearRange);
+                        Rectangle tempRec = new Rectangle(0, nearRange, 1, farRange - nearRange);
                         // The zone ranges are laid out as one-pixel-wide rectangles on the Y axis
                         // so IntersectsWith can test whether the range intervals overlap.
-                        Rectangle pasteRec = new Rectangle(0, this._copiedZone.FarRange, 1, this._copiedZone.FarRange - this._copiedZone.NearRange);
+                        Rectangle pasteRec = new Rectangle(0, this._copiedZone.NearRange, 1, this._copiedZone.FarRange - this._copiedZone.NearRange);
                         if (tempRec.IntersectsWith(pasteRec))
                         {
                             // If there is an overlap, the paste still goes ahead, but the copied
