@@ -493,9 +493,9 @@ namespace QUATEVOJobs
                         newi += incrVal;
                     }
                 }
-                // In metric, the sensor offset is added before binning and subtracted again when
-                // the value is stored, so DiscoveryRange is stored relative to the sensor.
-                j = FeetToBins(newi + _sensorDistance);        // calc new discovery range in-bin
+                // In metric, the sensor offset is subtracted when the value is stored, so
+                // DiscoveryRange is stored relative to the sensor.
+                j = FeetToBins(newi);        // calc new discovery range in-bin
                 fval = BinsToMeters(j);       // convert it back to (rounded) meters
                 _discoveryBox.InputString = fval.ToString("0.0");
 
@@ -596,6 +596,7 @@ namespace QUATEVOJobs
                     // into the bin where it starts.
                     maxj = FeetToBins(newi - incrVal);      // calc new far range in-bin (rounding DOWN)
                     minj = MetersToBins((float)_rangeBox.FieldFloatValues[0]);   // get start point
+                    j = minj;
 
                     if (maxj < minj)
                     {
