@@ -514,7 +514,7 @@ namespace QUATEVOJobs
                         // The pointer position is converted back to a discovery range in units of
                         // 5, with a floor of 100. This mirrors the / 5 * _pixels used when drawing
                         // the line.
-                        int num = (int)(((this._sensorY - (trueYCoordinate) ) / this._pixels) + BaseGlobals.ReferencePt.Y)* 5;
+                        int num = (int)((this._sensorY - (trueYCoordinate - BaseGlobals.ReferencePt.Y)) / this._pixels)* 5;
                         if (num < 100) num = 100;
                         this.CurrentZone.DiscoveryRange = num;
                         this.UpdateSimpleZoneRange();
