@@ -153,7 +153,6 @@ namespace QUATEVOJobs
 		private void DataThread()
 		{
 			_killThreadMutex.WaitOne();
-			_killDataThread = false;
 			_dataThreadKilled = false;
 			_killThreadMutex.ReleaseMutex();
 			
@@ -332,8 +331,8 @@ namespace QUATEVOJobs
 			_dataTimer.Enabled = true;
 		}
 		/// <summary>
-		/// Sends _txData and echoes _input.Text with a "-&gt;" marker. Every character must be at
-		/// most 255, otherwise Convert.ToByte throws.
+		/// Sends _txData and echoes _input.Text with a "-&gt;" marker. Each character is sent as
+		/// its low byte.
 		/// </summary>
 		private void SendData()
 		{
@@ -343,7 +342,7 @@ namespace QUATEVOJobs
 				byte[] bytes = new byte[len];
 				for (int i=0; i<len; ++i)
 				{
-					bytes[i] = Convert.ToByte(_txData[i]);
+					bytes[i] = unchecked((byte)_txData[i]);
 				}
 
 				_port.Send(bytes, len);
@@ -745,6 +744,8 @@ namespace QUATEVOJobs
 			popup.Icon = this.Icon;
 			popup.Text = STR("Serial Settings");
 			popup.ShowDialog();
+			// The popup has no OK button: closing it keeps what was picked, as Open does.
+			HideSettingsPopup();
         }
 		private void HideSettingsPopup()
 		{
