@@ -205,11 +205,19 @@ namespace QUATEVOJobs
 				// out. The same rule gates clicks in OnMouseDown and OnMouseUp.
 				GroupColors[0] = SSMColors._DisabledGroupBox;
 				GroupColors[2] = SSMColors._DisabledGroupBox;
+				if (GroupColors[1] == SSMColors._DisabledGroupBox)
+					GroupColors[1] = DefaultColor;
+				if (GroupColors[3] == SSMColors._DisabledGroupBox)
+					GroupColors[3] = DefaultColor;
 			}
 			else
 			{
 				GroupColors[1] = SSMColors._DisabledGroupBox;
 				GroupColors[3] = SSMColors._DisabledGroupBox;
+				if (GroupColors[0] == SSMColors._DisabledGroupBox)
+					GroupColors[0] = DefaultColor;
+				if (GroupColors[2] == SSMColors._DisabledGroupBox)
+					GroupColors[2] = DefaultColor;
 			}
 
 			// get graphics
