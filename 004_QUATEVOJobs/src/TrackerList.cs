@@ -120,7 +120,7 @@ namespace QUATEVOJobs
                 {
                     string[] data = new string[this._sortedTrackers.Length];
                     int index = 0;
-                    for (int n = 0; n < this._sortedTrackers.Length; n++)
+                    for (int n = 0; this._sortedTrackers != null && n < this._sortedTrackers.Length; n++)
                     {
                         // When the type is multi, no slots are filled, and the returned array
                         // contains only nulls.
@@ -390,6 +390,7 @@ namespace QUATEVOJobs
                 if (this._trackers[n] != null && this._trackers[n].ID == tracker.ID)
                 {
                     this._trackers[n] = tracker;
+                    sort = true;
                     break;
                 }
             }
