@@ -309,7 +309,7 @@ namespace QUATEVOJobs
 
 			// The background, the text and the marker are all drawn at the same row offset 17 +
 			// _curWindow * 16, so they stay aligned.
-			if ((_curWindow >= 0) && (_curWindow <= _menuStrings.Length))
+			if ((_curWindow >= 0) && (_curWindow < _menuStrings.Length))
 			{
 				// fill in the current menu window background
 				BaseGlobals.FillRectangle(g, btmFillColor, 6, 17 + _curWindow * 16, 120, 14, false);
