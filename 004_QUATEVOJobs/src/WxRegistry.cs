@@ -155,9 +155,9 @@ public class WxRegistry
 			{
 				if (FullFramework())
 				{
-					// Desktop strings are read one byte per char, and the last byte, the string
-					// terminator, is left out. Windows CE values are decoded as UTF-16 in full.
-					for (int i = 0; i < bytes.Length - 1; i++)
+					// Desktop strings are read one byte per char, stopping at a string terminator
+					// if one is stored. Windows CE values are decoded as UTF-16 in full.
+					for (int i = 0; i < bytes.Length && bytes[i] != 0; i++)
 						str += ((char)bytes[i]).ToString();
 				}
 				else
