@@ -1274,8 +1274,8 @@ namespace QUATEVOProtocol
 
 			// The ETA is (distance + stopbar distance) / speed * 0.682, rounded to one decimal
 			// place. For example, (400+40)/30*0.682 = 10.00, which gives 10.0. A speed of zero
-			// yields Infinity or NaN, and then the cast to int gives an undefined value.
-			float tempETA		= (int) ((((tracker.Distance + _sensorConfig._distanceToStopbar) / tracker.Speed) * 0.682f +0.5) * 10) / 10f;
+			// gives no ETA, -1, like the tracker's own ETA.
+			float tempETA		= tracker.Speed == 0 ? -1f : (int) ((((tracker.Distance + _sensorConfig._distanceToStopbar) / tracker.Speed) * 0.682f) * 10 + 0.5) / 10f;
 			if (zone.ETAEnabled) {
 				// The bounds are exclusive. A tracker whose value exactly equals MinETA or MaxETA
 				// does not comply.
