@@ -218,10 +218,11 @@ namespace QUATEVOProtocol
 					{
 						payload[CONFIG_BYTE] -= BINARY_FLAG;
 					}
-					// Only bits 0x02 and 0x08 are cleared. The count bit 0x10 stays set once set,
-					// and a value outside 1 to 4 leaves the type cleared.
+					// Bits 0x02, 0x08 and 0x10 are cleared, and a value outside 1 to 4 leaves
+					// the type cleared.
 					payload[CONFIG_BYTE] &= unchecked((byte)(~CHANNEL_TYPE_BIT));
 					payload[CONFIG_BYTE] &= unchecked((byte)(~NORMAL_CHANNEL_TYPE_BIT));
+					payload[CONFIG_BYTE] &= unchecked((byte)(~COUNT_CHANNEL_TYPE_BIT));
 					if ( value == 1 )
 					{
 						payload[CONFIG_BYTE] += CHANNEL_TYPE_BIT;
@@ -284,10 +285,10 @@ namespace QUATEVOProtocol
 				// into separate bytes.
 				if (payload.Length == REQUEST_LENGTH && value >= DELAY_MIN && value <= DELAY_MAX )
 				{
-					payload[DELAY_IP_BYTE] = (byte)((int)value);
-					// Tenths are truncated, not rounded. For example, 2.35 is stored as 2 and 3,
-					// and float error can make 0.3 come out as 0.2.
-					payload[DELAY_FP_BYTE] = (byte)(((value - (int)value) * 10.0f));
+					int tenths = (int)(value * 10.0f + 0.5f);
+					payload[DELAY_IP_BYTE] = (byte)(tenths / 10);
+					// Rounded to the nearest tenth. For example, 2.34 is stored as 2 and 3.
+					payload[DELAY_FP_BYTE] = (byte)(tenths % 10);
 					if( payload[DELAY_IP_BYTE] == MSG_TERMINATOR )
 					{
 						payload[DELAY_IP_BYTE] += BINARY_FLAG;
@@ -334,8 +335,9 @@ namespace QUATEVOProtocol
 
 				if (payload.Length == REQUEST_LENGTH && value >= EXTEND_MIN && value <= EXTEND_MAX)
 				{
-					payload[EXTEND_IP_BYTE] = (byte)((int)value);
-					payload[EXTEND_FP_BYTE] = (byte)(((value - (int)value) * 10.0f));
+					int tenths = (int)(value * 10.0f + 0.5f);
+					payload[EXTEND_IP_BYTE] = (byte)(tenths / 10);
+					payload[EXTEND_FP_BYTE] = (byte)(tenths % 10);
 					if( payload[EXTEND_IP_BYTE] == MSG_TERMINATOR )
 					{
 						payload[EXTEND_IP_BYTE] += BINARY_FLAG;
