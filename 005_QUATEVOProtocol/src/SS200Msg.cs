@@ -118,7 +118,9 @@ namespace QUATEVOProtocol
 					// The setter copies the packet fields into a new packet so that later changes
 					// to the caller's object do not change this message. Access is not copied and
 					// keeps its current value. A null value is ignored.
+					AccessType access = _requestPacket.Access;
 					_requestPacket = new Z0Packet(value.Mode);
+					_requestPacket.Access = access;
 					_requestPacket.Header = value.Header;
                     _requestPacket.Payload = value.Payload;
 					_requestPacket.AddedDelay = value.AddedDelay;
@@ -192,6 +194,7 @@ namespace QUATEVOProtocol
 			get
 			{
 				string str = "";
+				if (ResponsePacket == null) return ("");
 				byte[] payload = ResponsePacket.Payload;
 				// Only the first 8 bytes are checked for a status word. "No lanes" fills all
 				// eight.
@@ -218,16 +221,18 @@ namespace QUATEVOProtocol
 		public virtual bool Communicate()
 		{
 			// Include the global user delay
+			int addedDelay = _requestPacket.AddedDelay;
 			if (!_ignoreTimeout)
 			{
-				// The delay is added to the stored packet. Calling Communicate again on the same
-				// message adds the user delay a second time.
+				// The delay is added to the stored packet for this send and the previous value
+				// is restored afterwards.
 				_requestPacket.AddedDelay += QUATEVODriver.RxUserDelay;
 			}
 
 			_responsePacket = new Z0Packet(PacketMode.response);
 			// _errorCode is filled in by reference from the driver's result code.
 			ResponsePacket = QUATEVODriver.SendRequest(_requestPacket, ref _errorCode);
+			_requestPacket.AddedDelay = addedDelay;
 			_errorString = QUATEVODriver.Errors.ErrorToString(_errorCode);
 
 			if (_errorCode == 0) return (true);
@@ -422,11 +427,10 @@ namespace QUATEVOProtocol
 			if ((length + bufferOffset) > buffer.Length) length = buffer.Length - bufferOffset;
 			for (int i = bufferOffset; i < (bufferOffset + length); i++)
 			{
-				// stringOffset is added to the buffer index i, not to i - bufferOffset, so with a
-				// nonzero bufferOffset the characters taken shift by bufferOffset as well.
-				if ((i + stringOffset) < val.Length) 
+				// stringOffset is added to the field position i - bufferOffset.
+				if ((i - bufferOffset + stringOffset) < val.Length) 
 				{
-					buffer[i] = (byte)(val[(i + stringOffset)]);
+					buffer[i] = (byte)(val[(i - bufferOffset + stringOffset)]);
 				}
 				else 
 				{
