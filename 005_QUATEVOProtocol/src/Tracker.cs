@@ -272,12 +272,14 @@ namespace QUATEVOProtocol
 		public float ETA
 		{
 			// The value is truncated to tenths. Example: 200 feet at 30 mph gives 200/30*0.682 =
-			// 4.546, shown as 4.5. A speed of 0 divides by zero in float, giving an infinite or
-			// undefined value whose integer cast cannot be relied on.
+			// 4.546, shown as 4.5. A stopped tracker (speed 0) has no ETA, -1, like any
+			// negative value, except departing traffic past the stop bar, which gives 0.
 			get
 			{
 				/*MPH / .682 = feet per second*/
 				/*distanceToStopbar / feetPerSecond = second to stopbar*/
+				if (_speed == 0)
+					return (QUATEVODriver._sensorSetupInfo._trafficDirection == SensorSetupInfo.TrafficDirection.departing && _distanceToStopbar >= 0) ? 0 : -1f;
 				int ret = (int)(((float)_distanceToStopbar / (float)_speed * .682f)*10);
 
 				// For departing traffic, a positive stop-bar distance means an ETA of 0, and a
