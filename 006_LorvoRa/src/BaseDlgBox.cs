@@ -391,7 +391,7 @@ namespace LorvoRa
 
 			if(_paintBackgroundFirst)
 			{
-				g.DrawImage(_bitmap, 0, 0);
+				e.Graphics.DrawImage(_bitmap, 0, 0);
 			}
 
 			g.Dispose();
