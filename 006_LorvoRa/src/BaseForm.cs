@@ -196,12 +196,12 @@ namespace LorvoRa
 			{
 				base.Location=value;
 				int x,y;
-				Point p = Location;
+				Point p = base.Location;
 				// Converts the on-screen position back to unscaled logical units by dividing out
 				// zoom and DPI and rounding half up. Example: X=150 with zoom 1.0 and DPI 1.5
 				// stores 100.
 				x = (int)((float)p.X / (BaseGlobals.ZoomFactor * BaseGlobals.DpiFactor) + .5);
-				y = (int)((float)Location.Y / (BaseGlobals.ZoomFactor * BaseGlobals.DpiFactor) + .5);
+				y = (int)((float)p.Y / (BaseGlobals.ZoomFactor * BaseGlobals.DpiFactor) + .5);
 				_location = new Point(x,y);
 			}
 			get { return base.Location; }
