@@ -12,7 +12,7 @@ namespace LorvoRa
 	public class BaseGlobals
 	{
 		private static double _zoom;
-		private static Point _referencePt;
+		private static Point _referencePt = new Point(3, 22);
 		private static double _autoScaleFactor;
 		private static string _currentDirectory;
 		private static bool _taskbarVisible = true;
@@ -150,9 +150,8 @@ namespace LorvoRa
 		{
 			get
 			{
-				// The getter always overwrites the field with (3, 22) and returns that, so the
-				// value stored by the setter is never what callers get back.
-				return _referencePt = new Point(3, 22);
+				// Defaults to (3, 22) until the setter stores another offset.
+				return _referencePt;
 			}
 			set
 			{
