@@ -581,6 +581,8 @@ namespace LorvoRa
 			{
 				// Offscreen bitmap is rebuilt to the new client size; a zero-sized area keeps the
 				// old one.
+				if (_bmpOffscreen != null)
+					_bmpOffscreen.Dispose();
 				_bmpOffscreen = new Bitmap(ClientSize.Width, ClientSize.Height);
 			}
 
@@ -898,7 +900,7 @@ namespace LorvoRa
 			AdjustHScrollbar(extent);
 			displayedItems = VisibleItemCount > 0 ? VisibleItemCount : _listItems.Count;
 			_vScroll.Bounds = new Rectangle(viewWidth - _VSCROLL_WIDTH, 1, _VSCROLL_WIDTH, viewHeight);
-			_hScroll.Bounds = new Rectangle(Left + _lockedColumnWidth, viewHeight - _HSCROLL_HEIGHT, viewWidth - _lockedColumnWidth, _HSCROLL_HEIGHT);
+			_hScroll.Bounds = new Rectangle(_lockedColumnWidth, viewHeight - _HSCROLL_HEIGHT, viewWidth - _lockedColumnWidth, _HSCROLL_HEIGHT);
 
 			if (_listItems.Count > displayedItems)
 			{
@@ -1016,7 +1018,7 @@ namespace LorvoRa
 
       displayedItems = VisibleItemCount > 0 ? VisibleItemCount : _listItems.Count;
 
-      _hScroll.Bounds = new Rectangle(Left + _lockedColumnWidth, viewHeight - _HSCROLL_HEIGHT, viewWidth - _lockedColumnWidth, _HSCROLL_HEIGHT);
+      _hScroll.Bounds = new Rectangle(_lockedColumnWidth, viewHeight - _HSCROLL_HEIGHT, viewWidth - _lockedColumnWidth, _HSCROLL_HEIGHT);
       if (_showHScrollbar && extent > ViewableExtent)
       {
         _hScroll.Visible = true;
