@@ -107,10 +107,10 @@ namespace LorvoRa
                 {
                     if( _fullFramework )
                     {
-                        // On desktop, each byte becomes one char and the final byte is dropped as
-                        // the terminator. On CE, the data is decoded as UTF-16, and any remaining
+                        // On desktop, each byte becomes one char, and any terminator is trimmed
+                        // below. On CE, the data is decoded as UTF-16, and any remaining
                         // nulls are trimmed below.
-                        for( int i=0 ; i<(tempVal.Length - 1) ; i++ )
+                        for( int i=0 ; i<tempVal.Length ; i++ )
                         {
                             retVal += (char)tempVal[i];
                         }
@@ -293,8 +293,8 @@ namespace LorvoRa
                         if( _fullFramework )
                         {
                             // Desktop writes ASCII with no terminating null, and CE writes UTF-16.
-                            // GetString decodes each one to match and drops the last byte on
-                            // desktop. Non-ASCII characters are not preserved on desktop.
+                            // GetString decodes each one to match and trims any trailing nulls.
+                            // Non-ASCII characters are not preserved on desktop.
                             result = System.Text.Encoding.ASCII.GetBytes(val);
                         }
                         else
