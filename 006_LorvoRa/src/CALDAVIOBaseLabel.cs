@@ -430,9 +430,9 @@ namespace LorvoRa
                         }
                         idx = txt.IndexOf(' ');
                         nl = txt.IndexOf('\n');
-                        // When the rest has no space, idx is -1 and this test fails, so a newline
-                        // there is only seen through the fall-through that adds the whole rest.
-                        if (nl >= 0 && nl < idx)
+                        // A newline before the next space, or with no space left, ends the word
+                        // there and is kept on it.
+                        if (nl >= 0 && (idx < 0 || nl < idx))
                         {
                             addTxt = " " + txt.Substring(0, nl + 1);
                         }
@@ -501,6 +501,7 @@ namespace LorvoRa
 
                 // If the CALDAVIOBaseLabel has too many lines, and the alingment is 
                 // center, make it top.
+                Alignment setAlign = _alignment;
                 if (labels.Count * sizeFont > r.Height)
                 {
                     if (_alignment == Alignment.CenterLeft ||
@@ -586,6 +587,7 @@ namespace LorvoRa
                         BaseGlobals.DrawString(g, str, _font, _color, ((Point)locPts[i]).X, yLoc, useRefPt);
                     }
                 }
+                _alignment = setAlign;
             }
             else
             {
