@@ -209,6 +209,8 @@ namespace LorvoRa
 			_listviewXOffset = _listviewYOffset = 0;
 			_initialColumnOrder = new ArrayList();
 			_rowSelected = -1;
+			_hilightBackColor = SystemColors.Highlight;
+			_hilightForeColor = SystemColors.HighlightText;
 			_scrollTimer = new Timer();
 			_scrollTimer.Tick += new EventHandler(ScrollTimerTick);
 			_clickHoldTimer = new Timer();
@@ -340,7 +342,11 @@ namespace LorvoRa
 			set
 			{
 				if (_bitmap.Width != value)
+				{
+					Bitmap oldBitmap = _bitmap;
 					_bitmap = new Bitmap(value, _bitmap.Height);
+					oldBitmap.Dispose();
+				}
 
 				base.Width = value;
 			}
@@ -355,7 +361,11 @@ namespace LorvoRa
 			set
 			{
 				if (_bitmap.Height != value)
+				{
+					Bitmap oldBitmap = _bitmap;
 					_bitmap = new Bitmap(_bitmap.Width, value);
+					oldBitmap.Dispose();
+				}
 
 				base.Height = value;
 			}
@@ -663,7 +673,12 @@ namespace LorvoRa
 			{
 				height = this.Height;
 			}
-			_bitmap = new Bitmap(_bitmap.Width, height);
+			if (_bitmap.Height != height)
+			{
+				Bitmap oldBitmap = _bitmap;
+				_bitmap = new Bitmap(_bitmap.Width, height);
+				oldBitmap.Dispose();
+			}
 		}
 
 		public void RemoveRow(int index)
@@ -677,6 +692,11 @@ namespace LorvoRa
 					{
 						_columns[Y]._strings.RemoveAt(index);
 					}
+				}
+
+				if (index < _rowSelected)
+				{
+					_rowSelected--;
 				}
 
 				// Clears the selection if the removed row left it past the end.
@@ -701,7 +721,9 @@ namespace LorvoRa
 					_listviewYOffset = 0;
 				}
 			}
+			Bitmap oldBitmap = _bitmap;
 			_bitmap = new Bitmap(_bitmap.Width, height);
+			oldBitmap.Dispose();
 		}
 
 		public ArrayList GetRow(int index)
@@ -2751,7 +2773,7 @@ namespace LorvoRa
 		/// <summary>
 		/// Item 0 is the lock toggle, and only when column 0 was clicked and not everything is
 		/// locked. The other items are columns 1 onward that have a non-empty title and a positive
-		/// width. ContextMenuItemClick maps the item index back to a column as index + 1.
+		/// width. ContextMenuItemClick maps the item index back to the column it was built from.
 		/// </summary>
 		private void PopupContextMenu()
 		{
@@ -2789,6 +2811,22 @@ namespace LorvoRa
 					_popupMenu.MenuItems.Add(popupItem);
 				}
 			}
+		}
+
+		private int MenuIndexToColumn(int index)
+		{
+			for (int x = 1; x < _columns.Length; x++)
+			{
+				if (_columns[x]._title != "" && _columns[x]._width > 0)
+				{
+					if (index == 0)
+					{
+						return x;
+					}
+					index--;
+				}
+			}
+			return -1;
 		}
 
 		private void ContextMenuItemClick(object sender, EventArgs e)	
@@ -2837,6 +2875,11 @@ namespace LorvoRa
 				// toggled.
 				index--;
 			}
+			else if (_lastClick._column == 0 && AllColumnsLocked == false)
+			{
+				index--;
+			}
+			index = MenuIndexToColumn(index) - 1;
 
 			if (index >= 0)
 			{
