@@ -365,6 +365,7 @@ namespace LorvoRa
             
             // Dispose of the bitmapped graphics object.
             bitGr.Dispose();
+            gBmp.Dispose();
         }
     }
 }
