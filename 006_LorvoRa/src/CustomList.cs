@@ -347,6 +347,7 @@ namespace LorvoRa {
             // With a tick count of zero the popup opens on release instead of after a hold.
             if (_TIMER_TICK == 0 && _selectedIndex == _mouseClickedOn)
             {
+                _timer.Enabled = false;
                 Point p = new Point();
                 Point loc = Location;
                 p = new Point(loc.X + 20, Location.Y);
@@ -616,6 +617,7 @@ namespace LorvoRa {
         {
             Bitmap bitmap = new Bitmap(image);
             Color color = bitmap.GetPixel(0, 0);
+            bitmap.Dispose();
             return color;
         }
  
