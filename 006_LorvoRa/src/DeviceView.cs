@@ -668,7 +668,7 @@ namespace LorvoRa
       {
         w=BaseGlobals.MultiAdjust(_columns[j]._width, true, true);
         rx+=w;
-        if(x<=rx)
+        if(x<=rx || j==_columns.Length-1)
         {
           cs._column=j;
           column=_columns[j];
