@@ -172,14 +172,14 @@ namespace LorvoRa {
         /// <param name="e">Parameter that might be of use</param>
         private void vScrollcroll_ValueChanged(object sender, EventArgs e) {
             // A one-step move down shifts the visible window by one row: the top row is dropped
-            // and the row just below the window is appended. With LargeChange 17 and a new value
-            // of 5, line 22 is appended.
+            // and the new bottom row of the window is appended. With LargeChange 17 and a new value
+            // of 5, line 21 is appended.
             if ((_oldScrollValue + 1) == _vScroll.Value) {
                 // Near the end of the file there is no row below the window, so nothing changes
                 // and the list keeps its current rows.
-                if (_vScroll.LargeChange + _vScroll.Value < _fileLines.Count) {
+                if (_vScroll.LargeChange + _vScroll.Value - 1 < _fileLines.Count) {
                     ListViewItem item = new ListViewItem();
-                    item.Text = (string) _fileLines[_vScroll.LargeChange + _vScroll.Value];
+                    item.Text = (string) _fileLines[_vScroll.LargeChange + _vScroll.Value - 1];
                     _fileText.Items.RemoveAt(0);
                     _fileText.Items.Add(item);
                 }
@@ -350,12 +350,20 @@ namespace LorvoRa {
                     string allContent = fileReader.ReadToEnd();
                     int    lastLine   = 0;
                     int    currIndex  = 0;
-                    // Only text followed by "\r\n" becomes a line. Each pass starts searching just
-                    // past the previous separator.
-                    while (currIndex < allContent.Length && (currIndex = allContent.IndexOf("\r\n", currIndex)) >= 0) {
+                    // Lines end at "\n" or "\r\n", and the text after the last separator is the final
+                    // line. Each pass starts searching just past the previous separator.
+                    while (currIndex < allContent.Length) {
+                        currIndex = allContent.IndexOf('\n', currIndex);
+                        if (currIndex < 0) {
+                            currIndex = allContent.Length;
+                        }
+                        int lineEnd = currIndex;
+                        if (lineEnd > lastLine && allContent[lineEnd - 1] == '\r') {
+                            lineEnd--;
+                        }
                         // NUL characters are replaced with spaces before the line is stored for
                         // display.
-                        string line = allContent.Substring(lastLine, currIndex - lastLine).Replace("\0", " ");
+                        string line = allContent.Substring(lastLine, lineEnd - lastLine).Replace("\0", " ");
                         _dataMutex.WaitOne();
                         _fileLines.Add(line);
                         _dataMutex.ReleaseMutex();
@@ -368,8 +376,8 @@ namespace LorvoRa {
                             _columnWidth = temp;
                             _dataMutex.ReleaseMutex();
                         }
-                        // Skips the two separator characters so the next line starts after them.
-                        lastLine = currIndex += 2;
+                        // Skips the line feed so the next line starts after it.
+                        lastLine = currIndex += 1;
                         _dataMutex.WaitOne();
                         if (_killDataThread) {
                             _dataMutex.ReleaseMutex();
