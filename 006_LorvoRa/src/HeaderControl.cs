@@ -355,7 +355,7 @@ namespace LorvoRa
 							cWidth - margin, (int)stringSize.Height);
 						break;
 					case HorizontalAlignment.Right:
-						textBounds = new Rectangle(((int)(cWidth  - (cWidth - stringSize.Width)) + displayLoc),
+						textBounds = new Rectangle(((int)(cWidth - stringSize.Width) + displayLoc),
 							vOffset/2 + 1, (int)stringSize.Width, (int)stringSize.Height);
 						break;
 				}
@@ -447,21 +447,22 @@ namespace LorvoRa
 			_mouseDown.Y = e.Y;
 
 			int x = 0;
-			// Hit testing uses the same scrolled origin as painting, including for a locked column
-			// 0.
+			// Hit testing uses the same scrolled origin as painting; a locked column 0 stays
+			// unshifted.
 			x -= this._hScrollPos;
 			for(int i = 0 ; i < _headerList.Count ; i++)
 			{
 				Header curHeader = (Header)_headerList[i];
 				int colWidth = BaseGlobals.MultiAdjust(curHeader.Width, true, true);
-				Rectangle r = new Rectangle(x, this.Top, colWidth, this.Height);
+				int left = (i == 0 && this._lockColumn) ? 0 : x;
+				Rectangle r = new Rectangle(left, this.Top, colWidth, this.Height);
 
 				if(r.Contains(e.X, e.Y))
 				{
 					// A 3-pixel band at each edge acts as the resize handle. A left-edge hit
 					// resizes the previous column.
-					Rectangle leftRegion = new Rectangle(x, this.Top, 3, this.Height);
-					Rectangle rightRegion = new Rectangle(x + colWidth - 3, this.Top, 3, this.Height);
+					Rectangle leftRegion = new Rectangle(left, this.Top, 3, this.Height);
+					Rectangle rightRegion = new Rectangle(left + colWidth - 3, this.Top, 3, this.Height);
 
 					if(this._enableExpand == true && leftRegion.Contains(e.X, e.Y) && i != 0)
 					{
