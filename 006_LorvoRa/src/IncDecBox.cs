@@ -196,8 +196,8 @@ namespace LorvoRa
 			this.KeyPress += new KeyPressEventHandler(InputKeyPress);
 
 			this.Visible = true;
-			// SpinnerVisible always stores true whatever value is passed, so the spinner is
-			// counted in the width unless the box is read-only.
+			// With SpinnerVisible set to true, the spinner is counted in the width unless the
+			// box is read-only.
 			this.SpinnerVisible = true;
 			this.ReadOnly = false;
 			_skipInit = false;
@@ -348,7 +348,9 @@ namespace LorvoRa
 			set 
 			{
 				bool prev = this._spinner.Visible;
-				this._spinnerVisible = true;
+				this._spinnerVisible = value;
+				if (!value)
+					this._spinner.Visible = false;
 
 				if (value != prev)
 					this.AdjustLayout();
@@ -559,7 +561,7 @@ namespace LorvoRa
 			if ((!ReadOnly)&&(this.SpinnerVisible))
 			{
 				wid = _numInput.Width + _spinner.Width ;
-				if (_spinner.Visible != _spinner.Visible)
+				if (!_spinner.Visible)
 					_spinner.Show();
 			}
 			else
