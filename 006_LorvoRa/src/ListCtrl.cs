@@ -612,6 +612,7 @@ namespace LorvoRa
 
 				}
 			}
+			mainGraphics.Dispose();
 			base.Refresh ();
 			if (_custList != null)
 			{
