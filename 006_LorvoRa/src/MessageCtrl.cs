@@ -227,9 +227,10 @@ namespace LorvoRa
 				{
 
 					_bitmap = new Bitmap(_bitmap.Width,lineOne + (tmpLines+1)*15+45);
-					// Assigning Height back to the parent lets OnPaintBackground's size match
-					// carry the new height on the next pass.
-					Parent.Height =  Height ;
+					// The parent and this control take the new bitmap height at once, so the buttons
+					// move below the text.
+					Parent.Height =  _bitmap.Height ;
+					Height = _bitmap.Height;
 					ResetButtons();
 				}
 			}
@@ -359,6 +360,8 @@ namespace LorvoRa
 
 					_noBtn.Width = BaseGlobals.MultiAdjust(55,true,true);
 					_yesBtn.Width = BaseGlobals.MultiAdjust(55,true,true);
+					_yesBtn.Visible = true;
+					_noBtn.Visible = true;
 					_yesBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
 					_yesBtn.GrowDirection = SSMBaseButton.Grow.left;
 					_noBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
@@ -367,6 +370,8 @@ namespace LorvoRa
 
 				case 1:
 					_yesBtn.Text = LorvoRa.Language.BaseStrings.STR("OK");
+					_yesBtn.Visible = true;
+					_noBtn.Visible = true;
 					_yesBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
 					_yesBtn.GrowDirection = SSMBaseButton.Grow.left;
 					_noBtn.MaxWidth = BaseGlobals.MultiAdjust(buttonWidth,true,true);
@@ -422,6 +427,7 @@ namespace LorvoRa
 					
 					_noBtn.Width = BaseGlobals.MultiAdjust(55,true,true);
 					_yesBtn.Visible = false;
+					_noBtn.Visible = true;
 					_noBtn.MaxWidth = BaseGlobals.MultiAdjust(Width-10,true,true);
 					_noBtn.GrowDirection = SSMBaseButton.Grow.right;
 					break;
