@@ -2003,6 +2003,10 @@ namespace LorvoRa
         return null;
       }
       string maxString = _fieldMaxArr[field].ToString();
+      if (_negativeFieldsArr[field] && _fieldMaxArr[field] >= 0)
+      {
+        maxString = " " + maxString;
+      }
 
       string str = _curFieldsArr[field].ToString();
       string selStr = "";
@@ -2020,7 +2024,7 @@ namespace LorvoRa
     }
 
     /// <summary>
-    /// Indexes the min's ToString() by absolute cell number, not by offset within the field.
+    /// Indexes the min's ToString() by offset within the field, not by absolute cell number.
     /// </summary>
     public string GetSelectedStringMin()
     {
@@ -2030,14 +2034,18 @@ namespace LorvoRa
         return "";
       }
       string minString = _fieldMinArr[field].ToString();
+      if (_negativeFieldsArr[field] && _fieldMinArr[field] >= 0)
+      {
+        minString = " " + minString;
+      }
 
       string str = _curFieldsArr[field].ToString();
       string selStr = "";
-      for (int index = FirstCellSelected; index < str.Length; index++)
+      for (int index = FirstCellSelected; index < _fieldIndexArr[field] + str.Length; index++)
       {
         if (_isCellSelectedArr[index] == true)
         {
-          selStr += minString[index];
+          selStr += minString[index - _fieldIndexArr[field]];
         }
       }
       return selStr;
