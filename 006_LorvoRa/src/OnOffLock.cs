@@ -51,9 +51,9 @@ namespace LorvoRa
 	public bool LockState
 		{ 
 			get{return _lockOn;}
-			// Setting this changes the state only; it neither repaints nor raises LockOn or
+			// Setting this changes the state and repaints; it does not raise LockOn or
 			// LockOff.
-			set{if (value == true) _lockOn = true; else _lockOn = false;}
+			set{if (value == true) _lockOn = true; else _lockOn = false; Invalidate();}
 
 		}
 
