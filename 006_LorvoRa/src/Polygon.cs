@@ -139,8 +139,7 @@ namespace LorvoRa
 				}
 				return null;
 			}
-			// The array is sized to the input length, so null entries leave null slots at the end
-			// rather than shrinking the array.
+			// Null entries are dropped, so the stored array can be shorter than the input.
 			set
 			{
 				_polygon = new FPoint[value.Length];
@@ -150,6 +149,7 @@ namespace LorvoRa
 					if (value[k] != null)
 						_polygon[m++] = new FPoint(value[k].X, value[k].Y);
 				}
+				Array.Resize(ref _polygon, m);
 			}
 		}
 		public Point[] Points
@@ -372,8 +372,8 @@ namespace LorvoRa
 			double y = (double)rect.Y;
 			Line UpperLeft_LowerRight = new Line(new FPoint(x, y), new FPoint(x, y + rect.Height));
 			Line UpperLeft_UpperRight = new Line(new FPoint(x, y), new FPoint(x + rect.Width, y));
-			Line LowerLeft_LowerRight = new Line(new FPoint(x, y), new FPoint(x + rect.Width, y));
-			Line LowerLeft_UpperRight = new Line(new FPoint(x, y), new FPoint(x + rect.Width, y));
+			Line LowerLeft_LowerRight = new Line(new FPoint(x, y + rect.Height), new FPoint(x + rect.Width, y + rect.Height));
+			Line LowerLeft_UpperRight = new Line(new FPoint(x + rect.Width, y), new FPoint(x + rect.Width, y + rect.Height));
 			if (Contains(UpperLeft_LowerRight) && Contains(UpperLeft_UpperRight) &&
 				Contains(LowerLeft_LowerRight) && Contains(LowerLeft_UpperRight))
 				return true;
@@ -567,10 +567,10 @@ namespace LorvoRa
 									if (m == k)
 										continue;
 									if (l.Contains(pts[k]) &&
-										l.PointA.X != pts[k].X &&
-										l.PointA.Y != pts[k].Y &&
-										l.PointB.X != pts[k].X &&
-										l.PointB.Y != pts[k].Y)
+										!(l.PointA.X == pts[k].X &&
+										l.PointA.Y == pts[k].Y) &&
+										!(l.PointB.X == pts[k].X &&
+										l.PointB.Y == pts[k].Y))
 									{
 										valid = false;
 										break;
