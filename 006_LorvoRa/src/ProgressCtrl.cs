@@ -124,6 +124,7 @@ namespace LorvoRa
 			DrawProgress(g);
 			e.Graphics.DrawImage(b,0,0);
 			g.Dispose();
+			b.Dispose();
 		}
 
 		/// <summary>
@@ -163,12 +164,14 @@ namespace LorvoRa
 			switch(ColorChoice)
 			{
 				case BarColor.green:
+					p.Dispose(); p2.Dispose(); p3.Dispose(); p4.Dispose();
 					p=new Pen(Color.FromArgb(67,117,66));
 					p2=new Pen(Color.FromArgb(69,171,54));
 					p3=new Pen(Color.FromArgb(78,194,61));
 					p4=new Pen(Color.FromArgb(0,255,0));
 					break;
 				case BarColor.blue:
+					p.Dispose(); p2.Dispose(); p3.Dispose(); p4.Dispose();
 					p=new Pen(Color.FromArgb(0,0,128));			
 					p2=new Pen(Color.FromArgb(0,0,255));
 					p3=new Pen(Color.FromArgb(13,134,255));
@@ -217,6 +220,9 @@ namespace LorvoRa
 			}
 			g.DrawLine(sw,2,13,Width-2,13);
 			g.DrawLine(sb,1,14,Width-1,14);
+			wb.Dispose(); tb.Dispose(); bb.Dispose(); EMPTY_P_COLOR.Dispose();
+			p.Dispose(); p2.Dispose(); p3.Dispose(); p4.Dispose();
+			so.Dispose(); sg.Dispose(); sw.Dispose(); sb.Dispose();
 		}
 	}
 }
