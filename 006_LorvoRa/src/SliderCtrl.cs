@@ -204,7 +204,9 @@ namespace LorvoRa
 			margin= (int) (marginAdjust/(BaseGlobals.ZoomFactor*BaseGlobals.DpiFactor));
 
 			// draw slider bar
-			BaseGlobals.DrawImage(myGraphics, _progress.AsImage, 8, margin, false);
+			Bitmap bar = _progress.AsImage;
+			BaseGlobals.DrawImage(myGraphics, bar, 8, margin, false);
+			bar.Dispose();
 
 			// draw the marker
 			DrawMarker(myGraphics);
@@ -225,6 +227,7 @@ namespace LorvoRa
 			e.Graphics.DrawImage(bmp, adjVal, margin);
 
 			myGraphics.Dispose();
+			bmp.Dispose();
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e) 
