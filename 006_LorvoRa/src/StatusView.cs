@@ -32,9 +32,9 @@ namespace LorvoRa
 		
 		public StatusView(string message)
 		{
+			_bitmap = new Bitmap(10,10);
 			MessageFont=new Font("Tahoma",8.0f,FontStyle.Bold);
 			_message=message;
-			_bitmap = new Bitmap(10,10);
     }
 		public new int Width
 		{
@@ -167,7 +167,8 @@ namespace LorvoRa
 		{
 			Graphics gr = Graphics.FromImage(_bitmap);
 			PaintEventArgs p = new PaintEventArgs(gr,e.ClipRectangle);
-			this.BackColor = SystemColors.Window;
+			if(Enabled)
+				this.BackColor = SystemColors.Window;
 			Pen p1 = new Pen(SystemColors.ControlText);
 			Pen p2 = new Pen(SystemColors.ControlDark);
 			Brush t1 = new SolidBrush(SystemColors.ControlText);
