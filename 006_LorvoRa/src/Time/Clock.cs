@@ -45,10 +45,9 @@ namespace LorvoRa.Time
 				long time = _hour * 3600 + _minute * 60 + _second + _ticker.SecondTicks;
 				long hour = 0;
 				hour = time / 3600;	
-				// Only reduced once and only above 24, so an exact 24 is returned as 24 and 48
-				// hours or more are not wrapped.
-				if (hour > 24)
-					hour -= 24;
+				// Wrapped into the range 0-23, including an exact 24 and 48 hours or more.
+				if (hour >= 24)
+					hour %= 24;
 				return (int) hour;
 			}
 		}
