@@ -132,10 +132,11 @@ namespace LorvoRa.Time
 		{
 			while(true)
 			{
-				// Checks the interval about every 10 ms until Stop sets _stop. IntervalExpired is
+				// Checks the interval about every 10 ms until Stop sets _stop or Go starts a newer
+				// polling thread. IntervalExpired is
 				// raised on this thread while the mutex is held.
 				_mutex.WaitOne();
-				if(_stop)
+				if(_stop || _thread != System.Threading.Thread.CurrentThread)
 				{
 					_mutex.ReleaseMutex();
 					return;
@@ -164,6 +165,7 @@ namespace LorvoRa.Time
 			_thread		= new System.Threading.Thread(new ThreadStart(TimerThread));
 
 			_ticker.ResetBaseline(false);
+			_lastInterval = 0;
 			_running = true;
 			_stop = false;
 			
