@@ -214,7 +214,7 @@ namespace LorvoRa.Time {
 		}
 		public int Second {
 			get { return _dt.Second; }
-			// Rebuilds _dt directly without SetDateTime, so _ticks is not updated. A value outside
+			// Rebuilds the time through SetDateTime, so _ticks is updated too. A value outside
 			// 0-59 throws.
 			set {
 				int		y = _dt.Year;
@@ -225,7 +225,7 @@ namespace LorvoRa.Time {
 				int		s = value;
 				int		ms = Millisecond;
 
-				_dt = new DateTime( y, m, d, h, min, s, ms );
+				SetDateTime(new DateTime( y, m, d, h, min, s, ms ));
 			}
 		}
 		public int Millisecond {
@@ -241,11 +241,16 @@ namespace LorvoRa.Time {
 		}
 
 		/// <summary>
-		/// Example: 2004-03-01 gives 4*365 - 4/4 + 59 + 1 = 1519.
+		/// Example: 2004-03-01 gives 4*365 + 1 + 59 + 1 + 1 = 1522.
 		/// </summary>
 		public int DaysSince2000 {
 			get {
-				return ((_dt.Year-2000)*365) - ((_dt.Year-2000)/4) + (DaysToMonthConstant(_dt.Month)) + _dt.Day;
+				int		y		= _dt.Year;
+				int		leap	= ((y-1)/4 - 499) - ((y-1)/100 - 19) + ((y-1)/400 - 4);
+				if (_dt.Month > 2 && DateTime.IsLeapYear(y)) {
+					leap++;
+				}
+				return ((y-2000)*365) + leap + (DaysToMonthConstant(_dt.Month)) + _dt.Day;
 			}
 		}
 		public int MillisecondsToday {
