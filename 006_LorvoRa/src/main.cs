@@ -133,7 +133,7 @@ public class FPoint
 
 	public bool Equals(FPoint point)
 	{
-		if (_fx == point.X && _fy == point.Y && IsEmpty == point.IsEmpty)
+		if (X == point.X && Y == point.Y && IsEmpty == point.IsEmpty)
 		{
 			return true;
 		}
@@ -434,7 +434,7 @@ public class Line
 				if (!flag)
 				{
 					flag = true;
-					point = new FPoint(line.PointA.X, line.PointA.Y);
+					point = new FPoint(line.PointB.X, line.PointB.Y);
 				}
 				else
 				{
@@ -452,20 +452,20 @@ public class Line
 				else
 				{
 					flag2 = true;
-					point2 = new FPoint(PointA.X, line.PointA.Y);
+					point2 = new FPoint(PointA.X, PointA.Y);
 				}
 			}
-			else if (line.Contains(point2))
+			else if (line.Contains(PointB))
 			{
 				if (!flag)
 				{
 					flag = true;
-					point = new FPoint(PointB.X, line.PointB.Y);
+					point = new FPoint(PointB.X, PointB.Y);
 				}
 				else
 				{
 					flag2 = true;
-					point2 = new FPoint(PointB.X, line.PointB.Y);
+					point2 = new FPoint(PointB.X, PointB.Y);
 				}
 			}
 			if (flag && flag2)
