@@ -253,6 +253,8 @@ namespace LorvoRa
 			// area is redrawn.
 			e.Graphics.DrawImage(_bitmap, e.ClipRectangle.X, e.ClipRectangle.Y, e.ClipRectangle, System.Drawing.GraphicsUnit.Pixel);
 			mainGraphics.Dispose();
+			g2.Dispose();
+			b2.Dispose();
 		}
 
 	}
