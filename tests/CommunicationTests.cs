@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -436,16 +437,28 @@ namespace QUATEVOTests
 			InAddressDlg(d => { Id(d, "0046"); d.Description = "East"; }, () => User.Call(book, "NewBtnClick"));
 			string file = TempFile(".abf");
 			// Each file dialog is given the file's path.
-			User.Operating(delegate (Form f)
+			Action<Form> pick = delegate (Form f)
 			{
 				if (f is OpenSaveDialog)
 				{
 					((OpenSaveDialog)f).FileName = file;
 					User.Click(f, "_okBtn");
 				}
-			}, () => { User.Call(book, "ExportBook"); User.Call(book, "ImportBook"); });
-			Assert.Equal(Path.GetFileNameWithoutExtension(file), ((ComboBox)User.Get(book, "_bookCombo")).Text);
+			};
+			User.Operating(pick, () => { User.Call(book, "ExportBook"); User.Call(book, "ImportBook"); });
+			ComboBox books = (ComboBox)User.Get(book, "_bookCombo");
+			Assert.Equal(Path.GetFileNameWithoutExtension(file), books.Text);
 			Assert.Equal("East", Entries(book, "0046").GetRow(0)[1]);
+
+			// Imported again over the book shown, it shows the file's rows.
+			File.WriteAllText(file, File.ReadAllText(file).Replace("East", "West"));
+			User.Answering(true, () => User.Call(book, "ImportBook"), pick);
+			Assert.Equal("West", Entries(book, "0046").GetRow(0)[1]);
+
+			// A file that can't be opened leaves the book it would replace as it was.
+			File.Delete(file);
+			Assert.Equal("Unable to open address book!", User.Answering(true, () => User.Call(book, "ImportBook"), pick).Last());
+			Assert.Single((Hashtable)((ArrayList)User.Get(book, "_addressBookInfo"))[books.SelectedIndex]);
 			book.Close();
 		}
 	}
