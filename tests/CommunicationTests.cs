@@ -461,5 +461,23 @@ namespace QUATEVOTests
 			Assert.Single((Hashtable)((ArrayList)User.Get(book, "_addressBookInfo"))[books.SelectedIndex]);
 			book.Close();
 		}
+
+		[Fact]
+		public void AddressBookColumnMenuOnTheFirstHeaderHidesThePickedColumn()
+		{
+			AddressBookForm book = AddressBook(OnTheInternet());
+			CALDAVIOBaseListView view = (CALDAVIOBaseListView)User.Get(book, "_addressView");
+			// A right-click on the "Device ID" header builds the column menu [Lock Column,
+			// Description, Device, Connection, Serial #], and the user picks Description.
+			CALDAVIOBaseListView.ClickStruct click = (CALDAVIOBaseListView.ClickStruct)User.Get(view, "_lastClick");
+			click._column = 0;
+			User.Set(view, "_lastClick", click);
+			User.Set(view, "_popupMenu", new ContextMenu());
+			User.Call(view, "PopupContextMenu");
+			((ContextMenu)User.Get(view, "_popupMenu")).MenuItems[1].PerformClick();
+			Assert.False(view.Columns[1]._visible);
+			Assert.True(view.Columns[2]._visible);
+			book.Close();
+		}
 	}
 }
