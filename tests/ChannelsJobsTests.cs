@@ -106,12 +106,17 @@ namespace QUATEVOTests
 			User.Call(setup, "PopupMenuCopyClick", new MenuItem("&Copy Channel"), EventArgs.Empty);
 			User.Set(setup, "_rightClickChannel", 1);
 			User.Call(setup, "PopupMenuPasteClick", new MenuItem("&Paste Channel"), EventArgs.Empty);
+			// Channel 1's delay box set to 2.3 s.
+			User.Call(setup, "DelayIncDecChanged", 0, 2, 2.3);
 
 			User.Call(setup, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.ok);
 			Assert.True(User.Until(() => setup.IsDisposed));
 			Assert.Equal(119, SensorZone(0).RangeMax);
 			Assert.Equal(119, SensorZone(1).RangeMax);
 			Assert.Equal("CHANNEL1", SensorChannelName(1));
+			SR1_GetChannelConfigMsg sr1 = new SR1_GetChannelConfigMsg(0);
+			Assert.True(sr1.Communicate());
+			Assert.Equal(2.3f, sr1.Delay, 3);
 
 			Assert.True(hub.ChangesMade);
 			Assert.Equal(new[] { "Saving changes to flash\nmemory, please wait..." }, User.Answering(true, () => Assert.True((bool)User.Call(hub, "SaveToFlash"))));
