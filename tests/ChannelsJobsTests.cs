@@ -126,6 +126,29 @@ namespace QUATEVOTests
 		}
 
 		[Fact]
+		public void SetupPastesAZoneEnabledWhenItsRangeOverlapsNoOtherZone()
+		{
+			ChannelsAlertsZonesForm hub = Hub(delegate (SS200SensorConfig c)
+			{
+				c._channels[0].Type = SS200SensorConfig.ChannelType.delayActOnly;
+				c._channels[0].Alerts[0].Zones[0].NearRange = 0;
+				c._channels[0].Alerts[0].Zones[0].FarRange = 50;
+				c._channels[0].Alerts[0].Zones[1].Enabled = true;
+				c._channels[0].Alerts[0].Zones[1].NearRange = 60;
+				c._channels[0].Alerts[0].Zones[1].FarRange = 70;
+			});
+			User.Call(hub, "SetupBtnClick", null, null);
+			SetupChannelsForm setup = (SetupChannelsForm)User.Get(hub, "_setupChannelsForm");
+
+			// Zone 2 (bins 60 to 70) copied and pasted back on itself, as the tab's menu does:
+			// zone 1 (bins 0 to 50) does not overlap it.
+			User.Set(setup, "_rightClickZone", 1);
+			User.Call(setup, "PopupMenuCopyClick", new MenuItem("&Copy Zone"), EventArgs.Empty);
+			Assert.Empty(User.Answering(true, () => User.Call(setup, "PopupMenuPasteClick", new MenuItem("&Paste Zone"), EventArgs.Empty)));
+			Assert.True(setup.CurrentAlert.Zones[1].Enabled);
+		}
+
+		[Fact]
 		public void AnItemTheSensorFailsToTakeIsAskedAboutAndRetried()
 		{
 			ChannelsAlertsZonesForm hub = Hub(null);
