@@ -149,6 +149,27 @@ namespace QUATEVOTests
 		}
 
 		[Fact]
+		public void SetupDragsThePriorityDiscoveryLineWhereTheUserHoldsIt()
+		{
+			ChannelsAlertsZonesForm hub = Hub(delegate (SS200SensorConfig c)
+			{
+				c._channels[0].Type = SS200SensorConfig.ChannelType.priority;
+				c._channels[0].Alerts[0].Zones[0].DiscoveryRange = 300;
+			});
+			User.Call(hub, "SetupBtnClick", null, null);
+			SetupChannelsForm setup = (SetupChannelsForm)User.Get(hub, "_setupChannelsForm");
+			setup.Refresh();
+
+			// The discovery line's right handle pressed and held where it is drawn.
+			Rectangle handle = (Rectangle)User.Get(setup, "_rightDiscoveryRect");
+			Point at = BaseGlobals.MultiAdjust(new Point(handle.X + 5, handle.Y + 7), true, true, false);
+			MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
+			User.Call(setup, "OnMouseDown", press);
+			User.Call(setup, "OnMouseMove", press);
+			Assert.Equal(300, setup.CurrentZone.DiscoveryRange);
+		}
+
+		[Fact]
 		public void AnItemTheSensorFailsToTakeIsAskedAboutAndRetried()
 		{
 			ChannelsAlertsZonesForm hub = Hub(null);
