@@ -149,8 +149,9 @@ namespace QUATEVOTests
 		}
 
 		[Fact]
-		public void SetupDragsThePriorityDiscoveryLineWhereTheUserHoldsIt()
+		public void SetupStepsAndDragsAPriorityZoneInMetresWhereTheUserPutsIt()
 		{
+			QUATEVODriver.MetricUnits = true;
 			ChannelsAlertsZonesForm hub = Hub(delegate (SS200SensorConfig c)
 			{
 				c._channels[0].Type = SS200SensorConfig.ChannelType.priority;
@@ -167,6 +168,13 @@ namespace QUATEVOTests
 			User.Call(setup, "OnMouseDown", press);
 			User.Call(setup, "OnMouseMove", press);
 			Assert.Equal(300, setup.CurrentZone.DiscoveryRange);
+
+			// The discovery box and the range's far edge each stepped up by 0.1 m.
+			IncDecBox discovery = (IncDecBox)User.Get(setup, "_discoveryBox"), range = (IncDecBox)User.Get(setup, "_rangeBox");
+			User.Call(setup, "DiscoveryBoxIncrementDecrement", 0, 0, discovery.FieldFloatValues[0] + 0.1);
+			Assert.Equal(305, setup.CurrentZone.DiscoveryRange);
+			User.Call(setup, "RangeBoxIncrementDecrement", 1, 0, range.FieldFloatValues[1] + 0.1);
+			Assert.Equal(new[] { 20, 31 }, new[] { setup.CurrentZone.NearRange, setup.CurrentZone.FarRange });
 		}
 
 		[Fact]
