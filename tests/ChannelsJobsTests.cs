@@ -238,6 +238,26 @@ namespace QUATEVOTests
 		}
 
 		[Fact]
+		public void VerifyAsksToRetryAQueryTheSensorFailsAndOnNoLeavesTheHub()
+		{
+			ChannelsAlertsZonesForm hub = Hub(c => c._currentMode = (int)S6_GetModeMsg.SensorMode.auto_config_paused);
+			QUATEVODriver.ClosePort();
+			QUATEVODriver.OpenPort(new WxCommPort.WxCommSettingsStruct(CommType.Network));
+			// A box asked again finds the sensor answering, so that the job cannot ask forever.
+			List<string> said = new List<string>();
+			User.Operating(delegate (Form f)
+			{
+				if (!(f is MessageDlg))
+					return;
+				if (said.Count > 0)
+					QUATEVODriver.OpenPort(_settings);
+				said.Add(User.Answer((MessageDlg)f, false));
+			}, () => User.Call(hub, "VerifyBtnClick", null, EventArgs.Empty));
+			Assert.EndsWith("Retry?", Assert.Single(said));
+			Assert.Null(User.Get(hub, "_verifyChannelsForm"));
+		}
+
+		[Fact]
 		public void OutputCommunicationSendsThePortDurationAndFrequency()
 		{
 			ChannelsAlertsZonesForm hub = Hub(null);
