@@ -265,7 +265,8 @@ namespace QUATEVOTests
 		public void ManualAdjustmentWritesThePgaAndEveryThreshold()
 		{
 			Connect(c => { });
-			ManualRadarCfgForm form = OpenConfig<ManualRadarCfgForm>(new SensorConfigJob(ref _parent), "ManualCfgBtnClick", "_manualCfgForm");
+			SensorConfigJob job = new SensorConfigJob(ref _parent);
+			ManualRadarCfgForm form = OpenConfig<ManualRadarCfgForm>(job, "ManualCfgBtnClick", "_manualCfgForm");
 			Popups(delegate (BaseDlgBox popup)
 			{
 				if (popup is PGAPopup)
@@ -287,6 +288,11 @@ namespace QUATEVOTests
 			Assert.True(s01.Communicate() && sn1.Communicate() && sn2.Communicate());
 			Assert.Equal(5, s01.PGAControl);
 			Assert.All(sn1.Thresholds1to60.Concat(sn2.Thresholds61to120), t => Assert.Equal(150, t));
+
+			// Leaving with the adjustment still open offers to save it to flash.
+			Assert.Contains(User.Answering(true, job.QuitJob), m => m.StartsWith("The changes you have made"));
+			Assert.Equal(5, Flash()._pga);
+			Assert.All(Flash()._motionThresholds1, t => Assert.Equal(150, t));
 		}
 
 		[Fact]
