@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using LorvoRa;
 using QUATEVOJobs;
@@ -255,6 +256,39 @@ namespace QUATEVOTests
 			Assert.False(SSXDriver.IsOpen);
 			Assert.Equal(0, bus.Cards[0].IdentifySeconds);
 			Assert.All(bus.Cards, c => Assert.Equal(1, c.PushStopSeconds));
+		}
+
+		[Fact]
+		public void RackCardToolsCloseWhileASearchRuns()
+		{
+			RackCardStandIn bus = new RackCardStandIn(0);
+			BaseRegistry registry = new BaseRegistry(true);
+			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "Type", "Network");
+			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "IP_Address", "127.0.0.1");
+			registry.SetInt(BaseRegistry.HKEY_CURRENT_USER, RACK, "IP_Port", bus.Port);
+			RackCardForm form = Tool<RackCardForm>(3, "_rackCardForm");
+			User.Call(form, "OpenCloseBtnClick", null, null);
+			User.Call(form, "SearchBtnClick", null, null);
+
+			// Close waits for the search to end; a wait that never ends is woken after 30 s (the
+			// screen's handler then ends in an exception, which goes to ThreadException).
+			bool hung = false;
+			Thread ui = Thread.CurrentThread;
+			ThreadExceptionEventHandler woken = delegate { };
+			Application.ThreadException += woken;
+			try
+			{
+				using (new System.Threading.Timer(delegate { hung = true; ui.Interrupt(); }, null, 30000, Timeout.Infinite))
+					form.Close();
+			}
+			finally
+			{
+				Application.ThreadException -= woken;
+			}
+			if (hung)	// the search is let end, for the test's end to close the form
+				User.Until(() => User.Get(form, "_searchThread") == null);
+			Assert.False(hung, "Close waited for ever on the search");
+			Assert.False(SSXDriver.IsOpen);
 		}
 
 		[Fact]
