@@ -14,7 +14,7 @@ using Timer = System.Windows.Forms.Timer;
 namespace QUATEVOTests
 {
 	/// <summary>
-	/// Sensor Settings (S1) and Sensor Configuration (K1 to K4), opened as the homepage opens their
+	/// Sensor Settings and Sensor Configuration, opened as the homepage opens their
 	/// jobs, on the virtual sensor. Its .vsf file is the sensor's flash.
 	/// </summary>
 	public class SensorJobsTests : ProgramTest

@@ -12,7 +12,7 @@ using Xunit;
 namespace QUATEVOTests
 {
 	/// <summary>
-	/// Verify Channels-Alerts-Zones: the tracker log of the left sidebar (Z2b).
+	/// Verify Channels-Alerts-Zones: the tracker log of the left sidebar.
 	/// </summary>
 	public class VerifyTests : ProgramTest
 	{
