@@ -168,8 +168,6 @@ namespace LorvoRa
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			Graphics mainGraphics = System.Drawing.Graphics.FromImage(_bitmap); //mainGraphics is now tied to the bitmap
-			Bitmap b2 = new Bitmap(_bitmap.Width, _bitmap.Height);
-			Graphics g2 = Graphics.FromImage(b2);
 
 			// Despite its name this is the box fill colour; it is white while enabled and the
 			// control colour when disabled.
@@ -253,8 +251,6 @@ namespace LorvoRa
 			// area is redrawn.
 			e.Graphics.DrawImage(_bitmap, e.ClipRectangle.X, e.ClipRectangle.Y, e.ClipRectangle, System.Drawing.GraphicsUnit.Pixel);
 			mainGraphics.Dispose();
-			g2.Dispose();
-			b2.Dispose();
 		}
 
 	}

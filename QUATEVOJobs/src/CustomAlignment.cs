@@ -377,7 +377,6 @@ namespace QUATEVOJobs
 		/// </summary>
 		public void DrawFootprint(Graphics g)
 		{
-			Pen p = new Pen(Color.Orange);
 			double xStart, yStart;
 			int gridWidth = 170;
 			int gridX = 0;
@@ -648,7 +647,6 @@ namespace QUATEVOJobs
 				}
 			}
 			#endregion
-			p.Dispose();
 			drawFont.Dispose();
 		}
 
@@ -735,7 +733,6 @@ namespace QUATEVOJobs
 		//lineStart_X, lineStart_Y, lineStop_X, lineStop_Y are actual(real world) measurements.
 		public void DrawPlotLine(Graphics g, double xStart, double yStart, double xStop, double yStop, Color color)
 		{
-			Pen p = new Pen(color);
 			int gridWidth = 170;
 			int gridX = 0;
 			int gridY = 267;
@@ -766,12 +763,10 @@ namespace QUATEVOJobs
 				yStop_plot = activeGridY - yStop_plot;
 				BaseGlobals.DrawLine(g, color, xStart_plot, yStart_plot, xStop_plot, yStop_plot, false);
 			}
-			p.Dispose();
 		}
 
 		public void DrawPlotRectangle(Graphics g, double xStart, double yStart, double xStop, double yStop, Color color)
 		{
-			SolidBrush p = new SolidBrush(color);
 			int gridWidth = 170;
 			int gridX = 0;
 			int gridY = 267;
@@ -825,7 +820,6 @@ namespace QUATEVOJobs
 
 				BaseGlobals.FillRectangle(g, color, xFill, yFill, width, height, false);
 			}
-			p.Dispose();
 		}
         #endregion
         #region Events
