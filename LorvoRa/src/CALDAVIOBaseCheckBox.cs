@@ -169,9 +169,8 @@ namespace LorvoRa
 		{
 			Graphics mainGraphics = System.Drawing.Graphics.FromImage(_bitmap); //mainGraphics is now tied to the bitmap
 
-			// Despite its name this is the box fill colour; it is white while enabled and the
-			// control colour when disabled.
-			Color Black = Color.White;
+			// The box fill colour: white while enabled and the control colour when disabled.
+			Color BoxFill = Color.White;
 			Color DarkGray = SystemColors.ControlDarkDark;
 			Color Gray = SystemColors.ControlDark;
 			Color LightGray = SystemColors.ControlLight;
@@ -182,14 +181,14 @@ namespace LorvoRa
 
 			if (!Enabled)
 			{
-				Black = SystemColors.Control;
+				BoxFill = SystemColors.Control;
 				BlackText = SystemColors.ControlDarkDark;
 			}
 
 
 			mainGraphics.Clear(this.BackColor); // everything else is drawn on top of this
 		
-			Pen pen1 = new Pen(Black);
+			Pen pen1 = new Pen(BoxFill);
 			Pen pen2 = new Pen(DarkGray);
 			Pen pen3 = new Pen(Gray);
 			Pen pen4 = new Pen(LightGray);
@@ -197,7 +196,7 @@ namespace LorvoRa
 			Pen pen6 = new Pen(BlackText);
 			Pen pen7 = new Pen(WhiteText);
 
-			Brush brush1 = new SolidBrush(Black);
+			Brush brush1 = new SolidBrush(BoxFill);
 			Brush brush2 = new SolidBrush(DarkGray);
 			Brush brush3 = new SolidBrush(Gray);
 			Brush brush4 = new SolidBrush(LightGray);
