@@ -342,11 +342,7 @@ namespace LorvoRa
 			set
 			{
 				if (_bitmap.Width != value)
-				{
-					Bitmap oldBitmap = _bitmap;
-					_bitmap = new Bitmap(value, _bitmap.Height);
-					oldBitmap.Dispose();
-				}
+					ReplaceBitmap(value, _bitmap.Height);
 
 				base.Width = value;
 			}
@@ -361,11 +357,7 @@ namespace LorvoRa
 			set
 			{
 				if (_bitmap.Height != value)
-				{
-					Bitmap oldBitmap = _bitmap;
-					_bitmap = new Bitmap(_bitmap.Width, value);
-					oldBitmap.Dispose();
-				}
+					ReplaceBitmap(_bitmap.Width, value);
 
 				base.Height = value;
 			}
@@ -674,11 +666,7 @@ namespace LorvoRa
 				height = this.Height;
 			}
 			if (_bitmap.Height != height)
-			{
-				Bitmap oldBitmap = _bitmap;
-				_bitmap = new Bitmap(_bitmap.Width, height);
-				oldBitmap.Dispose();
-			}
+				ReplaceBitmap(_bitmap.Width, height);
 		}
 
 		public void RemoveRow(int index)
@@ -721,8 +709,16 @@ namespace LorvoRa
 					_listviewYOffset = 0;
 				}
 			}
+			ReplaceBitmap(_bitmap.Width, height);
+		}
+
+		/// <summary>
+		/// Swaps the backing bitmap for a new one of the given size and disposes the old one.
+		/// </summary>
+		private void ReplaceBitmap(int width, int height)
+		{
 			Bitmap oldBitmap = _bitmap;
-			_bitmap = new Bitmap(_bitmap.Width, height);
+			_bitmap = new Bitmap(width, height);
 			oldBitmap.Dispose();
 		}
 
