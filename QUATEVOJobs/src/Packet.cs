@@ -182,7 +182,7 @@ namespace QUATEVOJobs
 					if(_payload==null)
 						_payload = new Payload(this.PayloadHeaderLenFromProto(this.Proto));
 
-					// setup the header
+					// setup the payload, its header and data, from the bytes between the two CRCs
 					int j = 0;
 					if(value.Length > _header.Length +1)
 					{
@@ -192,15 +192,6 @@ namespace QUATEVOJobs
 							tempBuf[j++] = value[i];
 						}
 						_payload.BufferWrite(tempBuf);
-					}
-
-					// setup data here, just a start
-					if(value.Length > _header.Length + 1 + _payload.HeaderLength + 1)
-					{
-						j = 0;
-						_payload.Data = new byte[value.Length - (_header.Length + 1 + _payload.HeaderLength + 1)];
-						for(i = (_header.Length + 1) + _payload.HeaderLength; i < value.Length - 1; i++)
-							_payload.Data[j++] = value[i];
 					}
 
 					// setup the payload crc
