@@ -218,16 +218,25 @@ namespace QUATEVOTests
 
 		private const string RACK = "Software\\OBDELIN\\SSMAdvance\\Tools\\RackCard";
 
-		[Fact]
-		public void RackCardToolsFindTheCardsAndDriveTheOutputsAndIdentifyOfOne()
+		/// <summary>
+		/// Rack Card Tools set to the stand-in bus on the network, and opened with its Open button.
+		/// </summary>
+		private RackCardForm OpenOnTheNetwork(RackCardStandIn bus)
 		{
-			RackCardStandIn bus = new RackCardStandIn(0);
 			BaseRegistry registry = new BaseRegistry(true);
 			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "Type", "Network");
 			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "IP_Address", "127.0.0.1");
 			registry.SetInt(BaseRegistry.HKEY_CURRENT_USER, RACK, "IP_Port", bus.Port);
 			RackCardForm form = Tool<RackCardForm>(3, "_rackCardForm");
 			User.Call(form, "OpenCloseBtnClick", null, null);
+			return form;
+		}
+
+		[Fact]
+		public void RackCardToolsFindTheCardsAndDriveTheOutputsAndIdentifyOfOne()
+		{
+			RackCardStandIn bus = new RackCardStandIn(0);
+			RackCardForm form = OpenOnTheNetwork(bus);
 			Assert.True(SSXDriver.IsOpen);
 			Assert.All(bus.Cards, c => Assert.Equal(60, c.PushStopSeconds));
 
@@ -262,12 +271,7 @@ namespace QUATEVOTests
 		public void RackCardToolsCloseWhileASearchRuns()
 		{
 			RackCardStandIn bus = new RackCardStandIn(0);
-			BaseRegistry registry = new BaseRegistry(true);
-			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "Type", "Network");
-			registry.SetString(BaseRegistry.HKEY_CURRENT_USER, RACK, "IP_Address", "127.0.0.1");
-			registry.SetInt(BaseRegistry.HKEY_CURRENT_USER, RACK, "IP_Port", bus.Port);
-			RackCardForm form = Tool<RackCardForm>(3, "_rackCardForm");
-			User.Call(form, "OpenCloseBtnClick", null, null);
+			RackCardForm form = OpenOnTheNetwork(bus);
 			User.Call(form, "SearchBtnClick", null, null);
 
 			// Close waits for the search to end; a wait that never ends is woken after 30 s (the
