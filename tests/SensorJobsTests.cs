@@ -118,11 +118,19 @@ namespace QUATEVOTests
 			SettingsJob job = new SettingsJob(ref _parent);
 			SettingsForm form = StartSettings(job);
 			TextBox location = (TextBox)User.Get(form, "_locationBox");
+			IncDecBox passing = (IncDecBox)User.Get(form, "_passingBox");
+			OnOffSwitch prefix = (OnOffSwitch)User.Get(form, "_simpleSwitch");
+			int speed = passing.FieldValues[0];
+			bool removed = prefix.SwitchState;
 			Assert.Equal(new[] { "Close without saving changes?" }, User.Answering(false, delegate
 			{
 				location.Text = "Main St";
+				passing.InputString = (speed + 5).ToString();
+				prefix.SwitchState = !prefix.SwitchState;
 				User.Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.Undo);
 				Assert.Equal("", location.Text);
+				Assert.Equal(speed, passing.FieldValues[0]);
+				Assert.Equal(removed, prefix.SwitchState);
 				Assert.False(form.ChangesMade);
 
 				location.Text = "Main St";
@@ -137,6 +145,25 @@ namespace QUATEVOTests
 			}));
 			Assert.False(form.Visible);
 			Assert.Equal("", Flash()._location);
+		}
+
+		[Fact]
+		public void SettingsOfARateAbove115200ShowNoneAndKeepItAndAFailedFlashSaveSaysSoAndStaysOpen()
+		{
+			Connect(c => c._rs485Baud = 230400);
+			SettingsForm form = StartSettings(new SettingsJob(ref _parent));
+			Assert.Equal(-1, ((ComboBox)User.Get(form, "_rs485BaudCombo")).SelectedIndex);
+			((TextBox)User.Get(form, "_descriptionBox")).Text = "South approach";
+
+			Directory.Delete(_dir, true);
+			Assert.Contains("Failed to save changes to flash memory!", User.Answering(true, () => User.Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.OK)));
+			Assert.True(form.Visible);
+
+			Directory.CreateDirectory(_dir);
+			User.Answering(true, () => User.Call(form, "OKUndoCancelClick", OKUndoCancel.OKUndoCancelResult.OK));
+			Assert.False(form.Visible);
+			Assert.Equal("South approach", Flash()._description.Trim());
+			Assert.Equal(230400, Flash()._rs485Baud);
 		}
 
 		[Fact]

@@ -729,7 +729,7 @@ namespace QUATEVOJobs
 
 		/// <summary>
 		/// Maps a baud rate to its position in the baud combos, which list 9600 to 115200 as 0 to
-		/// 4. An unknown rate gives -1, which clears the selection.
+		/// 4. A faster or unknown rate gives -1, which clears the selection.
 		/// </summary>
 		private int BaudIndex(SerialComm.Baud baudRate)
 		{
@@ -746,11 +746,8 @@ namespace QUATEVOJobs
 				case SerialComm.Baud.bps115200:
 					return 4;
 				case SerialComm.Baud.bps230400:
-					return 5;
 				case SerialComm.Baud.bps460800:
-					return 6;
 				case SerialComm.Baud.bps921600:
-					return 7;
 				default:
 					return -1;
 			}
@@ -1082,7 +1079,7 @@ namespace QUATEVOJobs
 					PushSettings[] myPushSettings = _config1Msg.PushSettingsControl;
 					for (int i = 0; i < myPushSettings.Length; i++)
 					{
-						if (myPushSettings[i].MessageType == 'X' && myPushSettings[i].MessageIndex == 'A')
+						if (myPushSettings[i] != null && myPushSettings[i].MessageType == 'X' && myPushSettings[i].MessageIndex == 'A')
 						{
 							_pushCombo.SelectedIndex = _pushPort;
 							_pushCheckbox.Checked = myPushSettings[i].Enabled;
@@ -1117,6 +1114,7 @@ namespace QUATEVOJobs
 						_replayCombo.SelectedIndex = -1;
 					}
 
+					_simpleSwitch.SwitchState = _config2Msg.SimpleProtocolEnabled;
 				}
 
 				if (_sn0Msg != null)
@@ -1146,6 +1144,25 @@ namespace QUATEVOJobs
 
 					string wwdiOffPad = "0000" + _sn0Msg.WWDIOffThreshold;
 					_WWDIOffThresholdBox.InputString = wwdiOffPad.Substring(wwdiOffPad.Length - 4);
+
+					_discoveryBox.InputString = _sn0Msg.TrackerDiscoveryTime.ToString("0.00");
+					_vitalityBox.InputString = _sn0Msg.TrackPointVitality.ToString();
+					_minTimeBox.InputString = _sn0Msg.TrackerMinExtension.ToString("0.00");
+					_maxTimeBox.InputString = _sn0Msg.TrackerMaxExtension.ToString("0.00");
+
+					// As loaded, in the units of the boxes the restored units combo has built.
+					if (_unitsCombo.SelectedIndex == 1)
+					{
+						_matchBox.InputString = ((_sn0Msg.TrackerMatchProximity * 0.3048) + 0.05).ToString();
+						_mergeBox.InputString = ((_sn0Msg.TrackerMergeProximity * 0.3048) + 0.05).ToString();
+						_passingBox.InputString = ((_sn0Msg.TrackerPassingSpeed * 1.6093) + 0.05).ToString();
+					}
+					else
+					{
+						_matchBox.InputString = _sn0Msg.TrackerMatchProximity.ToString();
+						_mergeBox.InputString = _sn0Msg.TrackerMergeProximity.ToString();
+						_passingBox.InputString = _sn0Msg.TrackerPassingSpeed.ToString();
+					}
 				}
 
 				//redraw
@@ -1276,9 +1293,9 @@ namespace QUATEVOJobs
 		/// Writes each changed group in a fixed order: units and push (S11), source settings (S12),
 		/// algorithm and tracking parameters (SM0), then identity and baud rates (S1). The local
 		/// serial link and the stored baud are switched only after all four groups, and the flash
-		/// save comes last. Returns false, leaving the dialog open, when the delay check fails or
-		/// the technician declines a retry. Groups written before that point stay on the sensor but
-		/// are not saved to flash.
+		/// save comes last. Returns false, leaving the dialog open, when the delay check fails, the
+		/// technician declines a retry or the flash save fails. Groups written before that point
+		/// stay on the sensor but are not saved to flash.
 		/// </summary>
 		private bool SaveCurrentSettings()
 		{
@@ -1321,7 +1338,7 @@ namespace QUATEVOJobs
 				PushSettings pushAMsg = null;
 				for (int i = 0; i < myPushSettings.Length; i++)
 				{
-					if (myPushSettings[i].MessageType == 'X' && myPushSettings[i].MessageIndex == 'A')
+					if (myPushSettings[i] != null && myPushSettings[i].MessageType == 'X' && myPushSettings[i].MessageIndex == 'A')
 					{
 						pushAMsg = myPushSettings[i];
 						break;
@@ -1534,9 +1551,16 @@ namespace QUATEVOJobs
 
 						// These casts use the combo index as the SerialComm.Baud value; the S1
 						// setter writes a value that names no rate as its digit, which is the
-						// index BaudIndex returns.
-						configMsg.RS232_BaudRate = (SerialComm.Baud)_rs232BaudCombo.SelectedIndex;
-						configMsg.RS485_BaudRate = (SerialComm.Baud)_rs485BaudCombo.SelectedIndex;
+						// index BaudIndex returns. With no rate selected, the rate stays as it is
+						// in the payload.
+						if (_rs232BaudCombo.SelectedIndex >= 0)
+						{
+							configMsg.RS232_BaudRate = (SerialComm.Baud)_rs232BaudCombo.SelectedIndex;
+						}
+						if (_rs485BaudCombo.SelectedIndex >= 0)
+						{
+							configMsg.RS485_BaudRate = (SerialComm.Baud)_rs485BaudCombo.SelectedIndex;
+						}
 
 						// Only the port this link is using matters; a new rate for the other port
 						// leaves the local link alone. With the port still "Unknown", newBaud
@@ -1632,7 +1656,15 @@ namespace QUATEVOJobs
 					BaseRegistry registry = new BaseRegistry(BaseGlobals.FullFramework);
 					registry.SetString(0x80000001u, "Software\\OBDELIN\\SSMAdvance\\COMM\\Serial", "Baud", baudKeyValue);	//HKEY_CURRENT_USER
 				}
-				SaveToFlash();
+				if (!SaveToFlash())
+				{
+					MessageDlg msgForm = new MessageDlg(QUATEVOStrings.STR("Failed to save changes to flash memory!"), MessageDlg.MessageDlgType.RESULT_OK, true, ActualBounds, 0, 180, 100);
+					msgForm.Text = QUATEVOStrings.STR("Save failed...");
+					msgForm.Icon = IconCE;
+					Cursor.Current = Cursors.Default;
+					msgForm.ShowDialog();
+					return false;
+				}
 			}
 
 			Cursor.Current = Cursors.Default;
