@@ -103,6 +103,15 @@ namespace QUATEVOTests
 			SR1_GetChannelConfigMsg channel = new SR1_GetChannelConfigMsg(0);
 			Assert.True(channel.Communicate());
 			Assert.Equal("NORTH", channel.ChannelName.Trim());
+
+			// A restore the sensor can't save to its flash (a folder stands where its file goes) fails.
+			string vsf = QUATEVODriver.SettingsStruct._portName;
+			File.Delete(vsf);
+			Directory.CreateDirectory(vsf);
+			List<string> seen = BackupOrRestore(form, "RestoreBtnClick", new[] { true, false, false, false, false });
+			Directory.Delete(vsf);
+			Assert.DoesNotContain("Restore successful!", seen);
+			Assert.Contains("Failed to restore configuration to sensor.  Reboot to revert to previous settings?", seen);
 		}
 
 		[Fact]

@@ -463,14 +463,16 @@ namespace QUATEVOJobs
                     // LoadConfigSettings2 copies the discovery ranges into _channels[0..2], which
                     // LoadChannelConfig has just rebuilt. Each loader returns true without talking
                     // to the sensor when its categories are not selected. The chain stops at the
-                    // first failure, so later sections stay as they were.
+                    // first failure, so later sections stay as they were. The changes are kept
+                    // only after the flash save that ends it.
                     if (!LoadConfigSettings0(sensorConfig) ||
                         !LoadConfigSettings1(sensorConfig) ||
                         !LoadChannelConfig(sensorConfig) ||
                         !LoadConfigSettings2(sensorConfig) ||
                         !LoadADAlgorithmParameters(sensorConfig)  ||		                   
                         !LoadADMotionThresholds1(sensorConfig)  ||	                   
-                        !LoadADMotionThresholds2(sensorConfig) )
+                        !LoadADMotionThresholds2(sensorConfig) ||
+                        !SaveToFlash() )
                     {
                         Cursor.Current = Cursors.Default;
 
@@ -487,10 +489,6 @@ namespace QUATEVOJobs
                     }
                     else
                     {
-                        // Changes written above are sent to the sensor but kept only after this
-                        // flash save.
-                        SaveToFlash();
-
                         Cursor.Current = Cursors.Default;
 
                         // The driver's channel cache is replaced only when channels were restored,
