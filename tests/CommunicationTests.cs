@@ -343,6 +343,14 @@ namespace QUATEVOTests
 		}
 
 		[Fact]
+		public void AdvancedModemCommandPickedFromTheListIsAddedToTheInitString()
+		{
+			SerialSettingsForm advanced = AdvancedWithADelayTyped();
+			((ComboBox)User.Get(advanced, "_listedCommands")).SelectedIndex = 2;	// Verbose Off (V0)
+			Assert.Equal("AT V0", ((TextBox)User.Get(advanced, "_initStringText")).Text);
+		}
+
+		[Fact]
 		public void AdvancedSettingsChangedAndClosedAskFirstAndStayOnNo()
 		{
 			SerialSettingsForm advanced = AdvancedWithADelayTyped();
@@ -477,6 +485,13 @@ namespace QUATEVOTests
 			((ContextMenu)User.Get(view, "_popupMenu")).MenuItems[1].PerformClick();
 			Assert.False(view.Columns[1]._visible);
 			Assert.True(view.Columns[2]._visible);
+
+			// A row menu its caller gives is the row's context menu once a row is clicked.
+			InAddressDlg(d => Id(d, "0047"), () => User.Call(book, "NewBtnClick"));
+			ContextMenu rowMenu = new ContextMenu();
+			view.PopupMenu = rowMenu;
+			User.Tap(view, 10, (int)User.Get(view, "_headerHeight") + (int)User.Get(view, "_rowHeight") / 2);
+			Assert.Same(rowMenu, view.ContextMenu);
 			book.Close();
 		}
 	}

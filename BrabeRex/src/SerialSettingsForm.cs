@@ -257,7 +257,7 @@ namespace BrabeRex
 			_listedCommands.Font = smallBoldFont;
 			_listedCommands.Items.Add(QUATEVOStrings.STR("Echo Off (E0)"));
 			_listedCommands.Items.Add(QUATEVOStrings.STR("Echo On (E1)"));
-			_listedCommands.Items.Add(QUATEVOStrings.STR("Verbose Off (V0"));
+			_listedCommands.Items.Add(QUATEVOStrings.STR("Verbose Off (V0)"));
 			_listedCommands.Items.Add(QUATEVOStrings.STR("Verbose On (V1)"));
 			_listedCommands.Items.Add(QUATEVOStrings.STR("Enable Responses (Q0)"));
 			_listedCommands.Items.Add(QUATEVOStrings.STR("Limit Result Codes (X3)"));

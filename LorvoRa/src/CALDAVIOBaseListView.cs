@@ -144,6 +144,8 @@ namespace LorvoRa
 		private Color _hilightForeColor;
 		private ColumnStruct[] _columns;
 		private ContextMenu _popupMenu;
+		// The caller's row menu; _popupMenu holds the column menu a header click builds.
+		private ContextMenu _rowPopupMenu;
 		private Font _rowFont;
 		private Font _titleFont;
 
@@ -400,11 +402,11 @@ namespace LorvoRa
 		{
 			get
 			{
-				return _popupMenu;
+				return _rowPopupMenu;
 			}
 			set
 			{
-				_popupMenu = value;
+				_rowPopupMenu = value;
 			}
 		}
 
@@ -920,11 +922,6 @@ namespace LorvoRa
 			if (ContextMenu != null)
 			{
 				ContextMenu = null;
-			}
-
-			if (PopupMenu != null)
-			{
-				PopupMenu = null;
 			}
 
 			_lastClick = MouseClick(new Point(e.X, e.Y));
