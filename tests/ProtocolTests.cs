@@ -78,6 +78,14 @@ namespace QUATEVOTests
 		}
 
 		[Fact]
+		public void VersionReplyGivesTheDspFieldsAfterItsTag()
+		{
+			SA_ConfigReservedMsg sa = new SA_ConfigReservedMsg();
+			sa.ResponsePacket.Payload = System.Text.Encoding.ASCII.GetBytes("DSP      3.14.09-E05.21.S FPGA  1.07");
+			Assert.Equal(new[] { "3", "14", "09", "05", "21", "S" }, new[] { sa.DSPMainVer, sa.DSPsFPGA, sa.DSPYear, sa.DSPMonth, sa.DSPDay, sa.DSPType });
+		}
+
+		[Fact]
 		public void AMissingConfigFileThrowsCouldNotFind()
 		{
 			// BackupRestoreForm tells "Cannot find the specified file." by this text.

@@ -95,8 +95,8 @@ namespace QUATEVOProtocol
 				int pos = data.IndexOf("DSP");  
 				if(pos == 0)
 				{
-					// Characters 1 and 2, which fall inside the "DSP" tag itself.
-					s = data.Substring(1,2);
+					// Characters 11 and 12, between the main version (9) and the year (14).
+					s = data.Substring(11,2);
 				}
 				return s;
 			}
