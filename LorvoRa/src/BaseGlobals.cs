@@ -1361,7 +1361,9 @@ namespace LorvoRa
 		/// <param name="x2">Ending X coordinate.</param>
 		/// <param name="y2">Ending Y coordinate.</param>
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
-		public static void DrawLine(Graphics g, Color color, int lx1, int ly1, int lx2, int ly2, Boolean useRefPt = true)
+		/// <param name="zoom">If to adjust for the zoom factor.</param>
+		/// <param name="dpiAdjust">If to ajdust the line for 96 Dpi.</param>
+		public static void DrawLine(Graphics g, Color color, int lx1, int ly1, int lx2, int ly2, Boolean useRefPt = true, bool zoom = true, bool dpiAdjust = true)
 		{
 			int x1 = lx1, x2 = lx2, y1 = ly1, y2 = ly2;
 			if (useRefPt)
@@ -1371,14 +1373,14 @@ namespace LorvoRa
 				x2 += ReferencePt.X;
 				y2 += ReferencePt.Y;
 			}
-			x1 = Zoom(DpiAdjust(x1));
-			y1 = Zoom(DpiAdjust(y1));
-			x2 = Zoom(DpiAdjust(x2));
-			y2 = Zoom(DpiAdjust(y2));
+			x1 = MultiAdjust(x1, zoom, dpiAdjust);
+			y1 = MultiAdjust(y1, zoom, dpiAdjust);
+			x2 = MultiAdjust(x2, zoom, dpiAdjust);
+			y2 = MultiAdjust(y2, zoom, dpiAdjust);
 			// Widen the end of a horizontal or vertical line by the integer zoom minus one, so the
 			// band of repeated strokes drawn below covers the full zoomed thickness. At zoom 2.5
 			// this adds 1 pixel, because (int)2.5 is 2.
-			if (ZoomFactor > 1.0)
+			if (zoom && ZoomFactor > 1.0)
 			{
 				if (x1 == x2) 
 				{
@@ -1392,8 +1394,8 @@ namespace LorvoRa
 			Pen p = new Pen(color);
 			// A line is drawn (int)ZoomFactor times, each copy shifted one pixel, to make it
 			// thicker. Vertical lines shift right, horizontal lines shift down, and diagonal lines
-			// shift right. At zoom 1.5 only one stroke is drawn.
-			for (int i = 0; i < (int)ZoomFactor; i++)
+			// shift right. At zoom 1.5, or without zoom, only one stroke is drawn.
+			for (int i = 0; i < (zoom ? (int)ZoomFactor : 1); i++)
 			{
 				g.DrawLine(p, x1, y1, x2, y2);
 				if (x1 == x2)
@@ -1426,15 +1428,14 @@ namespace LorvoRa
 		/// <param name="useRefPt">If to adjust the location as relative to the current page.</param>
 		public static void DrawLine(Graphics g, Color color, Line line, bool zoom, bool dpiAdjust, Boolean useRefPt)
 		{
-			// The zoom and dpiAdjust flags are not read. The integer overload always applies both,
-			// and the line end points are truncated through FPoint.Point.
+			// The line end points are rounded through FPoint.Point.
 			int x1,x2,y1,y2;
 			x1 = line.PointA.Point.X;
 			x2 = line.PointB.Point.X;
 			y1 = line.PointA.Point.Y;
 			y2 = line.PointB.Point.Y;
 			
-			BaseGlobals.DrawLine(g, color, x1, y1, x2, y2, useRefPt);
+			BaseGlobals.DrawLine(g, color, x1, y1, x2, y2, useRefPt, zoom, dpiAdjust);
 		}
 
 		#endregion

@@ -831,10 +831,11 @@ namespace LorvoRa
                                           new Point(titleend+pad2,hls)
                                         };
             }
-            g.FillRectangle(new SolidBrush(SSMColors._ControlHeader), new Rectangle(lastx,0,width, _headerHeight));
+            using(Brush b = new SolidBrush(SSMColors._ControlHeader)) g.FillRectangle(b, new Rectangle(lastx,0,width, _headerHeight));
             extraline += _headerHeight; // for border lines and to adjust under column string
-            g.DrawRectangle(new Pen(fcolor),new Rectangle(lastx,0,width, _headerHeight));
+            using(Pen p = new Pen(fcolor)) g.DrawRectangle(p,new Rectangle(lastx,0,width, _headerHeight));
             Pen myarrowlinepen = new Pen(fcolor);
+            myarrowbrush.Dispose();
             myarrowbrush = new SolidBrush(fcolor);
             // Arrows are drawn only if the column is wider than the space they need. Otherwise the
             // press flag is cleared so a hidden arrow can't stay pressed.
@@ -842,9 +843,11 @@ namespace LorvoRa
             {
               if(_columns[i]._lScrollPress)
               {
+                myarrowlinepen.Dispose();
+                myarrowbrush.Dispose();
                 myarrowlinepen=new Pen(Color.White);
                 myarrowbrush=new SolidBrush(Color.White);
-                g.FillRectangle(new SolidBrush(Color.Black), new Rectangle(lastx,0, scrollarrowwidth, _headerHeight));
+                using(Brush b = new SolidBrush(Color.Black)) g.FillRectangle(b, new Rectangle(lastx,0, scrollarrowwidth, _headerHeight));
               }
               g.DrawPolygon(myarrowlinepen, leftscroll);
               g.FillPolygon(myarrowbrush, leftscroll);
@@ -855,13 +858,17 @@ namespace LorvoRa
             }
             if(sarrowright >0 && width > scrollarrowwidth+sarrowright+titleadjust && Enabled==true)
             {
+              myarrowlinepen.Dispose();
+              myarrowbrush.Dispose();
               myarrowlinepen=new Pen(Color.Black);
               myarrowbrush=new SolidBrush(Color.Black);
               if(_columns[i]._rScrollPress && Enabled==true)
               {
+                myarrowlinepen.Dispose();
+                myarrowbrush.Dispose();
                 myarrowlinepen=new Pen(Color.White);
                 myarrowbrush=new SolidBrush(Color.White);
-                g.FillRectangle(new SolidBrush(Color.Black), new Rectangle(titleend,0, sarrowright, _headerHeight));
+                using(Brush b = new SolidBrush(Color.Black)) g.FillRectangle(b, new Rectangle(titleend,0, sarrowright, _headerHeight));
               }
               g.DrawPolygon(myarrowlinepen, rightscroll);
               g.FillPolygon(myarrowbrush, rightscroll);
@@ -877,7 +884,8 @@ namespace LorvoRa
               {
                 dragC = Color.FromArgb(128,255,255);
               }
-              g.FillRectangle(new SolidBrush(dragC), new Rectangle(titleend+sarrowright, 0,titleadjust, _headerHeight));
+              using(Brush b = new SolidBrush(dragC)) g.FillRectangle(b, new Rectangle(titleend+sarrowright, 0,titleadjust, _headerHeight));
+              myarrowlinepen.Dispose();
               myarrowlinepen = new Pen(fcolor);
               g.DrawLine(myarrowlinepen,titleend+sarrowright,0,titleend+sarrowright,_headerHeight);
             }
@@ -913,13 +921,17 @@ namespace LorvoRa
               int dpiAdjust=0;
               if (BaseGlobals.FullFramework==false)
                 dpiAdjust = 1;
-              g.DrawString(title,_titleFont, new SolidBrush(fcolor), titlestart+titleAdj+dpiAdjust,1);
+              using(Brush b = new SolidBrush(fcolor)) g.DrawString(title,_titleFont, b, titlestart+titleAdj+dpiAdjust,1);
             }
+            myarrowlinepen.Dispose();
           }
           // A column with no width left ends drawing of all later columns too, because this
           // returns instead of continuing.
           if(width<=0)
+          {
+            myarrowbrush.Dispose();
             return;
+          }
           // Each column's rows are drawn into their own bitmap, so text scrolled sideways is
           // clipped to the column.
           Bitmap cbmp = new Bitmap(width,Height-extraline);
@@ -940,13 +952,15 @@ namespace LorvoRa
           cg.Clear(bcolor);
           for(int j=0; j<_columns[i]._strings.Count; j++)
           {
+            myarrowbrush.Dispose();
             myarrowbrush = new SolidBrush(fcolor);
             if(j==_rowSelected)
             {
               Color rcolor= SystemColors.Highlight;
               if(Enabled==false)
                 rcolor = SystemColors.ControlDark;
-              cg.FillRectangle(new SolidBrush(rcolor), new Rectangle(0,rowstart+letterOffset,width-1,_rowHeight+1));
+              using(Brush b = new SolidBrush(rcolor)) cg.FillRectangle(b, new Rectangle(0,rowstart+letterOffset,width-1,_rowHeight+1));
+              myarrowbrush.Dispose();
               myarrowbrush = new SolidBrush(Color.White);
             }
             int os = 0;
@@ -955,12 +969,13 @@ namespace LorvoRa
             cg.DrawString((string)_columns[i]._strings[j],_rowFont,myarrowbrush,_columns[i]._scrollPosition+os,rowstart);
             rowstart+=_rowHeight;
           }
-          cg.DrawLine(new Pen(fcolor),width-1,0,width-1,Height-extraline);
+          using(Pen p = new Pen(fcolor)) cg.DrawLine(p,width-1,0,width-1,Height-extraline);
           // The column bitmap sits below the header and one pixel to the right, so the left border
           // line stays fully visible.
           g.DrawImage(cbmp,lastx+1,extraline);  // '+1' for line left to stay full length
           cg.Dispose();
           cbmp.Dispose();
+          myarrowbrush.Dispose();
           lastx+=width;
         }
       }

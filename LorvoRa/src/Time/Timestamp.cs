@@ -125,9 +125,9 @@ namespace LorvoRa.Time {
 
 				// Change milliseconds
 				float	msTemp		= ms;
-				// The raw field is scaled as 2048ths of a second, so a raw 512 becomes 250 ms.
-				// Because the field is 10 bits wide, the result never exceeds 499.
-				ms = (int)((msTemp / 2048f) * 1000f);
+				// The 10-bit raw field counts 1024ths of a second, so a raw 512 becomes 500 ms
+				// and the result never exceeds 999.
+				ms = (int)((msTemp / 1024f) * 1000f);
 
 				// A zero year, month or day, or any combination DateTime rejects, gives the fixed
 				// 1999-01-02 midnight placeholder instead of throwing.
